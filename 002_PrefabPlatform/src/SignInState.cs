@@ -1,0 +1,11 @@
+namespace Prefab.Platform;
+
+/// <summary>
+/// The states of signing in, including one that the user blocked.
+/// </summary>
+public enum SignInState
+{
+    Off,
+    On,
+    BlockedByUser
+}
