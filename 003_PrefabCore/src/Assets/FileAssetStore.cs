@@ -232,6 +232,12 @@ public sealed class FileAssetStore : IAssetStore
 
 public sealed class AssetTooLargeException : Exception
 {
+    public AssetTooLargeException(string fileName, long size, long maxSize)
+        : base($"{fileName} is {Describe(size)}, more than the {Describe(maxSize)} a template file may be")
+    {
+        FileName = fileName;
+    }
+
     public string FileName { get; }
 
     private static string Describe(long bytes)

@@ -91,7 +91,7 @@ public sealed record SourceRefresh(Template Template, IReadOnlyList<RefreshedFil
                 from file in Files
                 where file.Outcome is SourceRefreshOutcome.Unavailable or SourceRefreshOutcome.OnAMac
                 select new PrefabReport(
-                    file.Outcome == SourceRefreshOutcome.OnAMac ? ReportKind.Warning : ReportKind.Error,
+                    file.Outcome == SourceRefreshOutcome.OnAMac ? ReportKind.Warning : ReportKind.Failure,
                     file.Message));
 
             return reports;

@@ -1,6 +1,5 @@
 using System.Text.Json;
 using System.Text.Json.Serialization;
-using Prefab.Core.Interpolation;
 using Prefab.Core.Json;
 
 namespace Prefab.Core.Models;

@@ -7,8 +7,8 @@ public sealed record PhoneGrouping(string Prefix, IReadOnlyList<int> Sizes);
 // One country's phone numbering (SPECIFICATION.md s17.8): its region, calling
 // code, trunk prefix, allowed number lengths, number groupings and an example
 // number.
-public sealed record PhoneCountry(string Region, string Code, string Trunk, int MinLength,
-	int MaxLength, IReadOnlyList<PhoneGrouping> Groups, string Example)
+public sealed record PhoneCountry(string Region, string Code, string? Trunk, int MinLength,
+	int MaxLength, IReadOnlyList<PhoneGrouping>? Groups = null, string? Example = null)
 {
 	// The country name the Device area lists by, read through DeviceRegion.
 	public string Name => DeviceRegion.Name(Region);

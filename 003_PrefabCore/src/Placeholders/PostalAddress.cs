@@ -311,7 +311,7 @@ public sealed class PostalAddress
             var split = MacText.SplitKey(pair.Key);
             // Only a key with a filter part whose base key normalises to the owner's, and which
             // holds a value, counts.
-            return split.Filter is not null && PlaceholderPattern.NormalisedKey(split.Key) == owner && !MacText.IsBlank(pair.Value);
+            return split.Variant is not null && PlaceholderPattern.NormalisedKey(split.GroupKey) == owner && !MacText.IsBlank(pair.Value);
         });
     }
 

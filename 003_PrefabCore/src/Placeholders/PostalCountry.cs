@@ -16,11 +16,11 @@ namespace Prefab.Core.Placeholders;
 public sealed record PostalCountry(
     string Region,
     string PostcodeName,
-    string PostcodePattern,
+    string? PostcodePattern,
     string PostcodeJoin,
     string PostcodePrefix,
-    string PostcodeExample,
-    string RegionName,
+    string? PostcodeExample,
+    string? RegionName,
     string TownName,
     PostalLayout Layout)
 {

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using Prefab.Core.Models;
 
 public readonly record struct PrefabReport(ReportKind Kind, string Message);
-public sealed record DeployResult(bool Success, string CreatedPath, IReadOnlyList<PrefabReport> Reports);
+public sealed record DeployResult(bool Success, string? CreatedPath, IReadOnlyList<PrefabReport> Reports);
 /// <summary>
 /// Summary of one imported template archive; MissingAssets lists referenced assets that were not
 /// installed, counted apart from AssetsInstalled.
