@@ -16,6 +16,6 @@ public static partial class SpreadsheetFile
     /// <summary>Reads <paramref name="path"/> in full, off the calling thread: every column and
     /// every row, for the caller to reshape. <paramref name="cancellationToken"/> cancels the load
     /// before it starts.</summary>
-    public static Task<SpreadsheetRows> ReadAsync(string path, CancellationToken cancellationToken = default) =>
+    public static Task<SpreadsheetRows?> ReadAsync(string path, CancellationToken cancellationToken = default) =>
         Task.Run(() => Read(path), cancellationToken);
 }

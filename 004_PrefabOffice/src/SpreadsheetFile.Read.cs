@@ -1,0 +1,33 @@
+using Prefab.Core.Diagnostics;
+using Prefab.Core.Spreadsheets;
+
+namespace Prefab.Office;
+
+public static partial class SpreadsheetFile
+{
+    /// <summary>Reads <paramref name="path"/>: an .xlsx by its first sheet, cell by cell, and a
+    /// .csv, .tsv or .txt as text. Null when the file cannot be read.</summary>
+    public static SpreadsheetRows? Read(string path)
+    {
+        var extension = Path.GetExtension(path);
+        if (extension.Equals(".xlsx", StringComparison.OrdinalIgnoreCase))
+        {
+            return OfficePreview.FirstSheetRows(path) is { } rows ? SpreadsheetRows.From(rows) : null;
+        }
+
+        if (!ReadableExtensions.Contains(extension, StringComparer.OrdinalIgnoreCase))
+        {
+            return null;
+        }
+
+        try
+        {
+            return SpreadsheetRows.Decode(File.ReadAllBytes(path));
+        }
+        catch (Exception error) when (error is IOException or UnauthorizedAccessException)
+        {
+            PrefabLog.Write($"{Path.GetFileName(path)} could not be read as a table: {error.Message}");
+            return null;
+        }
+    }
+}
