@@ -138,6 +138,7 @@ public static class ShellRequests
             requests.Add(new ShellRequest.Unrecognised(argument));
         }
 
-        return requests;
+        // No request at all, as from a second launch handed over with no arguments, opens the window.
+        return requests.Count > 0 ? requests : [new ShellRequest.OpenApp()];
     }
 }

@@ -124,9 +124,7 @@ public sealed class ShellTemplates(
         {
             using JsonDocument document = JsonDocument.Parse(File.ReadAllBytes(path));
             JsonElement root = document.RootElement;
-            // The checks short-circuit in order, so a missing or non-string "id" never reaches
-            // Guid.TryParse. GetString throws InvalidOperationException on a non-string, which the
-            // filter below does not catch.
+            // The checks short-circuit in order, so a missing "id" never reaches Guid.TryParse.
             if (root.ValueKind != JsonValueKind.Object
                 || !root.TryGetProperty("id", out JsonElement id)
                 || !Guid.TryParse(id.GetString(), out Guid guid)
@@ -140,7 +138,7 @@ public sealed class ShellTemplates(
             return new ShellTemplate(guid, label, icon ?? "folder.fill");
         }
         catch (Exception exception) when (exception is IOException
-            or UnauthorizedAccessException or JsonException)
+            or UnauthorizedAccessException or JsonException or InvalidOperationException)
         {
             // One bad file (locked mid-sync, cut short) leaves the rest of the
             // library listed.

@@ -7,5 +7,7 @@ public enum SignInState
 {
     Off,
     On,
-    BlockedByUser
+    BlockedByUser,
+    /// <summary>Not known yet, while the state is being read.</summary>
+    Asking
 }

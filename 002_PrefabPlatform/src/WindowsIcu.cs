@@ -198,9 +198,9 @@ public sealed class WindowsIcu : Prefab.Core.Services.IDateWriter
     }
 
     // how one instant is written, handed over as milliseconds since 1 January 1970 UTC and written in the named zone
-    public string Write(DateTimeOffset moment, string pattern, string language, string calendar, string zone)
+    public string? Write(DateTimeOffset moment, string pattern, string language, string calendar, string zone)
     {
-        return Write(moment, pattern, language, calendar, zone, null)!;
+        return Write(moment, pattern, language, calendar, zone, null);
     }
 
     // the same write told which day a week begins on and how many days fall in the first week of the year, or null when those cannot be set
