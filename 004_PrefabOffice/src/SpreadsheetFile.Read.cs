@@ -22,7 +22,11 @@ public static partial class SpreadsheetFile
 
         try
         {
-            return SpreadsheetRows.Decode(File.ReadAllBytes(path));
+            // Shared as a workbook is, so a table still open in another program can be read.
+            using var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete);
+            using var bytes = new MemoryStream();
+            stream.CopyTo(bytes);
+            return SpreadsheetRows.Decode(bytes.GetBuffer().AsSpan(0, (int)bytes.Length));
         }
         catch (Exception error) when (error is IOException or UnauthorizedAccessException)
         {
