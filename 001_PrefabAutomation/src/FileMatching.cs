@@ -39,7 +39,7 @@ public static class FileMatching
 
         if (pattern is null) return true;
 
-        var regex = NamePatterns.NameRegex(pattern);
+        var regex = NameRegex(pattern);
 
         // A pattern that failed to compile matches nothing rather than everything, so a broken
         // rule acts on no files.

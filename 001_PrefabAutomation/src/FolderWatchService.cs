@@ -203,7 +203,7 @@ public sealed class FolderWatchService : IFolderWatchService, IDisposable
         var entries = new List<RuleRunEntry>();
 
         var processor = new WatchedFileProcessor(folder, _store, _assets, _actions,
-                                                 dryRun: false, _dateFormat?.Invoke() ?? string.Empty);
+                                                 isDryRun: false, _dateFormat?.Invoke() ?? string.Empty);
 
         foreach (var file in Files(present.Path))
         {
@@ -215,10 +215,10 @@ public sealed class FolderWatchService : IFolderWatchService, IDisposable
             Sighting? previous = _sightings.TryGetValue(file, out var seen) ? seen : null;
             // A file is handled only when the settle checker judges it ready against the previous
             // sighting, so one still being written waits for a later sweep.
-            var judged = _settle.Readiness(file, previous, DateTimeOffset.Now, quietEnoughNow: true);
+            var judged = _settle.Readiness(file, previous, DateTimeOffset.Now, assumeSettled: true);
             // The sighting is stored even for a file that is not ready yet, so the next sweep
             // compares against it.
-            Remember(file, judged.Readiness, judged.Sighting);
+            Remember(file, judged.Readiness, judged.Observed);
 
             if (judged.Readiness is not FileReadiness.Ready)
                 continue;
@@ -251,7 +251,7 @@ public sealed class FolderWatchService : IFolderWatchService, IDisposable
         if (whereabouts is not FolderWhereabouts.Here present)
             return Array.Empty<RuleRunEntry>();
 
-        var processor = new WatchedFileProcessor(folder, _store, _assets, _actions, dryRun: true,
+        var processor = new WatchedFileProcessor(folder, _store, _assets, _actions, isDryRun: true,
                                                  _dateFormat?.Invoke() ?? string.Empty);
         var planned = new List<RuleRunEntry>();
 
@@ -263,7 +263,7 @@ public sealed class FolderWatchService : IFolderWatchService, IDisposable
                 continue;
 
             // Judged without an earlier sighting, as quiet enough now.
-            var judged = _settle.Readiness(file, sighting: null, DateTimeOffset.Now, quietEnoughNow: true);
+            var judged = _settle.Readiness(file, previous: null, DateTimeOffset.Now, assumeSettled: true);
 
             if (judged.Readiness is not FileReadiness.Ready)
                 continue;
@@ -287,7 +287,7 @@ public sealed class FolderWatchService : IFolderWatchService, IDisposable
         // The run is looked up before waiting for the lock, so an unknown id returns at once
         // without waiting.
         if (run is null)
-            return new[] { new PrefabReport(ReportKind.Problem, "That run is no longer recorded.") };
+            return new[] { new PrefabReport(ReportKind.Failure, "That run is no longer recorded.") };
 
         await _oneAtATime.WaitAsync(cancellationToken);
 
@@ -295,6 +295,8 @@ public sealed class FolderWatchService : IFolderWatchService, IDisposable
         {
             var outcome = await new RuleRunUndo(_store, _assets).UndoAsync(run, cancellationToken);
             PrefabLog.Write(outcome.Summary);
+            // An undone run is no longer the folder's last, so Undo is not offered for it again.
+            _store.Forget(run);
             return outcome.Problems;
         }
         finally

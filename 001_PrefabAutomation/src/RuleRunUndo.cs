@@ -22,17 +22,14 @@ public sealed class RuleRunUndo
     public async Task<UndoOutcome> UndoAsync(RuleRun run, CancellationToken cancellationToken = default)
     {
         var failed = new List<PrefabReport>();
-        var folder = _store.Load().FirstOrDefault(f => f.Id == run.WatchedFolderId);
-        // A run the store never confirms is not ours to change: another instance's folder
-        // with the same id must not be settled by this one.
-        var settlingFolder = (folder is null || !Path.Exists(folder.Path))
-                             || !WatchedFolderExtensions.ContainsPath(folder.Path, run.FilePath)
-            ? null
-            : folder;
+        var folder = _store.Find(run.FolderId);
+        // A run the store never confirms is not ours to change: a folder no longer watched, or
+        // no longer there, is not settled by this one.
+        var settlingFolder = folder is null || !Path.Exists(folder.LastKnownPath) ? null : folder;
 
         // Entries are replayed in reverse, so each file is restored from the name and place the
         // later entries left it at.
-        foreach (var entry in run.Entries.Reverse())
+        foreach (var entry in Enumerable.Reverse(run.Entries))
         {
             try
             {
@@ -42,7 +39,7 @@ public sealed class RuleRunUndo
             {
                 // One entry's failure is recorded under the path the run left it at, and the loop
                 // goes on with the rest.
-                failed.Add(new PrefabReport(entry.ToPath, PrefabReportSeverity.Warning, ex.Message));
+                failed.Add(new PrefabReport(ReportKind.Warning, entry.ToPath + ": " + ex.Message));
             }
         }
 

@@ -215,7 +215,7 @@ public sealed class WatchedFileProcessor
                 case ActionType.ApplyFinderTagAction finderTag:
                     {
                         // There are no file tags to write.
-                        Reports.Add(new PrefabReport(ReportKind.Unimplemented, $"'{rule.Name}' would tag '{Path.GetFileName(current)}' as '{finderTag.Tag.Name}'. " + "Windows has no file tags, so nothing was applied."));
+                        Reports.Add(new PrefabReport(ReportKind.NotOnWindows, $"'{rule.Name}' would tag '{Path.GetFileName(current)}' as '{finderTag.Tag.Name}'. " + "Windows has no file tags, so nothing was applied."));
                         break;
                     }
 
