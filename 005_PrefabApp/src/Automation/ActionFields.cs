@@ -418,7 +418,7 @@ public static class ActionFields
 			"If that name is taken",
 			new[] { "Add a number", "Leave it alone" },
 			rename.OnCollision == CollisionPolicy.Skip ? 1 : 0,
-			index => form.Change((ActionType.RenameFileAction edited) => edited with { OnCollision = index == 1 ? CollisionPolicy.Skip : CollisionPolicy.Number }));
+			index => form.Change((ActionType.RenameFileAction edited) => edited with { OnCollision = index == 1 ? CollisionPolicy.Skip : CollisionPolicy.RenameWithCounter }));
 
 		return new StackPanel
 		{
@@ -608,11 +608,11 @@ public static class ActionFields
 		row.Content = ChoicePanel.Segments(
 			"When a file is already here",
 			new[] { "Move it aside", "Delete it" },
-			current == DuplicatePolicy.Discard ? 1 : 0,
+			current == DuplicatePolicy.Delete ? 1 : 0,
 			index =>
 			{
 				// Only segment 1 means delete. Every other index moves files aside.
-				var chosen = index == 1 ? DuplicatePolicy.Discard : DuplicatePolicy.MoveAside;
+				var chosen = index == 1 ? DuplicatePolicy.Delete : DuplicatePolicy.MoveToDuplicatesFolder;
 				form.Change((ActionType.SkipDuplicatesAction action) => action with { Policy = chosen });
 				// The help text follows the choice, because the two policies keep the removed file
 				// in different places.
@@ -715,7 +715,7 @@ public static class ActionFields
 		string.Create(CultureInfo.CurrentCulture, $"{size} px");
 
 	internal static string DuplicateHelp(DuplicatePolicy policy) =>
-		policy == DuplicatePolicy.Discard
+		policy == DuplicatePolicy.Delete
 			? "Compared byte for byte, not by name. A copy is kept inside Prefab so it can still be put back."
 			: "Compared byte for byte, not by name. Duplicates go to a _Duplicates folder for you to look at.";
 }

@@ -95,7 +95,7 @@ public static class ActionKinds
         ActionKind.ConvertImage => new ActionType.ConvertImageAction { To = ImageFormat.Jpeg, Quality = 0.85, KeepOriginal = true },
         ActionKind.Resize => new ActionType.ResizeImageAction { MaxDimension = 2000, KeepOriginal = true },
         ActionKind.StripMetadata => new ActionType.StripMetadataAction { KeepOriginal = true },
-        _ => new ActionType.SkipDuplicatesAction { Policy = DuplicatePolicy.Skip },
+        _ => new ActionType.SkipDuplicatesAction { Policy = DuplicatePolicy.MoveToDuplicatesFolder },
     };
 
     /// <summary>Whether an action is of this kind.</summary>
@@ -162,4 +162,12 @@ public static class ActionKinds
         Trigger = IsWatching(kind) ? new ActionTrigger.WhenFileAddedTrigger { Match = TriggerFields.Anything() } : ActionTrigger.AfterDeploy,
         Enabled = true,
     };
+}
+
+/// <summary>What an action does, as the editor offers it: one per tile, in the order of
+/// <see cref="ActionKinds.OnDeploy"/> then <see cref="ActionKinds.Watching"/>.</summary>
+public enum ActionKind
+{
+    TerminalCommand, RevealInFinder, OpenInApp,
+    Rename, MoveInto, SortByKind, FinderTag, ConvertImage, Resize, StripMetadata, SkipDuplicates, RunCommand,
 }

@@ -553,7 +553,7 @@ public sealed partial class AutomationView
         if (model == null) return;
         // The plain Add starts with a shell action only when terminal commands are enabled in
         // settings, and otherwise with a one-step action.
-        var first = new AppSettings().Current.TerminalCommandsEnabled ? ActionKind.Shell : ActionKind.OneStep;
+        var first = new AppSettings().Current.TerminalCommandsEnabled ? ActionKind.TerminalCommand : ActionKind.RevealInFinder;
         Added(model.Add(ActionKinds.DefaultType(first), $"New Action", null));
     }
 

@@ -1,3 +1,5 @@
+using Prefab.Core.Deploy;
+
 namespace Prefab.App.Automation;
 
 /// <summary>What one <see cref="CreateInFolder"/> says on the “Create in” row: its name, where it

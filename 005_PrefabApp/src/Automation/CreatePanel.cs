@@ -135,8 +135,8 @@ public sealed partial class CreatePanel
     private readonly Func<AutomationModel?> _model;
     private readonly Func<string?, Task<string?>> _chooseFolder;
     private readonly StackPanel _folder = new() { Spacing = 8 };
-    private readonly ToggleSwitch _straightIn = ActionFields.Switch();
-    private readonly ToggleSwitch _existing = ActionFields.Switch();
+    private readonly ToggleSwitch _straightIn = ActionFields.Switch(false);
+    private readonly ToggleSwitch _existing = ActionFields.Switch(false);
     private readonly ToggleSwitch _remember = ActionFields.Switch(true);
     private readonly ToggleSwitch _reveal = ActionFields.Switch(true);
     private readonly FormRow _straightInRow;
@@ -222,6 +222,17 @@ public sealed partial class CreatePanel
         _folder.Children.Add(choose);
     }
 
+    /// <summary>Checks the folder off the UI thread - a sleeping disc or a network drive must not
+    /// freeze the window - then keeps the answer in <see cref="_known"/> and draws it.</summary>
+    private async void Ask(Template template, string path)
+    {
+        var folder = await Task.Run(template.DestinationFolder);
+        // A later template or path, or a Reload, has asked again since; this answer is stale.
+        if (folder is null || _asking != (template.Id, path)) return;
+        _known = (template.Id, path, folder);
+        if (_model() is { } model) DrawCreateIn(model.Template);
+    }
+
     private Grid FolderRow(CreateInSummary summary)
     {
         var glyph = new FontIcon
@@ -234,7 +245,7 @@ public sealed partial class CreatePanel
         // The glyph is decoration; the name and detail text carry the meaning for screen readers.
         AutomationProperties.SetAccessibilityView(glyph, AccessibilityView.Raw);
 
-        var name = PaneFields.Line(summary.Name, PrefabFont.Callout);
+        var name = PaneFields.Line(summary.Name, PrefabFont.Callout, "PrefabTextPrimaryBrush");
         name.TextWrapping = TextWrapping.NoWrap;
         name.TextTrimming = TextTrimming.CharacterEllipsis;
         var label = new StackPanel

@@ -496,7 +496,7 @@ public sealed class GlobalsModel
     /// </summary>
     public ActionDefinition AddAction(bool commands)
     {
-        var type = ActionKinds.DefaultType(commands ? ActionKind.Command : ActionKind.RunTemplate);
+        var type = ActionKinds.DefaultType(commands ? ActionKind.TerminalCommand : ActionKind.RevealInFinder);
         // Only a terminal command has a label to set; other action types keep their defaults.
         if (type is ActionType.TerminalCommandAction command)
         {
@@ -618,4 +618,12 @@ public sealed class GlobalsModel
             ? GlobalsWords.ActionUsage(TemplatesAttaching(action.Id).Count)
             : null,
     };
+}
+
+/// <summary>The three families Globals shows, in the tab bar's order: a tab's index is its value.</summary>
+public enum GlobalsTab
+{
+    Values,
+    Placeholders,
+    Automation
 }

@@ -42,8 +42,8 @@ public sealed class KeyField
             BorderThickness = new Thickness(1),
             CornerRadius = new CornerRadius(6),
         };
-        field.Bind(Panel.BackgroundProperty, "PrefabSurfaceRaisedBrush");
-        field.Bind(Grid.BorderBrushProperty, "PrefabStrokeFieldBrush");
+        Themed.Bind(field, Panel.BackgroundProperty, "PrefabSurfaceRaisedBrush");
+        Themed.Bind(field, Grid.BorderBrushProperty, "PrefabStrokeFieldBrush");
         field.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
         field.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
         field.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
@@ -114,7 +114,7 @@ public sealed class KeyField
             IsHitTestVisible = false,
             Visibility = Visibility.Collapsed,
         };
-        border.Bind(Border.BorderBrushProperty, brushKey);
+        Themed.Bind(border, Border.BorderBrushProperty, brushKey);
         return border;
     }
 }

@@ -74,7 +74,10 @@ public sealed partial class LibraryGallery : GridView
 
     private sealed partial class Peer : GridViewAutomationPeer
     {
-        private LibraryGallery _owner;
+        private readonly LibraryGallery _owner;
+
+        public Peer(LibraryGallery owner) : base(owner) => _owner = owner;
+
         /// <summary>
         /// Every item peer is given the gallery, so Invoke can raise Opened on the same instance as
         /// Enter and double-click.

@@ -336,3 +336,10 @@ public enum LibraryEmptyKind
     /// <summary>The one tag narrow holds nothing.</summary>
     Tag
 }
+
+/// <summary>How the rows are drawn; the settings store it as "grid" or "list".</summary>
+public enum LibraryLayout
+{
+    Grid,
+    List
+}

@@ -63,7 +63,7 @@ public sealed partial class LibrarySheet : UserControl
         PrefabButton button = new()
         {
             Size = PrefabButtonSize.Small,
-            Role = on ? PrefabButtonRole.Accent : PrefabButtonRole.Standard,
+            Role = on ? PrefabButtonRole.Primary : PrefabButtonRole.Secondary,
             Content = content,
             IsOn = on,
             ForcedState = state

@@ -206,7 +206,7 @@ public sealed partial class LibraryView : UserControl
         SectionMenuButton.Glyph = LibraryWords.Glyph(model.Section);
         TagsButton.Visibility = Shown(model.Tags.Count > 0);
         TagsButton.Content = model.Tag ?? "Tags";
-        TagsButton.Role = model.Tag == null ? PrefabButtonRole.Subtle : PrefabButtonRole.Bordered;
+        TagsButton.Role = model.Tag == null ? PrefabButtonRole.Quiet : PrefabButtonRole.Secondary;
 
         foreach (var (item, option) in _sorts) item.IsChecked = option == model.Sort;
         ToolTipService.SetToolTip(SortButton, LibraryWords.SortToolTip(model.Sort));
@@ -346,7 +346,7 @@ public sealed partial class LibraryView : UserControl
             // Equals also covers a null Tag when no tag is chosen, so that case leaves every chip
             // unlit.
             var lit = Equals(chip.Tag, model.Tag);
-            chip.Role = lit ? PrefabButtonRole.Filled : PrefabButtonRole.Bordered;
+            chip.Role = lit ? PrefabButtonRole.Primary : PrefabButtonRole.Secondary;
             chip.IsOn = lit;
         }
     }

@@ -1,6 +1,6 @@
 using Prefab.Core.Models;
 
-namespace Prefab.App.Structure;
+namespace Prefab.App.Shell;
 
 /// <summary>
 /// One template as a row presents itself — name, description, and how many things it holds —
