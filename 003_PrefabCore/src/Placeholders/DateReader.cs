@@ -14,7 +14,7 @@ public static class DateReader
         foreach (string format in formats)
         {
             if (DotNetFormat(string.IsNullOrEmpty(format) ? DateFormatTranslator.DefaultFormat : format) is not { } exact) continue;
-            if (DateTime.TryParseExact(trimmed, exact, culture ?? CultureInfo.CurrentCulture, DateTimeStyles.AllowWhiteSpaces, out DateTime day))
+            if (DateTime.TryParseExact(trimmed, exact, culture ?? CultureInfo.CurrentCulture, DateTimeStyles.None, out DateTime day))
                 return day;
         }
         return null;

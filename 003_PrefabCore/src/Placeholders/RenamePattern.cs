@@ -81,10 +81,9 @@ public static partial class RenamePattern
     public static string ResolveFolder(string pattern, IReadOnlyDictionary<string, string> values, string dateFormat = "", Func<DateTimeOffset>? now = null)
     {
         var dated = DateToken.Apply(pattern, now ?? (() => DateTimeOffset.Now), dateFormat);
-        var resolved = PlaceholderPattern.ApplyValues(dated, values);
-        // Splitting before sanitising keeps a slash in a value from becoming an extra folder.
-        var components = resolved.Split(['/', '\\'], StringSplitOptions.RemoveEmptyEntries)
-            .Select(component => WindowsName.SanitiseAllowingEmpty(component.Trim(), out _))
+        // Splitting before the values go in keeps a slash in a value from becoming an extra folder.
+        var components = dated.Split(['/', '\\'], StringSplitOptions.RemoveEmptyEntries)
+            .Select(component => WindowsName.SanitiseAllowingEmpty(PlaceholderPattern.ApplyValues(component, values).Trim(), out _))
             .Where(component => component.Length > 0 && component != "." && component != "..") // A file could answer anything.
             .ToList();
         return string.Join(Path.DirectorySeparatorChar, components);
