@@ -81,7 +81,7 @@ public static class FileMatching
     private static readonly TimeSpan MatchTimeout = TimeSpan.FromMilliseconds(500);
 
     // Patterns are matched against the bare filename, without anchors.
-    private static readonly ConcurrentDictionary<string, Regex> Compiled = new(StringComparer.Ordinal);
+    private static readonly ConcurrentDictionary<string, Regex?> Compiled = new(StringComparer.Ordinal);
 
     /// <summary>
     /// The compiled form of a user-written pattern, kept for the life of the process.

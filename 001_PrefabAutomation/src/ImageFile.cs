@@ -113,7 +113,7 @@ public static class ImageFile
         using (var canvas = new SKCanvas(upright))
         {
             canvas.SetMatrix(turn.Value);
-            canvas.DrawBitmap(decoded, 0, 0);
+            canvas.DrawBitmap(decoded, 0, 0, SKSamplingOptions.Default, null);
         }
         decoded.Dispose();
         return upright;

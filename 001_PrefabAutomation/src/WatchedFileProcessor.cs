@@ -560,7 +560,7 @@ public sealed class WatchedFileProcessor
         // it was.
         if (!await ImageFile.CanWriteAsync(convert.To))
         {
-            Reports.Add(new PrefabReport(ReportKind.Warning, $"'{rule}' cannot run: Windows has no encoder for " + convert.To.FileExtension() + " on this machine." + (convert.To == ImageFormat.Heic ? " The HEIF Image Extensions from the Microsoft Store add one." : string.Empty)));
+            Reports.Add(new PrefabReport(ReportKind.Warning, $"'{rule}' cannot run: Windows has no encoder for " + convert.To.FileExtension() + " on this machine."));
             return null;
         }
 
