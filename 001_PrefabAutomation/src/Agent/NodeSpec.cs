@@ -3,7 +3,7 @@ using System.Text.Json.Nodes;
 namespace Prefab.Automation.Agent;
 
 /// <summary>
-/// Create-node vocabulary (<see cref="AgentVerb.CreateNode"/>) — a tree of folders and files
+/// The node vocabulary of <see cref="AgentVerb.CreateTemplate"/> and <see cref="AgentVerb.UpdateTemplate"/> — a tree of folders and files
 /// definable in-line, so one command describes a whole subtree.
 /// </summary>
 public abstract record NodeSpec
