@@ -81,13 +81,16 @@ public sealed partial class MainWindow : Window, IShellActions
         InitializeComponent();
         _assets = new FileAssetStore(PrefabPaths.AssetsDirectory);
 
-        _templates = new TemplateStore(PrefabPaths.TemplatesDirectory, _assets, keptFiles: null, _settings);
+        // Cleaning assets keeps the originals that a watched folder's Undo still needs.
+        _templates = new TemplateStore(PrefabPaths.TemplatesDirectory, _assets, referencedElsewhere: () => _watching.Store.ReferencedOriginalIds(), _settings);
 
         // The settings are read through lambdas each time they are needed, so a change in Settings
         // takes effect without a restart.
         _watching = new Watching(_assets, new ActionRunner(new VariableResolver("", "", assets: null), false, new WindowsShell(), shellProgram: null, () => _settings.Current.TerminalCommandsEnabled), _templates.Find, () => new GlobalActionLibrary().Actions, () => _settings.Current.DateFormat);
         // The deploy service takes the watcher's service, so Watching has to be built before it.
         _deploy = new DeployService(_templates, _assets, _settings, _values, _globals, null, _watching.Service);
+        // A run in a watched folder is news for the status bar; the tray's menu offers its Undo.
+        _watching.Ran += (_, run) => Dispatch(() => ReportPending($"Filed {TrayMenu.Summary(run)} in a watched folder. Undo Last Change in the tray puts them back."));
         _watching.Start();
         _model = new ShellModel(_templates);
         _model.Changed += (_, __) => Draw();
@@ -276,11 +279,13 @@ public sealed partial class MainWindow : Window, IShellActions
 
     void ShowTray()
     {
-        _tray = new Tray(WinRT.Interop.WindowNative.GetWindowHandle(this), "Prefab");
-        // The menu is built fresh each time it opens, so it lists the templates and folders as
-        // they are then.
-        _tray.Menu = () => TrayEntries().Build();
-        _tray.Activated = BringToFront;
+        _tray = new Tray(WinRT.Interop.WindowNative.GetWindowHandle(this), "Prefab")
+        {
+            // The menu is built fresh each time it opens, so it lists the templates and folders as
+            // they are then.
+            Menu = () => TrayEntries().Build(),
+            Activated = BringToFront,
+        };
         _tray.Show();
     }
 

@@ -135,7 +135,7 @@ public sealed class PromptSheet : UserControl
     /// of its own hides - so the hidden one stops being asked for.</summary>
     private static List<TemplateVariable> Placeholders()
     {
-        TemplateVariable policy = Placeholder("policy_type", "Policy Type", VariableType.Select, "Auto");
+        TemplateVariable policy = Placeholder("policy_type", "Policy Type", VariableType.Selection, "Auto");
         policy.Options = [.. Policies];
 
         TemplateVariable vin = Placeholder("vin", "Vehicle VIN", VariableType.Text, "");
@@ -149,7 +149,7 @@ public sealed class PromptSheet : UserControl
 
         // The default holds two of the options, joined by ", ", and AllowsMultiple is set below so
         // the select can take more than one.
-        TemplateVariable coverage = Placeholder("coverage", "Coverage", VariableType.Select, "Buildings, Liability", required: false);
+        TemplateVariable coverage = Placeholder("coverage", "Coverage", VariableType.Selection, "Buildings, Liability", required: false);
         coverage.Options = [.. Covers];
         coverage.AllowsMultiple = true;
 
@@ -158,10 +158,10 @@ public sealed class PromptSheet : UserControl
         TemplateVariable contact = Placeholder("contact", "Contact Email", VariableType.Email, "");
         contact.Placeholder = "name@example.com";
 
-        TemplateVariable notes = Placeholder("notes", "Notes", VariableType.Multiline, "", required: false);
+        TemplateVariable notes = Placeholder("notes", "Notes", VariableType.MultilineText, "", required: false);
         notes.HelpText = "Anything the next person should know. It goes at the top of the welcome letter.";
 
-        TemplateVariable renewal = Placeholder("renewal", "Renewal", VariableType.Boolean, "true");
+        TemplateVariable renewal = Placeholder("renewal", "Renewal", VariableType.Toggle, "true");
         renewal.Placeholder = "Remind me before it renews";
 
         return
@@ -235,7 +235,7 @@ public sealed class PromptSheet : UserControl
                 Message = message,
                 Glyph = glyph,
                 GroupName = "PromptSheetChoice",
-                IsChecked = mode == ImportContentMode.Void
+                IsChecked = mode == ImportContentMode.FoldersWithEmptyFiles
             });
         }
         return group;
@@ -299,7 +299,7 @@ public sealed class PromptSheet : UserControl
         // A null result covers both cancel and an unchanged name; this sheet cannot tell those two
         // apart.
         Open("Rename", async root =>
-            await TemplateRename.AskAsync(root, "Client Shoot", isTemplate: true) ?? "cancelled or unchanged");
+            await TemplateRename.AskAsync(root, "Client Shoot", isStarter: true) ?? "cancelled or unchanged");
 
         Open("Import options", async root =>
         {
@@ -319,10 +319,10 @@ public sealed class PromptSheet : UserControl
                 "1 embedded template included\n2 included files added",
                 [
                     new PrefabReport(
-                        ReportKind.Network,
+                        ReportKind.Warning,
                         "The alias “Shared” in “Site Launch” points at \\\\studio-nas\\clients, which is on another computer (studio-nas). Creating from this template makes this PC look for it."),
                     new PrefabReport(
-                        ReportKind.Skipped,
+                        ReportKind.NotOnWindows,
                         "“02 Selects” has a Finder tag, which Windows does not apply.")
                 ],
                 null,
@@ -337,7 +337,7 @@ public sealed class PromptSheet : UserControl
                 "Could not create the folders",
                 null,
                 [
-                    new PrefabReport(ReportKind.MissingInput, "Vehicle VIN needs to be 17 letters and digits.")
+                    new PrefabReport(ReportKind.Failure, "Vehicle VIN needs to be 17 letters and digits.")
                 ],
                 null,
                 "OK");
@@ -387,16 +387,12 @@ public sealed class PromptSheet : UserControl
 
         Open("Add starter templates", async root =>
         {
-            StarterTemplate[] starters =
-            [
-                new StarterTemplate { Id = "simple", Name = "Simple Project", Description = "Docs, assets and a read-me" },
-                new StarterTemplate { Id = "shoot", Name = "Client Shoot", Description = "Captures, selects and exports for one client and one day" },
-                new StarterTemplate { Id = "matter", Name = "Matter Folder", Description = "Correspondence, pleadings and billing for a new matter" }
-            ];
-            var picked = await StarterOffer.ChooseAsync(root, starters);
-            // Order() sorts whatever the picker hands back, so the result reads the same whatever
-            // order the starters were ticked in.
-            return picked == null ? "cancelled" : string.Join(", ", picked.Order());
+            // A library of its own under the temp folder, like the values above, so what is added
+            // here never reaches the user's templates.
+            var folder = Path.Combine(Path.GetTempPath(), "prefab-design-sheet");
+            var settings = new AppSettings(Path.Combine(folder, "settings.json"));
+            var library = new TemplateStore(Path.Combine(folder, "templates"), settings: settings);
+            return await Welcome.OfferStartersAsync(root, settings, library, new StarterTemplates()) ? "added" : "cancelled or nothing to offer";
         });
 
         buttons.Children.Add(_said);

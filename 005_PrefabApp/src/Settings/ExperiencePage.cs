@@ -58,12 +58,12 @@ internal static class ExperiencePage
         content.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
         content.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
         content.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
-        content.Children.Add(SettingsParts.Glyph(SettingsWording.Glyph(option), 13, glyphColor, width: 20));
+        content.Children.Add(SettingsParts.Glyph(SettingsWording.Glyph(option), 13, glyphColor, frame: 20));
         Grid.SetColumn(texts, 1);
         content.Children.Add(texts);
         if (chosen)
         {
-            var check = SettingsParts.Glyph("\uE73E", 13, "PrefabAccentBrush", width: 20);
+            var check = SettingsParts.Glyph("\uE73E", 13, "PrefabAccentBrush", frame: 20);
             Grid.SetColumn(check, 2);
             content.Children.Add(check);
         }
@@ -96,7 +96,7 @@ internal static class ExperiencePage
             settings.Update(edited =>
             {
                 edited.SelectedPersona = Personas.Key(option);
-                edited.TerminalCommandsEnabled = option == Persona.Expert;
+                edited.TerminalCommandsEnabled = option == Persona.Developer;
             });
             // Runs after the settings update so the shortcut library sees the new persona already
             // saved; it is built fresh from the same settings rather than reusing an earlier
@@ -213,7 +213,7 @@ internal static class ExperiencePage
         row.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
         row.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
         row.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
-        row.Children.Add(SettingsParts.Glyph(item.IsFolder ? "\uE8B7" : "\uE7C3", 13, "PrefabTextSecondaryBrush", width: 20));
+        row.Children.Add(SettingsParts.Glyph(item.IsFolder ? "\uE8B7" : "\uE7C3", 13, "PrefabTextSecondaryBrush", frame: 20));
 
         var title = PaneFields.Line(item.Title, PrefabFont.Body, "PrefabTextPrimaryBrush");
         // Titles and subtitles stay on one line and trim with an ellipsis, keeping every row the

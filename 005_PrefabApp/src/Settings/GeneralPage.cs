@@ -88,8 +88,8 @@ internal static class GeneralPage
             showing = true;
             // Setting IsOn here raises Toggled; the showing flag makes that handler skip it.
             startup.IsOn = state == SignInState.On;
-            // Only a revoked state locks the switch; Asking and Off both leave it usable.
-            startup.IsEnabled = state != SignInState.Revoked;
+            // Only a state blocked by the user locks the switch; Asking and Off both leave it usable.
+            startup.IsEnabled = state != SignInState.BlockedByUser;
             row.Help = SettingsWording.StartAtSignInHelp(state);
             showing = false;
         }
@@ -355,7 +355,7 @@ internal static class GeneralPage
                 }
                 else
                 {
-                    new ShellRegistration(ShellIntegration.ExecutablePath).Unregister();
+                    new ShellRegistration(ShellIntegration.ExecutablePath).UnregisterMenu();
                 }
             };
             control = toggle;

@@ -8,7 +8,6 @@ using Microsoft.UI.Xaml.Controls;
 using Prefab.App.Dialogs;
 using Prefab.App.DesignSystem;
 using Prefab.Core.Models;
-using Prefab.Core.Templates;
 using Windows.UI;
 
 namespace Prefab.App.Settings;

@@ -201,7 +201,7 @@ public sealed partial class SettingsView : UserControl
         // so layout has finished and the old offset can be reached again.
         built.Loaded += (_, _) =>
         {
-            DispatcherQueue.TryEnqueue(DispatcherQueuePriority.Low, () =>
+            DispatcherQueue.TryEnqueue(Microsoft.UI.Dispatching.DispatcherQueuePriority.Low, () =>
             {
                 Scroller.ChangeView(null, offset, null, true);
                 if (focusName != null && Named(built, focusName) is { } control)

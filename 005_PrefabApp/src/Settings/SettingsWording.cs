@@ -48,11 +48,11 @@ public static class SettingsWording
     public const string StartAtSignInTitle = "Start at sign-in";
 
     /// <summary>
-    /// Only DisabledByUser gets its own text; every other state uses the default help.
+    /// Only BlockedByUser gets its own text; every other state uses the default help.
     /// </summary>
     public static string StartAtSignInHelp(SignInState state) => state switch
     {
-        SignInState.DisabledByUser => "Turned off for Prefab in Task Manager's Startup apps. That is the only place it can be turned back on: Windows does not let an app overrule you here.",
+        SignInState.BlockedByUser => "Turned off for Prefab in Task Manager's Startup apps. That is the only place it can be turned back on: Windows does not let an app overrule you here.",
         _ => "Starts Prefab in the background at sign-in, so watched folders are watched."
     };
 
@@ -178,18 +178,18 @@ public static class SettingsWording
     public static string Describe(Persona persona) => persona switch
     {
         Persona.Developer => "Code projects, git repos, terminal commands",
-        Persona.Creator => "Design assets, media projects, deliverables",
+        Persona.Creative => "Design assets, media projects, deliverables",
         Persona.Writer => "Documents, manuscripts, research papers",
-        Persona.Legal => "Client folders, case files, contracts",
+        Persona.Professional => "Client folders, case files, contracts",
         _ => "A bit of everything"
     };
 
     public static string Glyph(Persona persona) => persona switch
     {
         Persona.Developer => "\uE943",
-        Persona.Creator => "\uE771",
+        Persona.Creative => "\uE771",
         Persona.Writer => "\uE82D",
-        Persona.Legal => "\uE821",
+        Persona.Professional => "\uE821",
         _ => "\uE8B7"
     };
 

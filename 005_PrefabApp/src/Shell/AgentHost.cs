@@ -43,8 +43,8 @@ public sealed class AgentHost : IDisposable
     /// the open window re-render.
     /// </summary>
     public static bool ChangesTheLibrary(AgentVerb verb) => verb is
-        AgentVerb.Create or AgentVerb.Update or AgentVerb.Duplicate or AgentVerb.Delete
-        or AgentVerb.Import or AgentVerb.SetSourceApp;
+        AgentVerb.CreateTemplate or AgentVerb.UpdateTemplate or AgentVerb.DuplicateTemplate
+        or AgentVerb.DeleteTemplate or AgentVerb.ImportFolder or AgentVerb.ImportArchive;
 
     public void Start() => _channel.Start();
 

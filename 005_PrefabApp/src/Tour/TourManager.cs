@@ -159,7 +159,7 @@ public sealed class TourManager
             TooltipPlacement.Right,
             0,
             0,
-            onEnter: () => Go(TourDestination.Editor)),
+            OnEnter: () => Go(TourDestination.Editor)),
 
         new("new_template",
             "Create Templates",
@@ -168,7 +168,7 @@ public sealed class TourManager
             TooltipPlacement.BottomRight,
             6,
             8,
-            onEnter: null),
+            OnEnter: null),
 
         new("structure_tab",
             "Define Structure",
@@ -177,7 +177,7 @@ public sealed class TourManager
             TooltipPlacement.Bottom,
             4,
             6,
-            onEnter: null),
+            OnEnter: null),
 
         new("variables_tab",
             "Dynamic Placeholders",
@@ -186,7 +186,7 @@ public sealed class TourManager
             TooltipPlacement.Bottom,
             4,
             6,
-            onEnter: null),
+            OnEnter: null),
 
         new("actions_tab",
             "Automation",
@@ -195,7 +195,7 @@ public sealed class TourManager
             TooltipPlacement.Bottom,
             4,
             6,
-            onEnter: null),
+            OnEnter: null),
 
         new("editor_panel",
             "Edit & Preview",
@@ -204,7 +204,7 @@ public sealed class TourManager
             TooltipPlacement.Left,
             0,
             0,
-            onEnter: null),
+            OnEnter: null),
 
         new("create_button",
             "Create Your Project",
@@ -213,7 +213,7 @@ public sealed class TourManager
             TooltipPlacement.BottomRight,
             6,
             8,
-            onEnter: null),
+            OnEnter: null),
 
         new("library_button",
             "Template Library",
@@ -222,7 +222,7 @@ public sealed class TourManager
             TooltipPlacement.TopRight,
             4,
             8,
-            onEnter: null),
+            OnEnter: null),
 
         new("library_filters",
             "Filter & Search",
@@ -231,7 +231,7 @@ public sealed class TourManager
             TooltipPlacement.Bottom,
             0,
             0,
-            onEnter: () => Go(TourDestination.Library)),
+            OnEnter: () => Go(TourDestination.Library)),
 
         new("library_grid",
             "Template Gallery",
@@ -240,7 +240,7 @@ public sealed class TourManager
             TooltipPlacement.Left,
             8,
             12,
-            onEnter: null),
+            OnEnter: null),
 
         new("library_sidebar",
             "Quick Actions & Stats",
@@ -249,7 +249,7 @@ public sealed class TourManager
             TooltipPlacement.Left,
             0,
             0,
-            onEnter: null),
+            OnEnter: null),
 
         new("tour_complete",
             "You're All Set!",
@@ -258,6 +258,6 @@ public sealed class TourManager
             TooltipPlacement.Centre,
             0,
             0,
-            onEnter: () => Go(TourDestination.Editor))
+            OnEnter: () => Go(TourDestination.Editor))
     ];
 }

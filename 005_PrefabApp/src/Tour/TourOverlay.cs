@@ -24,7 +24,7 @@ public sealed class TourOverlay : Grid
     private const double Gap = 16;      // between the cutout and the tooltip card
     private const double Edge = 20;     // the card never crowds an edge of the window
 
-    private readonly Path _shade;
+    private readonly Microsoft.UI.Xaml.Shapes.Path _shade;
     private readonly Rectangle _glow;
     private readonly Border _card = new();
     private readonly TextBlock _counter = new();
@@ -47,7 +47,7 @@ public sealed class TourOverlay : Grid
         // The high ZIndex keeps the overlay above sibling content in the same panel.
         Canvas.SetZIndex(this, 100);
 
-        _shade = new Path { Fill = new SolidColorBrush(Colors.Black), Opacity = 0.6 };
+        _shade = new Microsoft.UI.Xaml.Shapes.Path { Fill = new SolidColorBrush(Colors.Black), Opacity = 0.6 };
         Children.Add(_shade);
 
         _glow = new Rectangle

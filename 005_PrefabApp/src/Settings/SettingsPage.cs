@@ -4,7 +4,7 @@ namespace Prefab.App.Settings;
 /// The numeric values are fixed explicitly, so reordering members does not change stored or indexed
 /// values.
 /// </summary>
-public enum SettingsCategory
+public enum SettingsPage
 {
 	General = 0,
 	Appearance = 1,
