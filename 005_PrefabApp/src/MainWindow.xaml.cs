@@ -359,7 +359,7 @@ public sealed partial class MainWindow : Window, IShellActions
         // when there are none.
         if (reports.Count > 0)
         {
-            await Dialog.ShowReportsAsync(root, "Undo", reports);
+            await MessageDialog.ShowAsync(root, "Undo", string.Empty, reports);
             return;
         }
         await WatchingCommands.SayAsync(root, "Put back " + TrayMenu.Summary(run), "The folder is as it was before that run.");
@@ -437,7 +437,7 @@ public sealed partial class MainWindow : Window, IShellActions
             case DeployAttempt.Failure failed:
                 // A failure with no reports still shows one error, built from its message, so the
                 // dialog is never empty.
-                await Dialog.ShowReportsAsync(await DialogHostAsync(), "Could not create the folders", failed.Reports is { Count: > 0 } reports ? reports : [new(ReportKind.Error, failed.Message)]);
+                await MessageDialog.ShowAsync(await DialogHostAsync(), "Could not create the folders", string.Empty, failed.Reports is { Count: > 0 } reports ? reports : [new(ReportKind.Failure, failed.Message)]);
                 break;
             case DeployAttempt.Deployed done:
                 // Every successful deploy leaves this note, including one driven by an agent.
@@ -447,9 +447,9 @@ public sealed partial class MainWindow : Window, IShellActions
                 // be looked at, so only a deploy without a request id reveals it.
                 if (done.Reveal is { } revealed && ask.RequestId is null) ExplorerReveal.Show([revealed]);
 
-                // An agent's verdict already carries the notes.
-                if (!ask.IsAnsweredInWriting)
-                    await Dialog.ShowReportsAsync(await DialogHostAsync(), "Created, with a few notes", done.Reports);
+                // An agent's verdict already carries the notes, and a deploy without notes needs no dialog.
+                if (!ask.IsAnsweredInWriting && done.Reports.Count > 0)
+                    await MessageDialog.ShowAsync(await DialogHostAsync(), "Created, with a few notes", string.Empty, done.Reports);
                 break;
         }
     }
@@ -503,12 +503,12 @@ public sealed partial class MainWindow : Window, IShellActions
         else if (Directory.Exists(path))
             await ImportFolderAsync(path);
         else
-            await Dialog.ShowReportsAsync(await DialogHostAsync(), "Cannot import that", [new(ReportKind.Error, "Drop a folder to import it as a template, or a .prefab file to add a shared one.")]);
+            await MessageDialog.ShowAsync(await DialogHostAsync(), "Cannot import that", string.Empty, [new(ReportKind.Failure, "Drop a folder to import it as a template, or a .prefab file to add a shared one.")]);
     }
 
     async Task ImportFolderAsync(string path)
     {
-        var options = await Dialog.AskImportOptionsAsync(await DialogHostAsync(), new DirectoryInfo(path).Name);
+        var options = await ImportOptionsDialog.AskAsync(await DialogHostAsync(), new DirectoryInfo(path).Name);
         // Null means the options dialog was cancelled.
         if (options is null) return;
         try
@@ -535,11 +535,11 @@ public sealed partial class MainWindow : Window, IShellActions
             _model.Select(template.Id);
 
             // The summary says, in words, what the import left out.
-            await Dialog.ShowMessageAsync(await DialogHostAsync(), "Import Successful", ImportSummary.FolderMessage(template.Name, imported.Statistics), imported.Reports);
+            await MessageDialog.ShowAsync(await DialogHostAsync(), "Import Successful", ImportSummary.FolderMessage(template.Name, imported.Statistics), imported.Reports);
         }
         catch (Exception failure) when (failure is IOException or UnauthorizedAccessException)
         {
-            await Dialog.ShowReportsAsync(await DialogHostAsync(), "Could not import that folder", [new(ReportKind.Error, failure.Message)]);
+            await MessageDialog.ShowAsync(await DialogHostAsync(), "Could not import that folder", string.Empty, [new(ReportKind.Failure, failure.Message)]);
         }
     }
 
@@ -555,11 +555,11 @@ public sealed partial class MainWindow : Window, IShellActions
 
             // The summary reads the archive's own reports back as words (ImportSummary), so what an import left
             // out is not only in the log.
-            await Dialog.ShowMessageAsync(await DialogHostAsync(), ImportSummary.Title(archive), string.Join("\n", ImportSummary.Lines(archive)), archive.Reports);
+            await MessageDialog.ShowAsync(await DialogHostAsync(), ImportSummary.Title(archive), string.Join("\n", ImportSummary.Lines(archive)), archive.Reports);
         }
         catch (Exception failure) when (failure is ArchiveException or IOException or UnauthorizedAccessException)
         {
-            await Dialog.ShowReportsAsync(await DialogHostAsync(), "Could not read that file", [new(ReportKind.Error, failure.Message)]);
+            await MessageDialog.ShowAsync(await DialogHostAsync(), "Could not read that file", string.Empty, [new(ReportKind.Failure, failure.Message)]);
         }
     }
 
@@ -584,7 +584,7 @@ public sealed partial class MainWindow : Window, IShellActions
                 if (refresh.Updated > 0)
                     ChangeFromTheList(row, refresh.ApplyTo);
                 ReportPending(refresh.Summary);
-                await Dialog.ShowReportsAsync(await DialogHostAsync(), refresh.Title, refresh.Reports);
+                if (refresh.Reports.Count > 0) await MessageDialog.ShowAsync(await DialogHostAsync(), refresh.Title, string.Empty, refresh.Reports);
             }
         }
     }
@@ -1065,12 +1065,12 @@ public sealed partial class MainWindow : Window, IShellActions
         var template = row.Template;
         var exported = await Task.Run(() => new TemplateArchive(_assets).WriteAsync(template, destination.Path));
         ReportPending($"Exported '{row.Name}'.");
-        await Dialog.ShowReportsAsync(await DialogHostAsync(), "Exported", exported.Reports);
+        if (exported.Reports.Count > 0) await MessageDialog.ShowAsync(await DialogHostAsync(), "Exported", string.Empty, exported.Reports);
     }
 
     async Task DeleteAsync(TemplateRow row)
     {
-        if (!await Dialog.ConfirmDeleteAsync(await DialogHostAsync(), row.Name)) return;
+        if (!await DeleteConfirmation.AskAsync(await DialogHostAsync(), row.Name)) return;
         // A failed delete leaves the list as it is and says so.
         if (!_templates.Delete(row.Template))
         {

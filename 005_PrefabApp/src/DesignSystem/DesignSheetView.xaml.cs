@@ -59,7 +59,7 @@ public sealed partial class DesignSheetView : UserControl
     {
         PlaceholderHighlight.Apply(HighlightSample,
             "{{client_name}} — {{project_name}} proofs",
-            requiresAttention: true);
+            strong: true);
     }
 
     /// <summary>

@@ -20,6 +20,7 @@ namespace Prefab.App.DesignSystem;
 /// the edge. The face is a Control so a template can
 /// change the arrangement at runtime.
 /// </summary>
+[Microsoft.UI.Xaml.Markup.ContentProperty(Name = nameof(Actions))]
 public sealed class ContentHeader : Control
 {
     public static readonly DependencyProperty GlyphProperty =

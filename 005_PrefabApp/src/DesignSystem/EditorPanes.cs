@@ -17,6 +17,7 @@ namespace Prefab.App.DesignSystem;
 /// side and the selected entity's editor on the other, with an optional
 /// resizable panel.
 /// </summary>
+[Microsoft.UI.Xaml.Markup.ContentProperty(Name = nameof(ListContent))]
 public sealed class EditorPanes : Control
 {
     // The list's default width and the editor's minimum width.

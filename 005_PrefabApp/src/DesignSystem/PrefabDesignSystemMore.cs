@@ -182,6 +182,7 @@ public sealed class InlineTip : Control
 /// Placeholder for an empty list, with a full and a compact layout. Only Message, IsCompact and
 /// Actions trigger a refresh.
 /// </summary>
+[Microsoft.UI.Xaml.Markup.ContentProperty(Name = nameof(Actions))]
 public sealed class EmptyState : Control
 {
     public static readonly DependencyProperty GlyphProperty = DependencyProperty.Register(

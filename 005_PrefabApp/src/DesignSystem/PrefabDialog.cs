@@ -16,7 +16,7 @@ public sealed class PrefabDialog
     private readonly ContentDialog _dialog;
     private readonly double _width;
     private readonly StackPanel _buttons = new() { Orientation = Orientation.Horizontal, Spacing = 8, HorizontalAlignment = HorizontalAlignment.Right };
-    private Button? _default;
+    private PrefabButton? _default;
     private string? _pressed;
 
     /// <param name="title">The dialog's spoken name; the visible title is the caller's Heading.</param>
@@ -54,11 +54,14 @@ public sealed class PrefabDialog
     public Control? InitialFocus { get; set; }
     /// <summary>Selects the text of an InitialFocus text box, so typing replaces it.</summary>
     public bool SelectsInitialText { get; set; }
+    /// <summary>Asked with the pressed button's label before the dialog closes; true keeps it open,
+    /// for a form whose answers were refused.</summary>
+    public Func<string, bool>? Refuses { get; set; }
 
     /// <summary>Adds a button to the foot, after those added before. Pressing it runs
     /// <paramref name="onClick"/> and closes the dialog with its label; the default one is also
     /// pressed by Enter.</summary>
-    public Button AddButton(string label, PrefabButtonRole role, Action? onClick = null, bool isDefault = false)
+    public PrefabButton AddButton(string label, PrefabButtonRole role, Action? onClick = null, bool isDefault = false)
     {
         var button = new PrefabButton { Content = label, Role = role, MinWidth = 80 };
         button.Click += (_, _) =>
@@ -116,7 +119,9 @@ public sealed class PrefabDialog
 
     private void Press(Button button)
     {
-        _pressed = (string)button.Content;
+        var label = (string)button.Content;
+        if (Refuses?.Invoke(label) == true) return;
+        _pressed = label;
         _dialog.Hide();
     }
 }

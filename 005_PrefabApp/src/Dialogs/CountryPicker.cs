@@ -18,7 +18,7 @@ internal sealed class CountryPicker
     /// One row per choice; the divider is held only in Box.Items, so choice indexes and item
     /// indexes differ after the first.
     /// </summary>
-    private readonly List<(CountryChoice Choice, ComboBoxItem Item, TextBlock Rest)> _rows = new();
+    private readonly List<(CountryChoice Choice, ComboBoxItem Item, TextBlock RestText)> _rows = new();
 
     public CountryPicker(IReadOnlyList<CountryChoice> choices, bool hasHome, string name)
     {

@@ -1,4 +1,5 @@
 using Microsoft.UI.Xaml;
+using Prefab.App.DesignSystem;
 using Prefab.Automation;
 using Prefab.Automation.Agent;
 using Prefab.Core.Archive;
@@ -282,10 +283,10 @@ public sealed class DeployService
     /// </summary>
     public static string Said(DeployAttempt.Failure failure)
     {
-        // Null reports are treated as none; only Error-kind messages count, so warnings alone fall
+        // Null reports are treated as none; only Failure-kind messages count, so warnings alone fall
         // back to the failure's own message.
         var reasons = (failure.Reports ?? [])
-            .Where(report => report.Kind == ReportKind.Error)
+            .Where(report => report.Kind == ReportKind.Failure)
             .Select(report => report.Message)
             .ToList();
 
@@ -362,10 +363,10 @@ public sealed class DeployService
     private TemplateDeployer Deployer(VariableResolver resolver) => new(
         resolver,
         _assets,
-        OfficeDocument: new OfficeDocument(dateFormat: _settings.Current.DateFormat),
-        Runner: new ActionRunner(resolver, _settings.Current.TerminalCommandsEnabled, _shell ?? new WindowsShell()),
-        Watching: _watching,
-        Shortcuts: new WindowsShortcut(),
-        GlobalActions: GlobalActions,
-        PlaceholderSource: () => _globals.Placeholders);
+        office: new OfficeDocument(dateFormat: _settings.Current.DateFormat),
+        actions: new ActionRunner(resolver, _settings.Current.TerminalCommandsEnabled, _shell ?? new WindowsShell()),
+        watching: _watching,
+        shortcuts: new WindowsShortcut(),
+        globalActions: GlobalActions,
+        globalPlaceholders: () => _globals.Placeholders);
 }

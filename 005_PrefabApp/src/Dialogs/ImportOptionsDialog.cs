@@ -26,7 +26,11 @@ public static class ImportOptionsDialog {
     ];
 
     /// <summary>Returns the options, or <see langword="null"/> when cancelled. Nothing is imported unless this returns non-null.</summary>
-    public static async Task<FolderImportOptions?> AskAsync(XamlRoot root, string folderName) {
+    public static async Task<FolderImportOptions?> AskAsync(XamlRoot? root, string folderName) {
+        // Without a host nothing can be asked; that reads to the caller as a cancel.
+        if (root is null) {
+            return null;
+        }
         var dialog = new PrefabDialog(root, "Import Folder as Template", Width) { FootLine = true };
         dialog.Header = Header(folderName);
 
@@ -86,7 +90,7 @@ public static class ImportOptionsDialog {
 
     private static Microsoft.UI.Xaml.Controls.Border Header(string folderName) {
         var icon = new Microsoft.UI.Xaml.Controls.Border {
-            Width = TileSize, Height = TileSize, CornerRadius = new(PrefabRadius.Panel),
+            Width = TileSize, Height = TileSize, CornerRadius = new(Token(TokenCatalogue.Radii, "Card")),
             VerticalAlignment = VerticalAlignment.Top,
         };
         Themed.Bind(icon, Microsoft.UI.Xaml.Controls.Border.BackgroundProperty, "PrefabFillSelectedBrush");
@@ -107,8 +111,8 @@ public static class ImportOptionsDialog {
         }
 
         var grid = new Microsoft.UI.Xaml.Controls.Grid {
-            ColumnSpacing = PrefabSpacing.Medium,
-            Padding = new Microsoft.UI.Xaml.Thickness(PrefabSpacing.XLarge),
+            ColumnSpacing = Token(TokenCatalogue.Spacings, "Comfy"),
+            Padding = new Microsoft.UI.Xaml.Thickness(Token(TokenCatalogue.Spacings, "Section")),
         };
         // The tile takes an Auto column and the text takes the rest, so the wrapping subtitle has
         // a bounded width.
@@ -124,6 +128,10 @@ public static class ImportOptionsDialog {
         Themed.Bind(header, Microsoft.UI.Xaml.Controls.Border.BorderBrushProperty, "PrefabStrokeHairlineBrush");
         return header;
     }
+
+    /// <summary>A design token's value by its name in the catalogue.</summary>
+    private static double Token(IReadOnlyList<(string Name, double Value)> tokens, string name) =>
+        tokens.First(token => token.Name == name).Value;
 
     /// <summary>A checkbox carrying its own caption: a CheckBox's Content is its one label, so the detail has to
     /// live inside the box.</summary>

@@ -12,9 +12,11 @@ internal static class MessageDialog {
     private const double Width = 440;
 
     /// <summary>Returns <see langword="true"/> when the affirmative button was the one pressed. Only offered when <paramref name="affirmative"/> is given.</summary>
-    public static async Task<bool> ShowAsync(XamlRoot root, string title, string message,
+    public static async Task<bool> ShowAsync(XamlRoot? root, string title, string message,
         IReadOnlyList<PrefabReport>? notes = null,
         string? affirmative = null, string dismiss = "OK") {
+        // Without a host nothing can be shown; that reads to the caller as a dismissal.
+        if (root is null) return false;
         var dialog = new PrefabDialog(root, title, Width);
         var heading = PrefabDialog.Heading(title, subtitle: null, PrefabFont.Heading);
         heading.Margin = new(24, 24, 24, 0);
@@ -66,10 +68,10 @@ internal static class MessageDialog {
     /// <summary>One report, with a glyph saying at a glance whether it stopped anything - the same language the
     /// result banner speaks, scaled to sit inside an alert.</summary>
     private static Microsoft.UI.Xaml.Controls.Grid Note(PrefabReport note) {
-        // Any kind other than Failure and Unsupported is shown as a warning, "Changed".
+        // Any kind other than Failure and NotOnWindows is shown as a warning, "Changed".
         var (glyph, tone, name) = note.Kind switch {
             ReportKind.Failure => ("\uEA39", "PrefabDestructiveBrush", "Could not"),
-            ReportKind.Unsupported => ("\uE946", "PrefabTextTertiaryBrush", "Not on Windows"),
+            ReportKind.NotOnWindows => ("\uE946", "PrefabTextTertiaryBrush", "Not on Windows"),
             _ => ("\uE7BA", "PrefabWarningBrush", "Changed"),
         };
         var icon = new FontIcon {

@@ -25,7 +25,7 @@ public sealed class OptionsPromptField : PromptField {
         var group = new OptionGroup { Spacing = 0 };
         AutomationProperties.SetName(group, variable.Label);
         // A picked value that matches no listed option gets no box, so Read will not return it.
-        var picked = PlaceholderOptions.PickedOptions(variable, value).Options.ToHashSet();
+        var picked = PlaceholderOptions.PickedOptions(variable, value).Picked.ToHashSet();
         // With null Options the group is empty and Read joins nothing.
         foreach (var option in variable.Options ?? []) {
             var box = new CheckBox {
@@ -58,7 +58,7 @@ public sealed class OptionsPromptField : PromptField {
 
     public override void Write(string value) {
         // Every option missing from the value is unchecked, so Write replaces the whole selection.
-        var picked = PlaceholderOptions.PickedOptions(Variable, value).Options.ToHashSet();
+        var picked = PlaceholderOptions.PickedOptions(Variable, value).Picked.ToHashSet();
         foreach (var (option, box) in _boxes) {
             box.IsChecked = picked.Contains(option);
         }

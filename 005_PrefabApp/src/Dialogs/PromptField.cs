@@ -49,15 +49,15 @@ public abstract class PromptField {
 
     /// <summary>The field a variable's type dictates. Adding a type is one case and one class, with no caller changing.</summary>
     public static PromptField For(TemplateVariable variable, string value, VariableResolver? resolver = null) {
-        // An Option variable marked multiple gets a multi-choice field, any other Option a single
+        // A Selection variable marked multiple gets a multi-choice field, any other Selection a single
         // list. Unknown types fall back to plain text.
         PromptField field = variable.Type switch {
             VariableType.Date => new DatePromptField(variable, value, resolver ?? new VariableResolver("", "")),
             VariableType.Phone => new PhonePromptField(variable, value),
             VariableType.Address => new AddressPromptField(variable, value),
-            VariableType.Option => variable.IsMultiple ? new OptionsPromptField(variable, value) : new SelectionPromptField(variable, value),
+            VariableType.Selection => variable.IsMultiple ? new OptionsPromptField(variable, value) : new SelectionPromptField(variable, value),
             VariableType.Toggle => new TogglePromptField(variable, value),
-            VariableType.LongText => new MultilinePromptField(variable, value),
+            VariableType.MultilineText => new MultilinePromptField(variable, value),
             _ => new TextPromptField(variable, value),
         };
 

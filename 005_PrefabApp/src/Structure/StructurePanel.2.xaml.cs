@@ -37,7 +37,7 @@ public sealed partial class StructurePanel : UserControl
         var descendants = targets.Sum(target => TemplateTree.SubtreeIds(target, model.Nodes).Count);
         try
         {
-            if (!await Dialog.ConfirmDeleteAsync(XamlRoot, $"{targets.Length} items",
+            if (!await DeleteConfirmation.AskAsync(XamlRoot, $"{targets.Length} items",
                 descendants)) { return; }
         }
         catch (Exception error) when (error is COMException or InvalidOperationException) { return; }
