@@ -5,6 +5,7 @@ using Microsoft.UI.Xaml.Controls;
 using Prefab.App.Dialogs;
 using Prefab.App.Onboarding;
 using Prefab.App.Shell;
+using Prefab.App.Structure;
 using Prefab.Core.Import;
 using Prefab.Core.Json;
 using Prefab.Core.Models;
