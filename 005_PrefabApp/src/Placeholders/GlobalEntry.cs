@@ -37,3 +37,7 @@ public sealed record GlobalEntry(TemplateVariable Placeholder, GlobalStatus Stat
     /// <summary>Dimmed when this template does not use the global.</summary>
     public bool IsDimmed => Status != GlobalStatus.InUse;
 }
+
+/// <summary>How a global stands with the template being read: used by it, defined by it as well (and
+/// so overridden), or not used at all.</summary>
+public enum GlobalStatus { InUse, Overridden, Unused }

@@ -38,11 +38,11 @@ public static class PlaceholderEdits
 
         // The options are stashed before Options is replaced below, so leaving a choice list keeps
         // what it held; an empty list never overwrites an earlier stash.
-        if (variable.Type == VariableType.Choice && variable.Options is { Count: > 0 } options)
+        if (variable.Type == VariableType.Selection && variable.Options is { Count: > 0 } options)
             stashed = options.ToList();
 
         // Becoming a choice list again brings back the options it left behind, unless it already holds some.
-        variable.Options = type == VariableType.Choice
+        variable.Options = type == VariableType.Selection
             ? variable.Options is { Count: > 0 } || stashed is null ? variable.Options : stashed.ToList()
             : null;
         // Type is set last because the Options expression above still reads the old state through
@@ -149,13 +149,15 @@ public static class PlaceholderEdits
     public static void SetDateFormat(TemplateVariable variable, string typed) =>
         variable.DateFormat = typed.Length == 0 ? null : typed;
 
-    /// <summary>The phone placeholder's style — what <see cref="PhoneStyles.Parse"/> reads back.</summary>
+    /// <summary>The phone placeholder's style — what <see cref="PhoneStyles.Parse"/> reads back; none
+    /// stored is the international style, as the rules read it.</summary>
     public static PhoneStyle PhoneStyleOf(TemplateVariable variable) =>
-        PhoneStyles.Parse(variable.PhoneStyle) ?? PhoneStyle.Source;
+        PhoneStyles.Parse(variable.PhoneStyle ?? string.Empty) ?? PhoneStyle.International;
 
-    /// <summary>Write a phone placeholder's style — asking for the source style stores no line at all.</summary>
+    /// <summary>Write a phone placeholder's style — asking for the international style, the one none
+    /// stands for, stores no line at all.</summary>
     public static void SetPhoneStyle(TemplateVariable variable, PhoneStyle style) =>
-        variable.PhoneStyle = style == PhoneStyle.Source ? null : PhoneStyles.Word(style);
+        variable.PhoneStyle = style == PhoneStyle.International ? null : PhoneStyles.Word(style);
 
     /// <summary>The region a phone example is shown for — the home region, when the placeholder names none.</summary>
     public static string PhoneExampleRegion(TemplateVariable variable) =>
@@ -208,8 +210,8 @@ public static class PlaceholderEdits
         // The field shows when its controller is answered with one of these values.
         var values = controlling.Type switch
         {
-            VariableType.Choice => (controlling.Options ?? []).Take(1).ToList(),
-            VariableType.Yn => ["true"],
+            VariableType.Selection => (controlling.Options ?? []).Take(1).ToList(),
+            VariableType.Toggle => ["true"],
             _ => [],
         };
         variable.ShowWhen = new Condition { Key = key, Values = values };

@@ -6,7 +6,6 @@ using Microsoft.UI.Xaml.Automation.Peers;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
 using Prefab.App.DesignSystem;
-using Prefab.App.Templates;
 using Prefab.Core.Models;
 using Prefab.Core.Placeholders;
 using Prefab.Core.Services;
@@ -165,8 +164,7 @@ public static partial class PlaceholderPanel
     private static (string Glyph, string Brush) Icon(NodeType type) => type switch
     {
         NodeType.Folder => ("\uE8B7", "PrefabDomainFolderBrush"),
-        NodeType.Markdown => ("\uE7C3", "PrefabDomainFileBrush"),
-        NodeType.Json => ("\uE71B", "PrefabTextSecondaryBrush"),
+        NodeType.File => ("\uE7C3", "PrefabDomainFileBrush"),
         _ => ("\uE72D", "PrefabTextSecondaryBrush"),
     };
 

@@ -13,11 +13,11 @@ public static class PlaceholderTypes
     public static string Name(VariableType type) => type switch
     {
         VariableType.Text => "Text",
-        VariableType.MultiLineText => "Multi-line Text",
+        VariableType.MultilineText => "Multi-line Text",
         VariableType.Number => "Number",
         VariableType.Date => "Date",
-        VariableType.Select => "Selection",
-        VariableType.Boolean => "Yes/No",
+        VariableType.Selection => "Selection",
+        VariableType.Toggle => "Yes/No",
         VariableType.Email => "Email",
         VariableType.Url => "URL",
         VariableType.FilePath => "File Path",
@@ -34,11 +34,11 @@ public static class PlaceholderTypes
     public static string Describe(VariableType type) => type switch
     {
         VariableType.Text => "Single line of text",
-        VariableType.MultiLineText => "Multiple lines of text",
+        VariableType.MultilineText => "Multiple lines of text",
         VariableType.Number => "Numeric value",
         VariableType.Date => "Date picker",
-        VariableType.Select => "Choose from options",
-        VariableType.Boolean => "Yes or No choice",
+        VariableType.Selection => "Choose from options",
+        VariableType.Toggle => "Yes or No choice",
         VariableType.Email => "Email address",
         VariableType.Url => "Web address",
         VariableType.FilePath => "File or folder path",
@@ -54,11 +54,11 @@ public static class PlaceholderTypes
     public static string Glyph(VariableType type) => type switch
     {
         VariableType.Text => "\uE8D2",
-        VariableType.MultiLineText => "\uE8E4",
+        VariableType.MultilineText => "\uE8E4",
         VariableType.Number => "\uE8EF",
         VariableType.Date => "\uE787",          // Calendar
-        VariableType.Select => "\uE8FD",        // BulletedList
-        VariableType.Boolean => "\uE73A",       // CheckboxComposite
+        VariableType.Selection => "\uE8FD",        // BulletedList
+        VariableType.Toggle => "\uE73A",       // CheckboxComposite
         VariableType.Email => "\uE715",         // Mail
         VariableType.Url => "\uE71B",           // Link
         VariableType.FilePath => "\uE8B7",      // Folder

@@ -401,19 +401,19 @@ public static class PlaceholderWording
     /// <summary>The hint's help line, which is about what it looks like - because for a
     /// yes/no it is the checkbox's title.</summary>
     public static string HintHelp(VariableType type) =>
-        type == VariableType.Boolean
+        type == VariableType.Toggle
             ? "The checkbox's title at the prompt. Yes when empty."
             : "Shown faintly in the empty field.";
 
     /// <summary>The hint's placeholder text, following <see cref="HintHelp"/>.</summary>
     public static string HintPrompt(VariableType type) =>
-        type == VariableType.Boolean ? "Yes" : "e.g. Acme Ltd";
+        type == VariableType.Toggle ? "Yes" : "e.g. Acme Ltd";
 
     /// <summary>Whether a type can have rules at all - offering Rules on the others would
     /// only show a row of no switches. (#121)</summary>
     public static bool TakesRules(VariableType type) =>
         type == VariableType.Text
-        || type == VariableType.MultiLineText
+        || type == VariableType.MultilineText
         || type == VariableType.Number
         || type == VariableType.Email
         || type == VariableType.Url;
@@ -512,7 +512,7 @@ public static class PlaceholderWording
     /// checkbox starts ticked for <c>"true"</c>, <c>"yes"</c> and <c>"1"</c> - every
     /// way of writing yes - and unticked for anything else.
     /// </summary>
-    static bool IsYes(string value) =>
+    internal static bool IsYes(string value) =>
         value.ToLowerInvariant() is "true" or "yes" or "1";
 
     /// <summary>
@@ -528,10 +528,10 @@ public static class PlaceholderWording
                 : "Starts with nothing ticked.")
             : variable.Type switch
             {
-                VariableType.Select => StartOf(variable.Options ?? new(), value) is { } shown
+                VariableType.Selection => StartOf(variable.Options ?? new(), value) is { } shown
                     ? $"Starts on {shown}."
                     : "No options yet, so there is nothing to choose.",
-                VariableType.Boolean => IsYes(value) ? "Starts ticked." : "Starts unticked.",
+                VariableType.Toggle => IsYes(value) ? "Starts ticked." : "Starts unticked.",
                 VariableType.Date => "Starts on today's date.",
                 // An address opens empty whatever its default says.
                 VariableType.Address => "Starts empty.",
@@ -566,7 +566,7 @@ public static class PlaceholderWording
         return builtIn switch
         {
             BuiltInVariable.Author => value.Length == 0 ? "Your Name" : value,
-            BuiltInVariable.FolderName => "Documents",
+            BuiltInVariable.Folder => "Documents",
             _ => value,
         };
     }

@@ -161,10 +161,10 @@ public sealed class PlaceholdersModel(
                     var used = UsagesOf(global.Key).Count;
 
                     // A local definition takes precedence: a global the template also defines is
-                    // DefinedLocally however often it is used. Otherwise any use at all makes it
-                    // Missing.
-                    return new GlobalEntry(global, defined.Contains(key) ? GlobalStatus.DefinedLocally
-                        : used > 0 ? GlobalStatus.Missing : GlobalStatus.Unused, used);
+                    // Overridden however often it is used. Otherwise any use at all makes it
+                    // InUse.
+                    return new GlobalEntry(global, defined.Contains(key) ? GlobalStatus.Overridden
+                        : used > 0 ? GlobalStatus.InUse : GlobalStatus.Unused, used);
                 })
             ];
         }

@@ -78,7 +78,7 @@ static class ActionPickerDialog
                 {
                     name,
                     PanelParts.Text(NodeActions.Describe(definition.ActionType), PrefabFont.Caption,
-                        "PrefabTextTertiaryBrush", wrap: true)
+                        "PrefabTextTertiaryBrush", wraps: true)
                 }
             };
             Grid.SetColumn(text, 1);

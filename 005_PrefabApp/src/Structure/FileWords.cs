@@ -18,7 +18,7 @@ public static class FileWords
 		FileTypeCategory.Code => "Code",
 		FileTypeCategory.Markup => "Markup",
 		FileTypeCategory.Data => "Data",
-		FileTypeCategory.Configuration => "Configuration",
+		FileTypeCategory.Config => "Configuration",
 		FileTypeCategory.Document => "Document",
 		FileTypeCategory.Image => "Image",
 		FileTypeCategory.Media => "Media",

@@ -15,10 +15,11 @@ namespace Prefab.App.Structure
     public static class FolderTagChoices
     {
         /// <summary>The order the colour tags are offered in.</summary>
-        public static IReadOnlyList<FolderColor> ColourOrder { get; }
+        public static IReadOnlyList<FolderColor> ColourOrder { get; } =
+            [FolderColor.Red, FolderColor.Orange, FolderColor.Yellow, FolderColor.Green, FolderColor.Blue, FolderColor.Purple, FolderColor.Gray];
 
         /// <summary>The default tag names every chooser offers.</summary>
-        public static IReadOnlyList<string> DefaultNames { get; }
+        public static IReadOnlyList<string> DefaultNames { get; } = ["Home", "Important", "Work"];
 
         /// <summary>What a colour is called.</summary>
         public static string ColourName(FolderColor colour) => colour switch

@@ -82,7 +82,7 @@ namespace Prefab.App.Structure
             ActionType.ConvertImageAction action => "Re-encodes as " + action.To.DisplayName(),
             ActionType.MoveToSubfolderAction action => action.Name.Length == 0 ? "Moves it into a subfolder" : "Moves it into " + action.Name,
             ActionType.ApplyFinderTagAction action => action.Tag.Name.Length == 0 ? "Tags the file in Finder" : "Tags it " + action.Tag.Name,
-            ActionType.SkipDuplicatesAction action => action.Policy == DuplicatePolicy.Quarantine ? "Moves duplicates aside" : "Deletes files it already has",
+            ActionType.SkipDuplicatesAction action => action.Policy == DuplicatePolicy.MoveToDuplicatesFolder ? "Moves duplicates aside" : "Deletes files it already has",
             ActionType.ResizeImageAction action => $"Caps the longest edge at {action.MaxDimension}px",
             ActionType.StripMetadataAction => "Removes EXIF, GPS and other metadata",
             ActionType.SortByKindAction => "Files it by what kind of file it is",

@@ -105,7 +105,7 @@ public sealed class NodeCard : ContentControl
         {
             if (Row is { } row)
             {
-                _card._canvas.Choose(row.Id, additive: false);
+                _card._canvas.Choose(row.Id, toggle: false);
             }
         }
 
@@ -114,7 +114,7 @@ public sealed class NodeCard : ContentControl
             // Only a card that is not yet selected is added.
             if (Row is { } row && !IsSelected)
             {
-                _card._canvas.Choose(row.Id, additive: true);
+                _card._canvas.Choose(row.Id, toggle: true);
             }
         }
 
@@ -122,7 +122,7 @@ public sealed class NodeCard : ContentControl
         {
             if (Row is { } row && IsSelected)
             {
-                _card._canvas.Choose(row.Id, additive: true);
+                _card._canvas.Choose(row.Id, toggle: true);
             }
         }
 
@@ -132,7 +132,7 @@ public sealed class NodeCard : ContentControl
             // collapsing it.
             if (Row is { HasDisclosure: true, IsExpanded: false } row)
             {
-                _card._canvas.ToggleFolder(row.Id, focus: false);
+                _card._canvas.ToggleFolder(row.Id, branch: false);
             }
         }
 
@@ -141,7 +141,7 @@ public sealed class NodeCard : ContentControl
             // Same guard as Expand: only an expanded folder is toggled.
             if (Row is { HasDisclosure: true, IsExpanded: true } row)
             {
-                _card._canvas.ToggleFolder(row.Id, focus: false);
+                _card._canvas.ToggleFolder(row.Id, branch: false);
             }
         }
 

@@ -38,7 +38,7 @@ public static class NodeKind
     {
         NodeType.Folder => "Folder",
         NodeType.Alias => "Alias",
-        NodeType.EmbeddedPool => "Embedded template",
+        NodeType.TemplateReference => "Embedded template",
         _ => FileKindName(node.Name),
     };
 
@@ -78,7 +78,7 @@ public static class NodeKind
     {
         NodeType.Folder => "\uE8D5",
         NodeType.Alias => "\uE72D",
-        NodeType.EmbeddedPool => "\uE81E",
+        NodeType.TemplateReference => "\uE81E",
         _ => "\uE729",
     };
 
@@ -87,7 +87,7 @@ public static class NodeKind
     {
         NodeType.Folder => "PrefabDomainFolderBrush",
         NodeType.Alias => "PrefabCanvasAliasBrush",
-        NodeType.EmbeddedPool => "PrefabCanvasEmbeddedBrush",
+        NodeType.TemplateReference => "PrefabCanvasEmbeddedBrush",
         _ => "PrefabDomainFileBrush",
     };
 }

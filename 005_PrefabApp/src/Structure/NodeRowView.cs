@@ -310,9 +310,9 @@ internal sealed class NodeRowView : StackPanel
             };
             Themed.Bind(name, TextBlock.ForegroundProperty, "PrefabTextPrimaryBrush");
             string text = _row.Node.Name;
-            PlaceholderHighlight.Apply(name, text, highlight: true);
+            PlaceholderHighlight.Apply(name, text, strong: true);
             // The highlight is applied again every time the block is loaded into the tree.
-            name.Loaded += (_, _) => PlaceholderHighlight.Apply(name, text, highlight: true);
+            name.Loaded += (_, _) => PlaceholderHighlight.Apply(name, text, strong: true);
             Column(name, fills: true);
         }
 
@@ -368,7 +368,7 @@ internal sealed class NodeRowView : StackPanel
         }
     }
 
-    /// <summary>Up to three tag dots; a tag with the automatic colour is drawn as a ring.
+    /// <summary>Up to three tag dots; a tag with no colour is drawn as a ring.
     /// The tooltip names every tag.</summary>
     private StackPanel TagDots()
     {
@@ -377,8 +377,8 @@ internal sealed class NodeRowView : StackPanel
         foreach (var tag in _row.Tags.Take(3))
         {
             var dot = new Microsoft.UI.Xaml.Shapes.Ellipse { Width = S(7), Height = S(7) };
-            // The automatic colour has no fixed colour, so it is drawn as an outline instead.
-            if (tag.Color == FolderColor.Automatic)
+            // No colour has nothing to fill with, so it is drawn as an outline instead.
+            if (tag.Color == FolderColor.None)
             {
                 dot.StrokeThickness = 1;
                 Themed.Bind(dot, Microsoft.UI.Xaml.Shapes.Shape.StrokeProperty, "PrefabTextTertiaryBrush");
@@ -438,7 +438,7 @@ internal sealed class NodeRowView : StackPanel
                 // The flag is set before cancelling, so the LostFocus that follows the box closing
                 // neither commits nor cancels a second time.
                 _committing = true;
-                _canvas.CancelRename(_row.Id, restore: true);
+                _canvas.CancelRename(_row.Id, returnKeyboard: true);
             }
         };
         box.LostFocus += (_, _) =>
@@ -446,7 +446,7 @@ internal sealed class NodeRowView : StackPanel
             // The box has already been settled, by Enter, Escape or a rebuild out of rename mode.
             if (_committing || !_renaming) return;
             if (box.Text.Trim().Length > 0) Commit(box.Text, returnKeyboard: false);
-            else { _committing = true; _canvas.CancelRename(_row.Id, restore: false); }
+            else { _committing = true; _canvas.CancelRename(_row.Id, returnKeyboard: false); }
         };
 
         _nameBox = box;
@@ -929,7 +929,7 @@ internal sealed class NodeRowView : StackPanel
         // it.
         if (InsideAButton(args.OriginalSource as DependencyObject) || _renaming) return;
         args.Handled = true;
-        _canvas.Choose(_row.Id, extend: StructureCanvas.IsDown(VirtualKey.Control));
+        _canvas.Choose(_row.Id, toggle: StructureCanvas.IsDown(VirtualKey.Control));
         Card.Focus(FocusState.Pointer);
     }
 
@@ -964,7 +964,7 @@ internal sealed class NodeRowView : StackPanel
         var id = _row.Id;
         // The rename is queued at low priority, so it runs after the current input has been
         // handled.
-        DispatcherQueue.TryEnqueue(DispatcherQueuePriority.Low, () => _canvas.BeginRename(id));
+        DispatcherQueue.TryEnqueue(Microsoft.UI.Dispatching.DispatcherQueuePriority.Low, () => _canvas.BeginRename(id));
     }
 
     private bool InsideAButton(DependencyObject? source)

@@ -1,4 +1,3 @@
-using Prefab.Core.Actions;
 using Prefab.Core.Models;
 
 namespace Prefab.App.Structure;

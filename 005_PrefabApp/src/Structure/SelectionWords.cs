@@ -20,7 +20,7 @@ public static class SelectionWords
             Counted(NodeType.Folder, "folder", "folders"),
             Counted(NodeType.File, "file", "files"),
             Counted(NodeType.Alias, "alias", "aliases"),
-            Counted(NodeType.EmbeddedTemplate, "embedded template", "embedded templates")
+            Counted(NodeType.TemplateReference, "embedded template", "embedded templates")
         };
 
         // Kinds with a count of zero come back null and are dropped here, so an empty selection

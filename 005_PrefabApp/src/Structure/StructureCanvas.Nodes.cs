@@ -1,3 +1,9 @@
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Automation;
+using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Input;
+using Microsoft.UI.Xaml.Media;
+using Windows.Foundation;
 using Prefab.Core.Models;
 using Prefab.Core.Placeholders;
 
@@ -54,7 +60,7 @@ public sealed partial class StructureCanvas
     {
         if (_model is null) return;
         var spot = IndexOf(id);
-        _model.Delete(id);
+        _model.Delete([id]);
         FocusNear(spot);
     }
 

@@ -1,3 +1,9 @@
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Automation;
+using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Input;
+using Microsoft.UI.Xaml.Media;
+using Windows.Foundation;
 using Prefab.Core.Models;
 
 #pragma warning disable 0109
@@ -81,6 +87,16 @@ public sealed partial class StructureCanvas
         }
 
         args.Handled = true;
+    }
+
+    // A card over the ground goes to the top level; a pill over it is taken, so its drag ends here.
+    private void OnGroundDragOver(object sender, DragEventArgs args)
+    {
+        if (DraggedNode is null && DraggedPill is null) return;
+        args.Handled = true;
+        args.AcceptedOperation = Windows.ApplicationModel.DataTransfer.DataPackageOperation.Move;
+        args.DragUIOverride.IsCaptionVisible = DraggedNode is not null;
+        if (DraggedNode is not null) args.DragUIOverride.Caption = "Move to the top level";
     }
 
     // The ground being the bottommost target, a card dropped anywhere lands here.

@@ -1,3 +1,9 @@
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Automation;
+using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Input;
+using Microsoft.UI.Xaml.Media;
+using Windows.Foundation;
 using Windows.Storage.Pickers;
 using Prefab.Core.Models;
 using Prefab.Core.Placeholders;
@@ -14,7 +20,7 @@ public sealed partial class StructureCanvas
     public bool HasSelection => _model is { Selection.Count: > 0 };
     public bool CanPaste => _model is { CanPaste: true };
 
-    public void NewFolder() => NewNode(NodeType.Directory);
+    public void NewFolder() => NewNode(NodeType.Folder);
     public void NewFile() => NewNode(NodeType.File);
     public void ExpandAll() => _model?.ExpandAll();
     public void CollapseAll() => _model?.CollapseAll();
@@ -43,7 +49,7 @@ public sealed partial class StructureCanvas
     {
         if (_model is null) return;
         KeepName();
-        var made = _model.Add(type, type == NodeType.Directory ? "New Folder" : "new_file.txt", "");
+        var made = _model.Add(type, type == NodeType.Folder ? "New Folder" : "new_file.txt", "");
         BeginRename(made.Id);
         Reveal(made.Id);
     }
@@ -199,6 +205,30 @@ public sealed partial class StructureCanvas
         foreach (var file in picked) nodes.Add(await FileNodeAsync(file.Path, file.Name, _assets, problems));
         _model.Land(nodes);
         if (problems.Count > 0) await Say("Some files were brought in empty", string.Join("\n", problems));
+    }
+
+    // As the window imports a folder as a template, but the folder lands where a new row would.
+    private async Task ImportFolderAsync()
+    {
+        if (_model is not { } model || _assets is null) return;
+        var picker = new FolderPicker { FileTypeFilter = { "*" } };
+        WinRT.Interop.InitializeWithWindow.Initialize(picker, WindowHandle());
+        var folder = await picker.PickSingleFolderAsync();
+        if (folder is null) return;
+
+        var options = await Prefab.App.Dialogs.ImportOptionsDialog.AskAsync(XamlRoot, folder.Name);
+        // Null means the options dialog was cancelled.
+        if (options is null) return;
+        try
+        {
+            var imported = await new Prefab.Core.Import.FolderImporter(_assets).ImportAsync(folder.Path, options);
+            model.Land(imported.Nodes);
+            if (imported.Reports.Count > 0) await Say("Some of the folder was left out", string.Join("\n", imported.Reports.Select(report => report.Message)));
+        }
+        catch (Exception failure) when (failure is IOException or UnauthorizedAccessException)
+        {
+            await Say("Could not import that folder", failure.Message);
+        }
     }
 
     private async Task AddAliasAsync(bool folder)

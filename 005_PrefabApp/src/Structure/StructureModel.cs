@@ -230,11 +230,11 @@ public sealed class StructureModel
             action.Id,
             definition?.Name ?? ActionSummary.Name(kind),
             ActionGlyph.For(kind),
-            Shared: definition is not null,
-            Enabled: definition?.Enabled ?? action.Enabled,
+            IsLinked: definition is not null,
+            IsEnabled: definition?.Enabled ?? action.Enabled,
             IsWatching: watching,
             Step: step,
-            Count: count);
+            StepCount: count);
     }
 
     /// <summary>What an embed's row reads, naming what it builds: deploying the embed builds that
@@ -242,7 +242,7 @@ public sealed class StructureModel
     /// tests use this page.</summary>
     private string DetailFor(TemplateNode node)
     {
-        if (node.NodeType != NodeType.Embed) return null;
+        if (node.NodeType != NodeType.TemplateReference) return null;
 
         // Returns null when the embed has no target id, when no reader is set, or when the reader
         // finds nothing.
@@ -278,7 +278,7 @@ public sealed class StructureModel
 
             // With no reader, a missing embed is not reported, since there is nothing to look it
             // up in.
-            case NodeType.Embed when Templates is not null && node.ReferencedTemplateId is { } id && Templates(id) is null:
+            case NodeType.TemplateReference when Templates is not null && node.ReferencedTemplateId is { } id && Templates(id) is null:
 
                 return "The template this embeds has been deleted";
 
@@ -880,7 +880,7 @@ public sealed class StructureModel
         {
             Id = Guid.NewGuid(),
             Name = UniqueName(referenced.Name, Children(destination)),
-            NodeType = NodeType.Embed,
+            NodeType = NodeType.TemplateReference,
             ReferencedTemplateId = referenced.Id,
             Children = [],
             IsExpanded = true

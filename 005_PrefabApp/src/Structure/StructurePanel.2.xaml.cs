@@ -99,7 +99,7 @@ public sealed partial class StructurePanel : UserControl
             list.Children.Add(add);
         }
         sections.Children.Add(list);
-        var edit = PanelParts.Button("Edit Quick Add Items…", Glyph.Edit, PrefabButtonRole.Link);
+        var edit = PanelParts.Button("Edit Quick Add Items…", "\uE70F", PrefabButtonRole.Link);
         edit.Margin = new Thickness(0, 6, 0, 0);
         edit.Click += async (_, _) => await EditQuickAddItems();
         sections.Children.Add(edit);

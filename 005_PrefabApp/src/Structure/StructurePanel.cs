@@ -11,7 +11,7 @@ public sealed partial class StructurePanel : Microsoft.UI.Xaml.Controls.UserCont
 	private (Guid, string, Func<string>)? _editing;
 	private (Guid, string)? _unsaved;
 	private bool _asking;
-	private (Guid, string)? _fileStatus;
+	private (Guid NodeId, string Text)? _fileStatus;
 
 	private const string WidthKey = "blueprintEditorPanelWidth";
 	public const double CanvasNeeds = 600;
@@ -199,9 +199,9 @@ public sealed partial class StructurePanel : Microsoft.UI.Xaml.Controls.UserCont
 
 		switch (resolved.Link)
 		{
-			// Direct and global links get the same read-only sheet; only the notice text tells
+			// Shared and global links get the same read-only sheet; only the notice text tells
 			// them apart.
-			case AttachmentLink.Direct or AttachmentLink.Global:
+			case AttachmentLink.Shared or AttachmentLink.Global:
 				AddLinkedAction(sections, model, attachment, resolved);
 				break;
 			case AttachmentLink.Missing:
@@ -237,7 +237,7 @@ public sealed partial class StructurePanel : Microsoft.UI.Xaml.Controls.UserCont
 			// An empty command shows "(empty)" in the tertiary brush instead of a blank box.
 			bool has = terminal.Command.Command.Length > 0;
 			var text = PanelParts.Text(has ? terminal.Command.Command : "(empty)",
-				DesignSystem.PrefabFont.Mono, has ? "PrefabTextPrimaryBrush" : "PrefabTextTertiaryBrush", selectable: true);
+				DesignSystem.PrefabFont.Mono, has ? "PrefabTextPrimaryBrush" : "PrefabTextTertiaryBrush", wraps: true);
 			text.IsTextSelectionEnabled = true;
 			var code = new Microsoft.UI.Xaml.Controls.Border
 			{
@@ -293,7 +293,8 @@ public sealed partial class StructurePanel : Microsoft.UI.Xaml.Controls.UserCont
 
 	private static Microsoft.UI.Xaml.Controls.Grid Detail(string label, string value)
 	{
-		var text = PanelParts.Text(value, DesignSystem.PrefabFont.Body, "PrefabTextPrimaryBrush", selectable: true);
+		var text = PanelParts.Text(value, DesignSystem.PrefabFont.Body, "PrefabTextPrimaryBrush", wraps: true);
+		text.IsTextSelectionEnabled = true;
 		// A long value is capped at two lines and ends in an ellipsis, so a long name or type
 		// cannot stretch the row.
 		text.MaxLines = 2;

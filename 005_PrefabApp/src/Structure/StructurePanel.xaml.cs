@@ -13,6 +13,7 @@ using Prefab.App.Shell;
 using Prefab.Core.Models;
 using Prefab.Core.Services;
 using Prefab.Office;
+using ParagraphStyle = Prefab.Office.ParagraphStyle;
 
 namespace Prefab.App.Structure;
 
@@ -75,7 +76,15 @@ public sealed partial class StructurePanel : UserControl
                 {
                     if (results.Defined.Contains(key))
                     {
-                        chips.Children.Add(new TokenChip { Key = key });
+                        // One of this template's own opens on the Placeholders tab.
+                        if (model.Template.Variables.FirstOrDefault(variable => variable.Key == key) is { } own)
+                        {
+                            ChipButton show = new() { Content = new TokenChip { Key = key } };
+                            AutomationProperties.SetName(show, $"Show {key} on the Placeholders tab");
+                            show.Click += (_, _) => ShowPlaceholder?.Invoke(this, own.Id);
+                            chips.Children.Add(show);
+                        }
+                        else chips.Children.Add(new TokenChip { Key = key });
                         continue;
                     }
                     StackPanel unresolved = new()
@@ -158,7 +167,7 @@ public sealed partial class StructurePanel : UserControl
         {
             1 => PrefabFont.Title,
             2 => PrefabFont.Heading,
-            not null => new TypeRole(PrefabFont.Body.Size, weight: 600),
+            not null => new TypeRole(PrefabFont.Body.Size, Weight: 600),
             _ => PrefabFont.Callout,
         };
         // Line height is the role's size plus 6. A 14 pt role gives 20.
@@ -234,7 +243,7 @@ public sealed partial class StructurePanel : UserControl
                     MaxWidth = 200,
                     IsTextSelectionEnabled = true,
                     Margin = new Thickness(8, 5, 8, 5),
-                }.With(isHeader ? new TypeRole(PrefabFont.Caption.Size, weight: 600) : PrefabFont.Caption);
+                }.With(isHeader ? new TypeRole(PrefabFont.Caption.Size, Weight: 600) : PrefabFont.Caption);
                 Themed.Bind(text, TextBlock.ForegroundProperty, isHeader ? "PrefabTextPrimaryBrush" : "PrefabTextSecondaryBrush");
                 PanelParts.Highlight(text, value);
                 Grid.SetRow(text, rowIndex);
@@ -283,7 +292,7 @@ public sealed partial class StructurePanel : UserControl
     /// </summary>
     void AddAppearance(StackPanel sections, StructureModel model, TemplateNode node)
     {
-        string nodeId = node.Id;
+        Guid nodeId = node.Id;
         sections.Children.Add(PanelParts.Header("Appearance", null));
 
         FlowPanel chips = new() { VerticalAlignment = VerticalAlignment.Center };
@@ -296,44 +305,10 @@ public sealed partial class StructurePanel : UserControl
         chips.Children.Add(add);
 
         MenuFlyoutItem removeAll = new() { Text = "Remove All Tags" };
-        // The picker reads the tags through a function, so it always sees the current list rather
-        // than the one at build time.
-        add.Flyout = TagPicker(() => node.Tags, tags => { node.Tags = tags; model.Sync(); });
-        removeAll.Click += (_, _) => { node.Tags = []; model.Sync(); };
+        // The tag line keeps Add Tag last and reads the folder from the model on every change.
+        add.Flyout = BindTagLine(nodeId, model, node, chips, filledIn, onAMac, removeAll);
 
-        // Rebuilds the chips from node.Tags. Clearing also drops Add Tag, so it is appended again
-        // to stay last.
-        void Fill()
-        {
-            chips.Children.Clear();
-            foreach (FolderTag tag in node.Tags)
-                chips.Children.Add(TagChip(tag,
-                    recolour: (chosen, colour) =>
-                    {
-                        // A tag is found by name, and only the first tag with that name is
-                        // recoloured.
-                        int slot = node.Tags.Select((current, at) => (current, at)).First(pair => pair.current.Name == chosen.Name).at;
-                        // The list is replaced rather than changed in place, and the recoloured
-                        // tag keeps its position.
-                        node.Tags = [.. node.Tags.Select((current, at) => at == slot ? new FolderTag(current.Name, colour) : current)];
-                        model.Sync();
-                    },
-                    remove: gone =>
-                    {
-                        // Removes every tag with that name, not just the one clicked.
-                        node.Tags = [.. node.Tags.Where(current => current.Name != gone.Name)];
-                        model.Sync();
-                    }));
-            chips.Children.Add(add);
-            removeAll.IsEnabled = node.Tags.Count > 0;
-            // Any '{' in a tag name counts as a placeholder and shows the hint.
-            filledIn.Visibility = Show.When(node.Tags.Any(tag => tag.Name.Contains('{')));
-            // The platform note is shown only when some tag carries a colour.
-            onAMac.Visibility = Show.When(node.Tags.Any(tag => tag.Color is not FolderColor.None));
-        }
-        Fill();
-
-        Grid tags = PanelParts.LabelledRow("Tags", 52, chips, spanContents: true);
+        Grid tags = PanelParts.LabelledRow("Tags", 52, chips, top: true);
         // The whole row takes a right-click, so Remove All Tags is to hand off the chips as well
         // as on the button.
         tags.Background = new SolidColorBrush(Colors.Transparent);
@@ -342,8 +317,8 @@ public sealed partial class StructurePanel : UserControl
         sections.Children.Add(filledIn);
 
         // The row is given a function for the node rather than the node itself, so it always reads
-        // the current one.
-        Grid icons = IconRow(model, () => node);
+        // the current one, tags changed since included.
+        Grid icons = IconRow(model, () => Prefab.Core.Placeholders.TemplateTree.Find(nodeId, model.Nodes) ?? node);
         icons.Margin = new Thickness(0, 8, 0, 0);
         sections.Children.Add(icons);
         sections.Children.Add(onAMac);
@@ -364,7 +339,7 @@ public sealed partial class StructurePanel : UserControl
         AutomationProperties.SetName(dot, $"{tag.Name} colour");
         ToolTipService.SetToolTip(dot, "Change this tag's colour");
 
-        TextBlock name = PanelParts.Text(tag.Name, new TypeRole(PrefabFont.Caption.Size, weight: 500), "PrefabTextPrimaryBrush");
+        TextBlock name = PanelParts.Text(tag.Name, new TypeRole(PrefabFont.Caption.Size, Weight: 500), "PrefabTextPrimaryBrush");
         name.MaxWidth = 140;
 
         ChipButton cross = new() { Content = new FontIcon { Glyph = "\uE711", FontSize = PrefabFont.Badge.Size - 2 } };

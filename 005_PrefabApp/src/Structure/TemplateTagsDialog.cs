@@ -25,7 +25,7 @@ internal static class TemplateTagsDialog
             Text = "No tags yet", HorizontalAlignment = HorizontalAlignment.Center,
             VerticalAlignment = VerticalAlignment.Center,
         }.With(PrefabFont.Callout);
-        none.Bind(TextBlock.ForegroundProperty, "PrefabTextTertiaryBrush");
+        Themed.Bind(none, TextBlock.ForegroundProperty, "PrefabTextTertiaryBrush");
 
         // Rebuilds every chip from template.Tags, so the chips always match the list after each
         // edit. The empty-state text sits in the same grid cell and shows only when the list is
@@ -116,7 +116,7 @@ internal static class TemplateTagsDialog
     {
         var label = new TextBlock { Text = tag, VerticalAlignment = VerticalAlignment.Center }
             .With(PrefabFont.Callout);
-        label.Bind(TextBlock.ForegroundProperty, "PrefabTextPrimaryBrush");
+        Themed.Bind(label, TextBlock.ForegroundProperty, "PrefabTextPrimaryBrush");
         var removeButton = new PrefabButton
         {
             Role = PrefabButtonRole.Quiet, Size = PrefabButtonSize.Small, IconOnly = true,
@@ -129,7 +129,7 @@ internal static class TemplateTagsDialog
         {
             CornerRadius = new CornerRadius(ButtonMetrics.For(PrefabButtonSize.Small).Height / 2 + 1),
         };
-        backing.Bind(Border.BackgroundProperty, "PrefabFillControlBrush");
+        Themed.Bind(backing, Border.BackgroundProperty, "PrefabFillControlBrush");
         return new Grid
         {
             Children =
