@@ -1,0 +1,110 @@
+using Prefab.App.Dialogs;
+using Prefab.App.Onboarding;
+using Prefab.App.Shell;
+using Prefab.Core;
+using Prefab.Core.Archive;
+using Prefab.Core.Assets;
+using Prefab.Core.Deploy;
+using Prefab.Core.Json;
+using Prefab.Core.Models;
+using Prefab.Core.Services;
+using Prefab.Platform;
+
+namespace Prefab.Tests;
+
+/// <summary>The App's start-up and first-run logic, none of it making a WinUI object; PrefabPaths.Root is a temp folder.</summary>
+[Collection("PrefabPaths")]
+public sealed class AppTests : IDisposable
+{
+    private readonly string _root = Directory.CreateTempSubdirectory("prefab-app").FullName;
+    private readonly string _previous = PrefabPaths.Root;
+
+    public AppTests() => PrefabPaths.Root = _root;
+
+    public void Dispose()
+    {
+        PrefabPaths.Root = _previous;
+        Directory.Delete(_root, recursive: true);
+    }
+
+    /// <summary>Records what the shell asked of the window.</summary>
+    private sealed class Window : IShellActions
+    {
+        public readonly List<string> Calls = [];
+        public void BringToFront() => Calls.Add("front");
+        public Task DeployAsync(Guid templateId, string? targetPath, bool prompt, IReadOnlyDictionary<string, string>? supplied, string? requestId)
+        {
+            Calls.Add($"deploy {targetPath} {prompt} {string.Join(",", supplied ?? new Dictionary<string, string>())} {requestId}");
+            return Task.CompletedTask;
+        }
+        public Task OpenPathAsync(string path)
+        {
+            Calls.Add("open " + path);
+            return Task.CompletedTask;
+        }
+    }
+
+    [Fact]
+    public async Task EachLaunchReachesTheWindowAsAppHandsItOn()
+    {
+        var id = Guid.NewGuid();
+        var link = new DeployLink { TemplateId = id, Values = new Dictionary<string, string> { ["client"] = "Acme" }, RequestId = "r1" };
+        string[][] launches = [[], ["--background"], ["--deploy", id.ToString(), _root], [link.ToString()], [_root], ["--nonsense"]];
+        var window = new Window();
+        foreach (var arguments in launches)
+            foreach (var request in ShellRequests.ParseAll(arguments))
+                await ShellDispatcher.HandleAsync(request, window);
+        Assert.Equal(["front", $"deploy {_root} True  ", "deploy  False [client, Acme] r1", "open " + _root], window.Calls);
+    }
+
+    [Fact]
+    public async Task ALinkWithValuesDeploysUnaskedAndWritesItsResult()
+    {
+        var settings = new AppSettings();
+        var assets = new FileAssetStore(PrefabPaths.AssetsDirectory);
+        var store = new TemplateStore(PrefabPaths.TemplatesDirectory, assets, null, settings);
+        var now = PrefabDate.FromDateTimeOffset(DateTimeOffset.UtcNow);
+        var template = new Template
+        {
+            Id = Guid.NewGuid(), Name = "Client", Description = "", Icon = "folder.fill",
+            RootNodes = [new TemplateNode { Id = Guid.NewGuid(), Name = "{{client}}", Children = [], IsExpanded = true }],
+            Variables = [new TemplateVariable { Id = Guid.NewGuid(), Key = "client", Label = "Client", DefaultValue = "", IsRequired = true }],
+            PostCreationActions = [], CreatedAt = now, UpdatedAt = now,
+        };
+        store.Save(template);
+        var deploy = new DeployService(store, assets, settings, new VariableValueStore(), new GlobalPlaceholderLibrary());
+        var target = Directory.CreateDirectory(Path.Combine(_root, "out")).FullName;
+        Task<string?> NoFolder(CreateDestination.Ask _) => Task.FromResult<string?>(null);
+
+        var done = await deploy.DeployAsync(new DeployAsk(template.Id, target, false, new Dictionary<string, string> { ["client"] = "Acme" }, "req-1"), null, NoFolder);
+        Assert.IsType<DeployAttempt.Deployed>(done);
+        Assert.True(Directory.Exists(Path.Combine(target, "Acme")));
+        Assert.Equal(true, new DeployResults().Read("req-1")?["success"]?.GetValue<bool>());
+
+        // Nothing supplied and nowhere to ask: refused in writing, nothing made.
+        var refused = await deploy.DeployAsync(new DeployAsk(template.Id, Path.Combine(_root, "out"), true, null, "req-2"), null, NoFolder);
+        Assert.IsType<DeployAttempt.Failure>(refused);
+        Assert.Equal(false, new DeployResults().Read("req-2")?["success"]?.GetValue<bool>());
+    }
+
+    [Fact]
+    public void StartersAreOfferedPerPersonaAndDeletedOnesRestored()
+    {
+        var store = new TemplateStore(PrefabPaths.TemplatesDirectory, null, null, new AppSettings());
+        var starters = new StarterTemplates();
+        Assert.All(Personas.All, persona => Assert.NotEmpty(starters.For(persona)));
+
+        var writer = starters.Offerable(Persona.Writer, store);
+        Assert.Equal(starters.For(Persona.Writer).Select(t => t.StarterTemplateId), writer.Select(t => t.StarterTemplateId));
+        foreach (var template in writer) store.Save(template);
+        Assert.Empty(starters.Offerable(Persona.Writer, store));
+        Assert.NotEmpty(starters.Offerable(Persona.Developer, store));
+
+        store.Delete(store.All()[0]);
+        Assert.Equal(1, starters.DeletedCount(store));
+        Assert.Empty(starters.Offerable(Persona.Writer, store));
+        starters.RestoreDeleted(store);
+        Assert.Equal(0, starters.DeletedCount(store));
+        Assert.Equal(writer.Count, store.All().Count);
+    }
+}
