@@ -28,8 +28,8 @@ public static class CreateReveal
             return true;
         }
         // Node actions that point at a definition id are judged by the merged definition's own
-        // Enabled and type, not by the node's fields.
-        var definitions = GlobalActionLibrary.Merged(globals, template.ActionDefinitions);
+        // Enabled and type, not by the node's fields; no globals count as none.
+        var definitions = GlobalActionLibrary.Merged(globals ?? [], template.ActionDefinitions);
         // A node whose id is not found in the merged definitions counts as no reveal.
         return template.NodeActions.Any(action =>
             action.ActionDefinitionId is { } id
