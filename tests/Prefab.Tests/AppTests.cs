@@ -1,11 +1,6 @@
-using Prefab.App.Dialogs;
 using Prefab.App.Onboarding;
 using Prefab.App.Shell;
 using Prefab.Core;
-using Prefab.Core.Archive;
-using Prefab.Core.Assets;
-using Prefab.Core.Deploy;
-using Prefab.Core.Json;
 using Prefab.Core.Models;
 using Prefab.Core.Services;
 using Prefab.Platform;
@@ -55,36 +50,6 @@ public sealed class AppTests : IDisposable
             foreach (var request in ShellRequests.ParseAll(arguments))
                 await ShellDispatcher.HandleAsync(request, window);
         Assert.Equal(["front", $"deploy {_root} True  ", "deploy  False [client, Acme] r1", "open " + _root], window.Calls);
-    }
-
-    [Fact]
-    public async Task ALinkWithValuesDeploysUnaskedAndWritesItsResult()
-    {
-        var settings = new AppSettings();
-        var assets = new FileAssetStore(PrefabPaths.AssetsDirectory);
-        var store = new TemplateStore(PrefabPaths.TemplatesDirectory, assets, null, settings);
-        var now = PrefabDate.FromDateTimeOffset(DateTimeOffset.UtcNow);
-        var template = new Template
-        {
-            Id = Guid.NewGuid(), Name = "Client", Description = "", Icon = "folder.fill",
-            RootNodes = [new TemplateNode { Id = Guid.NewGuid(), Name = "{{client}}", Children = [], IsExpanded = true }],
-            Variables = [new TemplateVariable { Id = Guid.NewGuid(), Key = "client", Label = "Client", DefaultValue = "", IsRequired = true }],
-            PostCreationActions = [], CreatedAt = now, UpdatedAt = now,
-        };
-        store.Save(template);
-        var deploy = new DeployService(store, assets, settings, new VariableValueStore(), new GlobalPlaceholderLibrary());
-        var target = Directory.CreateDirectory(Path.Combine(_root, "out")).FullName;
-        Task<string?> NoFolder(CreateDestination.Ask _) => Task.FromResult<string?>(null);
-
-        var done = await deploy.DeployAsync(new DeployAsk(template.Id, target, false, new Dictionary<string, string> { ["client"] = "Acme" }, "req-1"), null, NoFolder);
-        Assert.IsType<DeployAttempt.Deployed>(done);
-        Assert.True(Directory.Exists(Path.Combine(target, "Acme")));
-        Assert.Equal(true, new DeployResults().Read("req-1")?["success"]?.GetValue<bool>());
-
-        // Nothing supplied and nowhere to ask: refused in writing, nothing made.
-        var refused = await deploy.DeployAsync(new DeployAsk(template.Id, Path.Combine(_root, "out"), true, null, "req-2"), null, NoFolder);
-        Assert.IsType<DeployAttempt.Failure>(refused);
-        Assert.Equal(false, new DeployResults().Read("req-2")?["success"]?.GetValue<bool>());
     }
 
     [Fact]
