@@ -19,6 +19,161 @@ namespace Prefab.App.Structure
     {
         // ---- The other columns' flyouts --------------------------------------------------
 
+#if OLDER_PICKERS
+        // Older twins of TagMenu and IconMenu (StructurePanelFiles.cs), which the panel uses. They
+        // call TagPickerFields, KnownTags and FolderTagChoices.Merged, which exist in no file here,
+        // so they stay out of the build (README).
+        /// <summary>
+        /// Searching for a tag, the tags that match what is written, and a short path to making one
+        /// in a chosen colour.
+        /// </summary>
+        Microsoft.UI.Xaml.Controls.Flyout TagPicker(Func<IReadOnlyList<FolderTag>> applied, Action<IReadOnlyList<FolderTag>> apply)
+        {
+            var search = PaneFields.With(new TextBox { Style = PaneFields.BareTextBoxStyle, PlaceholderText = "Add a tag…", VerticalAlignment = VerticalAlignment.Center }, PrefabFont.Callout);
+            AutomationProperties.SetName(search, "Add a tag");
+
+            var head = new Grid { ColumnSpacing = 6, Padding = new Thickness(12, 10, 12, 10) };
+            head.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+            head.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+            head.Children.Add(PanelParts.Glyph("\uE8EC", 11, "PrefabTextTertiaryBrush", 13));
+
+            var prompt = PanelParts.Text(search.PlaceholderText, PrefabFont.Callout, "PrefabTextPlaceholderBrush", false);
+            // The prompt sits in the same cell as the box, under it, so it must not take the
+            // clicks meant for the field.
+            prompt.IsHitTestVisible = false;
+            Grid.SetColumn(prompt, 1);
+            head.Children.Add(prompt);
+
+            Grid.SetColumn(search, 1);
+            head.Children.Add(search);
+
+            var list = new StackPanel { Padding = new Thickness(4) };
+            var newColour = FolderColor.None;
+
+            // Typed characters search the tags below, and the prompt steps aside once there is text.
+            PaneFields.WhenTyped(search, () =>
+            {
+                // The prompt is hidden rather than removed so it comes back as soon as the text is
+                // cleared.
+                prompt.Visibility = search.Text.Length == 0 ? Visibility.Visible : Visibility.Collapsed;
+                Fill(search.Text);
+            });
+
+            search.KeyDown += (_, e) =>
+            {
+                if (e.Key != Windows.System.VirtualKey.Enter) return;
+                // Enter acts on the first row, which is the top matching tag when there is one,
+                // otherwise the create row.
+                var pill = list.Children.OfType<PanelRowButton>().FirstOrDefault();
+                if (pill is not null) { pill.InvokeClick(); e.Handled = true; }
+            };
+
+            var content = new StackPanel
+            {
+                Width = 260,
+                Children = { head, PanelParts.Hairline() },
+            };
+
+            var rows = new ScrollViewer
+            {
+                Content = list, Height = 220, VerticalScrollBarVisibility = ScrollBarVisibility.Auto,
+                HorizontalScrollMode = ScrollMode.Disabled, IsTabStop = false,
+            };
+            content.Children.Add(rows);
+
+            var flyout = new Microsoft.UI.Xaml.Controls.Flyout
+            {
+                Content = content,
+                Placement = FlyoutPlacementMode.Bottom,
+                FlyoutPresenterStyle = FlushFlyoutStyle(),
+            };
+
+            // The caret to the field, and the pills laid once it is open.
+            flyout.Opening += (_, _) => PaneFields.FocusOnOpen(search, null);
+            // The rows are laid when the flyout opens, not when it is built, so they reflect the
+            // tags applied and known at that moment.
+            flyout.Opened += (_, _) => Fill(search.Text);
+            return flyout;
+
+            void Fill(string typed)
+            {
+                list.Children.Clear();
+                var current = applied();
+                // A null text counts as empty, and surrounding spaces are trimmed so " work "
+                // finds and creates "work".
+                var name = (typed ?? "").Trim();
+                var known = KnownTags();
+
+                foreach (var tag in TagPickerFields.Filter(FolderTagChoices.Merged(known), name))
+                {
+                    var label = TagPickerFields.Named(tag);
+
+                    var face = new Grid { ColumnSpacing = 8 };
+                    face.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+                    face.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+                    face.Children.Add(PanelParts.TagDot(tag.Colour, 10));
+
+                    var text = PanelParts.Text(label, PrefabFont.Callout, "PrefabTextPrimaryBrush", false);
+                    Grid.SetColumn(text, 1);
+                    face.Children.Add(text);
+
+                    // The loop variable is copied so each row's handler toggles its own tag rather
+                    // than whatever the closure last saw.
+                    var picked = tag;
+                    var row = PanelParts.Row(face, label, null, current.Contains(tag), 30);
+                    row.Click += (_, _) =>
+                    {
+                        // Reads the applied tags afresh on click, not the snapshot taken when the
+                        // list was filled, so several toggles in one opening build on each other.
+                        var now = applied();
+                        // Clicking a tag already applied removes every equal entry; clicking one
+                        // not applied appends it at the end.
+                        apply(now.Contains(picked) ? now.Where(t => t != picked).ToArray() : now.Concat(new[] { picked }).ToArray());
+                        // Refilling redraws every row so the ticked state follows the new set of
+                        // applied tags.
+                        Fill(search.Text);
+                    };
+                    list.Children.Add(row);
+                }
+
+                // The create row appears only when something is typed and no known tag has that
+                // exact name, compared without regard to case, so "Work" and "work" never become
+                // two tags.
+                if (name.Length > 0 && !known.Any(t => string.Equals(t.Name, name, StringComparison.OrdinalIgnoreCase)))
+                {
+                    list.Children.Add(CreateRow(name, newColour, () =>
+                    {
+                        // The new tag takes the colour chosen at the moment of the click, which
+                        // the swatches below may have changed since the row was drawn.
+                        apply(applied().Concat(new[] { new FolderTag { Name = name, Colour = newColour } }).ToArray());
+                        flyout.Hide();
+                    }));
+
+                    list.Children.Add(Swatches(newColour, colour =>
+                    {
+                        // The chosen colour lives for as long as the flyout object does, so it is
+                        // still set the next time the picker is opened.
+                        newColour = colour;
+                        // Refilling redraws the create row's dot and the ringed swatch in the new
+                        // colour.
+                        Fill(search.Text);
+                    }));
+                }
+
+                // Reached only when no tag matches and nothing new can be made: either the box is
+                // empty with no tags to list, or the typed name matches a known tag that the
+                // filter does not return.
+                if (list.Children.Count == 0)
+                {
+                    var none = PanelParts.Text("No tag by that name", PrefabFont.Callout, "PrefabTextSecondaryBrush", false);
+                    none.Padding = new Thickness(8, 10, 8, 10);
+                    list.Children.Add(none);
+                }
+            }
+        }
+
+#endif
+
         /// <summary>The presenter flush against the flyout's own edge.</summary>
         static Style FlushFlyoutStyle()
         {
@@ -138,6 +293,60 @@ namespace Prefab.App.Structure
 
             return PanelParts.LabelledRow("Icon", 52, row, true);
         }
+
+#if OLDER_PICKERS
+        static Microsoft.UI.Xaml.Controls.Flyout IconPicker(string selected, Action<string> choose)
+        {
+            var search = new SearchField { PlaceholderText = "Search icons", Margin = new Thickness(12) };
+            AutomationProperties.SetName(search, "Search icons");
+
+            var list = new StackPanel { Spacing = 12, Padding = new Thickness(12) };
+            var flyout = new Microsoft.UI.Xaml.Controls.Flyout { Placement = FlyoutPlacementMode.Bottom, FlyoutPresenterStyle = FlushFlyoutStyle() };
+
+            search.TextChanged += (_, text) => Fill(text);
+
+            var content = new StackPanel { Width = 320, Children = { search, PanelParts.Hairline() } };
+            var rows = new ScrollViewer
+            {
+                Content = list, Height = 320, VerticalScrollBarVisibility = ScrollBarVisibility.Auto,
+                HorizontalScrollMode = ScrollMode.Disabled, IsTabStop = false,
+            };
+            content.Children.Add(rows);
+            flyout.Content = content;
+
+            // The list is filled on Opening so it is ready when the flyout appears; focus waits
+            // for Opened, when the field can take it.
+            flyout.Opening += (_, _) => Fill("");
+            flyout.Opened += (_, _) => search.Focus(FocusState.Programmatic);
+            return flyout;
+
+            void Fill(string typed)
+            {
+                list.Children.Clear();
+                foreach (var icon in FolderIconChoices.Matching(typed ?? ""))
+                {
+                    var named = FolderIconChoices.DisplayName(icon);
+
+                    var face = new Grid();
+                    face.Children.Add(PanelParts.Text(named, PrefabFont.Callout, "PrefabTextPrimaryBrush", false));
+
+                    var picked = icon;
+                    // Only the icon equal to the one passed in when the picker was made is marked;
+                    // choices since then are not reflected until the row is rebuilt.
+                    var row = PanelParts.Row(face, named, null, icon == selected, 30);
+                    row.Click += (_, _) =>
+                    {
+                        choose(picked);
+                        // Choosing an icon closes the picker at once, unlike the tag picker, which
+                        // stays open for more toggles.
+                        flyout.Hide();
+                    };
+                    list.Children.Add(row);
+                }
+            }
+        }
+
+#endif
 
         // ---- The alias: what it opens, on screen -----------------------------------------
 
