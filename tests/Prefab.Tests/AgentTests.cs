@@ -14,10 +14,8 @@ namespace Prefab.Tests;
 
 /// <summary>Command files answered by the channel with the runner the App joins to it, in a temp PrefabPaths.Root.</summary>
 [Collection("PrefabPaths")]
-public sealed class AgentTests : IDisposable
+public sealed class AgentTests : PrefabRootTest
 {
-    private readonly string _root = Directory.CreateTempSubdirectory("prefab-agent").FullName;
-    private readonly string _previous = PrefabPaths.Root;
     private readonly TemplateStore _templates;
     private readonly WatchedFolderStore _folders;
     private readonly FolderWatchService _watching;
@@ -30,7 +28,6 @@ public sealed class AgentTests : IDisposable
 
     public AgentTests()
     {
-        PrefabPaths.Root = _root;
         var assets = new FileAssetStore(PrefabPaths.AssetsDirectory);
         var settings = new AppSettings();
         _templates = new TemplateStore(PrefabPaths.TemplatesDirectory, assets, null, settings);
@@ -48,12 +45,11 @@ public sealed class AgentTests : IDisposable
         _channel = new AgentChannel(runner.RunAsync, () => _enabled);
     }
 
-    public void Dispose()
+    public override void Dispose()
     {
         _channel.Dispose();
         _watching.Dispose();
-        PrefabPaths.Root = _previous;
-        Directory.Delete(_root, recursive: true);
+        base.Dispose();
     }
 
     private static string Command(string file, string verb, object? payload = null, string? id = null)
@@ -105,7 +101,7 @@ public sealed class AgentTests : IDisposable
     public async Task DeployGoesThroughTheAppsDeployAndPreviewCreatesNothing()
     {
         Guid id = Id(await Ask("create_template", new { name = "Client", nodes = new[] { new { kind = "folder", name = "{{client}} Files" } } }));
-        string target = Directory.CreateDirectory(Path.Combine(_root, "out")).FullName;
+        string target = Directory.CreateDirectory(Path.Combine(Root, "out")).FullName;
 
         var preview = await Ask("preview_deploy", new { template = "Client", path = target, values = new { client = "Acme" } });
         Assert.Equal(Path.Combine(target, "Acme Files"), (string)preview["detail"]!["wouldCreate"]![0]!);
@@ -123,12 +119,12 @@ public sealed class AgentTests : IDisposable
     [Fact]
     public async Task FolderImportArchiveExportAndImport()
     {
-        string source = Directory.CreateDirectory(Path.Combine(_root, "Source", "Drafts")).Parent!.FullName;
+        string source = Directory.CreateDirectory(Path.Combine(Root, "Source", "Drafts")).Parent!.FullName;
         File.WriteAllText(Path.Combine(source, "Drafts", "a.txt"), "a");
         Guid id = Id(await Ask("import_folder", new { path = source }));
         Assert.Equal(("Source", "Drafts"), (_templates.Find(id)!.Name, _templates.Find(id)!.RootNodes.Single().Children.Single().Name));
 
-        var exported = await Ask("export_templates", new { templates = new[] { "Source" }, path = Path.Combine(_root, "shared") });
+        var exported = await Ask("export_templates", new { templates = new[] { "Source" }, path = Path.Combine(Root, "shared") });
         string archive = (string)exported["detail"]!["exported"]![0]!;
         Assert.True(File.Exists(archive));
         var imported = await Ask("import_archive", new { path = archive });
@@ -162,7 +158,7 @@ public sealed class AgentTests : IDisposable
     {
         var folder = new WatchedFolder
         {
-            Id = Guid.NewGuid(), Bookmark = [], LastKnownPath = Directory.CreateDirectory(Path.Combine(_root, "Inbox")).FullName, TemplateName = "",
+            Id = Guid.NewGuid(), Bookmark = [], LastKnownPath = Directory.CreateDirectory(Path.Combine(Root, "Inbox")).FullName, TemplateName = "",
             Values = new(), Counters = new(), IsPaused = false, CreatedAt = PrefabDate.FromDateTimeOffset(DateTimeOffset.UtcNow),
             Rules = [new() { Id = Guid.NewGuid(), Name = "File", Enabled = true, ActionType = new ActionType.MoveToSubfolderAction { Name = "Done" },
                 Trigger = new ActionTrigger.WhenFileAddedTrigger { Match = new FileMatch { Extensions = ["txt"], IgnoreHidden = true } } }],
@@ -186,7 +182,7 @@ public sealed class AgentTests : IDisposable
     [Fact]
     public async Task TheChannelAnswersDropsOrLeavesCommandsByItsRules()
     {
-        var access = await Ask("request_folder_access", new { path = _root });
+        var access = await Ask("request_folder_access", new { path = Root });
         Assert.True(Succeeded(access));
         Assert.Contains("Windows has no folder access to grant", (string)access["detail"]!["problems"]![0]!);
 

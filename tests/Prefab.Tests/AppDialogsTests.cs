@@ -13,10 +13,8 @@ namespace Prefab.Tests;
 
 /// <summary>The App's deploy service and create-dialog model, with Prefab's data in a temp PrefabPaths.Root.</summary>
 [Collection("PrefabPaths")]
-public sealed class AppDialogsTests : IDisposable
+public sealed class AppDialogsTests : PrefabRootTest
 {
-    private readonly string _root = Directory.CreateTempSubdirectory("prefab-dialogs").FullName;
-    private readonly string _previous = PrefabPaths.Root;
     private readonly string _target;
     private readonly TemplateStore _templates;
     private readonly VariableValueStore _values;
@@ -26,20 +24,13 @@ public sealed class AppDialogsTests : IDisposable
 
     public AppDialogsTests()
     {
-        PrefabPaths.Root = _root;
-        _target = Directory.CreateDirectory(Path.Combine(_root, "work")).FullName;
+        _target = Directory.CreateDirectory(Path.Combine(Root, "work")).FullName;
         var assets = new FileAssetStore(PrefabPaths.AssetsDirectory);
         var settings = new AppSettings();
         _templates = new TemplateStore(PrefabPaths.TemplatesDirectory, assets, null, settings);
         _values = new VariableValueStore(null, settings);
         _service = new DeployService(_templates, assets, settings, _values, new GlobalPlaceholderLibrary(), results: _results);
         _templates.Save(_template);
-    }
-
-    public void Dispose()
-    {
-        PrefabPaths.Root = _previous;
-        Directory.Delete(_root, recursive: true);
     }
 
     private static Task<string?> NoFolder(CreateDestination.Ask ask) => Task.FromResult<string?>(null);

@@ -15,19 +15,8 @@ namespace Prefab.Tests;
 /// <summary>The library, the Globals screen and the template's Automation tab, through their models
 /// and words, which make no WinUI object. PrefabPaths.Root points at a fresh temp folder.</summary>
 [Collection("PrefabPaths")]
-public sealed class AppLibraryGlobalsAutomationTests : IDisposable
+public sealed class AppLibraryGlobalsAutomationTests : PrefabRootTest
 {
-    private readonly string _root = Directory.CreateTempSubdirectory("prefab-app-lga-").FullName;
-    private readonly string _previous = PrefabPaths.Root;
-
-    public AppLibraryGlobalsAutomationTests() => PrefabPaths.Root = _root;
-
-    public void Dispose()
-    {
-        PrefabPaths.Root = _previous;
-        Directory.Delete(_root, recursive: true);
-    }
-
     private static TemplateStore Store(params Template[] templates)
     {
         var store = new TemplateStore();
@@ -222,9 +211,9 @@ public sealed class AppLibraryGlobalsAutomationTests : IDisposable
         var rule = ActionKinds.NewAction(ActionKind.Rename);
         new AutomationModel(template).Add(rule);
         template.NodeActions.Add(Make.Attach(inbox.Id, rule));
-        var service = new FolderWatchService(new WatchedFolderStore(Path.Combine(_root, "watched.json")), null);
+        var service = new FolderWatchService(new WatchedFolderStore(Path.Combine(Root, "watched.json")), null);
         var assets = new FileAssetStore(PrefabPaths.AssetsDirectory);
-        var target = Directory.CreateDirectory(Path.Combine(_root, "out")).FullName;
+        var target = Directory.CreateDirectory(Path.Combine(Root, "out")).FullName;
         try
         {
             var result = await new TemplateDeployer(Make.Resolver(assets), assets, watching: service).DeployAsync(template, target, new Dictionary<string, string>());

@@ -9,19 +9,8 @@ namespace Prefab.Tests;
 
 /// <summary>The App's start-up and first-run logic, none of it making a WinUI object; PrefabPaths.Root is a temp folder.</summary>
 [Collection("PrefabPaths")]
-public sealed class AppTests : IDisposable
+public sealed class AppTests : PrefabRootTest
 {
-    private readonly string _root = Directory.CreateTempSubdirectory("prefab-app").FullName;
-    private readonly string _previous = PrefabPaths.Root;
-
-    public AppTests() => PrefabPaths.Root = _root;
-
-    public void Dispose()
-    {
-        PrefabPaths.Root = _previous;
-        Directory.Delete(_root, recursive: true);
-    }
-
     /// <summary>Records what the shell asked of the window.</summary>
     private sealed class Window : IShellActions
     {
@@ -44,12 +33,12 @@ public sealed class AppTests : IDisposable
     {
         var id = Guid.NewGuid();
         var link = new DeployLink { TemplateId = id, Values = new Dictionary<string, string> { ["client"] = "Acme" }, RequestId = "r1" };
-        string[][] launches = [[], ["--background"], ["--deploy", id.ToString(), _root], [link.ToString()], [_root], ["--nonsense"]];
+        string[][] launches = [[], ["--background"], ["--deploy", id.ToString(), Root], [link.ToString()], [Root], ["--nonsense"]];
         var window = new Window();
         foreach (var arguments in launches)
             foreach (var request in ShellRequests.ParseAll(arguments))
                 await ShellDispatcher.HandleAsync(request, window);
-        Assert.Equal(["front", $"deploy {_root} True  ", "deploy  False [client, Acme] r1", "open " + _root], window.Calls);
+        Assert.Equal(["front", $"deploy {Root} True  ", "deploy  False [client, Acme] r1", "open " + Root], window.Calls);
     }
 
     [Fact]

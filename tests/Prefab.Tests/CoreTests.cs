@@ -47,30 +47,15 @@ static class Make
 
 /// <summary>Core's jobs that read and write Prefab's data folder; PrefabPaths.Root points at a fresh temp folder.</summary>
 [Collection("PrefabPaths")]
-public sealed class CoreDataTests : IDisposable
+public sealed class CoreDataTests : PrefabRootTest
 {
-    private readonly string _root = Path.Combine(Path.GetTempPath(), "prefab-core-" + Guid.NewGuid().ToString("N"));
-    private readonly string _previous = PrefabPaths.Root;
-
-    public CoreDataTests()
-    {
-        Directory.CreateDirectory(_root);
-        PrefabPaths.Root = _root;
-    }
-
-    public void Dispose()
-    {
-        PrefabPaths.Root = _previous;
-        Directory.Delete(_root, recursive: true);
-    }
-
-    private string Target(string name) => Directory.CreateDirectory(Path.Combine(_root, name)).FullName;
+    private string Target(string name) => Directory.CreateDirectory(Path.Combine(Root, name)).FullName;
 
     [Fact]
     public async Task Deploy_BuildsFoldersFilesAssetsAndPlaceholders_AndSkipsAMacAlias()
     {
         var assets = new FileAssetStore(PrefabPaths.AssetsDirectory);
-        var source = Path.Combine(_root, "logo.bin");
+        var source = Path.Combine(Root, "logo.bin");
         File.WriteAllBytes(source, [1, 2, 3]);
         var stored = await assets.StoreAsync(source);
         var logo = Make.Node("logo.bin", "file");
@@ -112,14 +97,14 @@ public sealed class CoreDataTests : IDisposable
         Assert.False(refused.Success);
         Assert.Null(refused.CreatedPath);
         Assert.Contains("email address", Assert.Single(refused.Reports).Message);
-        Assert.Empty(Directory.EnumerateFileSystemEntries(Path.Combine(_root, "a")));
+        Assert.Empty(Directory.EnumerateFileSystemEntries(Path.Combine(Root, "a")));
 
         var made = await deployer.DeployAsync(template, Target("b"), new Dictionary<string, string> { ["mail"] = "a@b.co" });
         // No Office builder and no action runner here: both are reported as failures, and the reserved name is renamed.
         Assert.False(made.Success);
         Assert.Equal(2, made.Reports.Count(report => report.Kind == ReportKind.Failure));
-        Assert.True(File.Exists(Path.Combine(_root, "b", "CON_")));
-        Assert.Equal("x", File.ReadAllText(Path.Combine(_root, "b", "report.docx")));
+        Assert.True(File.Exists(Path.Combine(Root, "b", "CON_")));
+        Assert.Equal("x", File.ReadAllText(Path.Combine(Root, "b", "report.docx")));
     }
 
     [Fact]
@@ -155,7 +140,7 @@ public sealed class CoreDataTests : IDisposable
     {
         var assets = new FileAssetStore(PrefabPaths.AssetsDirectory);
         var store = new TemplateStore(PrefabPaths.TemplatesDirectory, assets, null, new AppSettings());
-        var source = Path.Combine(_root, "a.bin");
+        var source = Path.Combine(Root, "a.bin");
         File.WriteAllBytes(source, [7]);
         var file = Make.Node("a.bin", "file");
         file.FileAssetId = (await assets.StoreAsync(source)).Id;

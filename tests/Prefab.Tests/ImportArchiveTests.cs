@@ -11,26 +11,20 @@ using Prefab.Core.Services;
 namespace Prefab.Tests;
 
 [Collection("PrefabPaths")]
-public sealed class ImportArchiveTests : IDisposable
+public sealed class ImportArchiveTests : PrefabRootTest
 {
-    private readonly string _root = Directory.CreateTempSubdirectory("prefab-import").FullName;
-
-    public ImportArchiveTests() => PrefabPaths.Root = Path.Combine(_root, "data");
-
-    public void Dispose() => Directory.Delete(_root, recursive: true);
-
     [Theory]
     [InlineData(ImportContentMode.FoldersAndFiles, false)]
     [InlineData(ImportContentMode.FoldersOnly, false)]
     [InlineData(ImportContentMode.FoldersWithEmptyFiles, true)]
     public async Task AFolderIsImportedUnderEachContentMode(ImportContentMode mode, bool hidden)
     {
-        string folder = Path.Combine(_root, "Project");
+        string folder = Path.Combine(Root, "Project");
         Directory.CreateDirectory(Path.Combine(folder, "Docs"));
         File.WriteAllText(Path.Combine(folder, "Docs", "notes.txt"), "Hello {{client}}");
         File.WriteAllBytes(Path.Combine(folder, "logo.png"), [0x89, 0x50, 0x4E, 0x47, 0, 1, 2]);
         File.WriteAllText(Path.Combine(folder, ".env"), "KEY=1");
-        var assets = new FileAssetStore(Path.Combine(_root, "assets"));
+        var assets = new FileAssetStore(Path.Combine(Root, "assets"));
 
         var result = await new FolderImporter(assets).ImportAsync(folder, new FolderImportOptions { ContentMode = mode, IncludeHiddenFiles = hidden });
 
@@ -61,7 +55,7 @@ public sealed class ImportArchiveTests : IDisposable
     [Fact]
     public async Task ReadAsUtf8GivesNullForBytesThatAreNotText()
     {
-        string path = Path.Combine(_root, "data.txt");
+        string path = Path.Combine(Root, "data.txt");
         File.WriteAllBytes(path, [0xC3, 0x28]);
         Assert.Null(await FolderImporter.ReadAsUtf8Async(path));
         File.WriteAllText(path, "\uFEFFcafé");
@@ -71,11 +65,11 @@ public sealed class ImportArchiveTests : IDisposable
     [Fact]
     public async Task AnExportedTemplateIsReadIntoAnEmptyLibraryAndCreatesTheSameFolders()
     {
-        var assets = new FileAssetStore(Path.Combine(_root, "assets"));
-        string image = Path.Combine(_root, "logo.png");
+        var assets = new FileAssetStore(Path.Combine(Root, "assets"));
+        string image = Path.Combine(Root, "logo.png");
         File.WriteAllBytes(image, [1, 2, 3, 4]);
         StoredAsset stored = await assets.StoreAsync(image);
-        var globals = new GlobalPlaceholderLibrary(Path.Combine(_root, "globals.json"));
+        var globals = new GlobalPlaceholderLibrary(Path.Combine(Root, "globals.json"));
         globals.Add(Variable("client"));
         Template inner = NewTemplate("Inner", Node("Shared {{client}}", NodeType.Folder));
         TemplateNode logo = Node("logo.png", NodeType.File);
@@ -84,7 +78,7 @@ public sealed class ImportArchiveTests : IDisposable
         embed.ReferencedTemplateId = inner.Id;
         Template outer = NewTemplate("Outer", Node("{{client}} Project", NodeType.Folder, logo, embed));
         var library = new Dictionary<Guid, Template> { [inner.Id] = inner, [outer.Id] = outer };
-        string archive = Path.Combine(_root, "Outer.prefab");
+        string archive = Path.Combine(Root, "Outer.prefab");
 
         var written = await new TemplateArchive(assets, globals, library.GetValueOrDefault).WriteAsync(outer, archive);
         Assert.Empty(written.Reports);
@@ -92,8 +86,8 @@ public sealed class ImportArchiveTests : IDisposable
         Assert.Contains(Path.Combine("Acme Project", "logo.png") + ":4", before);
         Assert.Contains(Path.Combine("Acme Project", "Shared Acme"), before);
 
-        var otherAssets = new FileAssetStore(Path.Combine(_root, "assets2"));
-        var otherGlobals = new GlobalPlaceholderLibrary(Path.Combine(_root, "globals2.json"));
+        var otherAssets = new FileAssetStore(Path.Combine(Root, "assets2"));
+        var otherGlobals = new GlobalPlaceholderLibrary(Path.Combine(Root, "globals2.json"));
         var read = await new TemplateArchive(otherAssets, otherGlobals, _ => null).ReadAsync(archive);
 
         Assert.Equal((1, 1, 1), (read.AssetsInstalled, read.GlobalPlaceholdersInstalled, read.DependenciesIncluded));
@@ -113,9 +107,9 @@ public sealed class ImportArchiveTests : IDisposable
     [Fact]
     public async Task AFileThatIsNotAnArchiveIsRefused()
     {
-        string path = Path.Combine(_root, "notes.prefab");
+        string path = Path.Combine(Root, "notes.prefab");
         File.WriteAllText(path, "just some text");
-        var archive = new TemplateArchive(new FileAssetStore(Path.Combine(_root, "assets")), new GlobalPlaceholderLibrary(Path.Combine(_root, "g.json")), _ => null);
+        var archive = new TemplateArchive(new FileAssetStore(Path.Combine(Root, "assets")), new GlobalPlaceholderLibrary(Path.Combine(Root, "g.json")), _ => null);
         await Assert.ThrowsAsync<ArchiveException>(() => archive.ReadAsync(path));
     }
 

@@ -7,23 +7,18 @@ using Prefab.Platform;
 namespace Prefab.Tests;
 
 [Collection("PrefabPaths")]
-public sealed class PlatformTests : IDisposable
+public sealed class PlatformTests : PrefabRootTest
 {
     private static readonly Guid Id = Guid.Parse("8F1B2C4D-5E6A-475B-8C9D-0E1F2A3B4C5D");
-    private readonly string _root = Directory.CreateTempSubdirectory("prefab-platform").FullName;
-
-    public PlatformTests() => PrefabPaths.Root = _root;
-
-    public void Dispose() => Directory.Delete(_root, recursive: true);
 
     [Fact]
     public void StartUpArgumentsBecomeRequestsInOrder()
     {
         var requests = ShellRequests.ParseAll(["--deploy", Id.ToString(), @"D:\Sites", "--deploy", "junk", "--deploy", Id.ToString(), "--background",
-            _root, $"prefab://deploy?template={Id}&request=r1", "prefab://deploy?path=x", "nothing-here"]);
+            Root, $"prefab://deploy?template={Id}&request=r1", "prefab://deploy?path=x", "nothing-here"]);
 
         Assert.Equal(new ShellRequest[] { new ShellRequest.DeployTemplate(Id, @"D:\Sites"), new ShellRequest.Unrecognised("--deploy"), new ShellRequest.Unrecognised("junk"),
-            new ShellRequest.DeployTemplate(Id, null), new ShellRequest.StartInBackground(), new ShellRequest.OpenPath(_root) }, requests.Take(6));
+            new ShellRequest.DeployTemplate(Id, null), new ShellRequest.StartInBackground(), new ShellRequest.OpenPath(Root) }, requests.Take(6));
         var link = Assert.IsType<ShellRequest.FollowLink>(requests[6]).Link;
         Assert.Equal((Id, "r1"), (link.TemplateId, link.RequestId));
         Assert.Equal(new ShellRequest[] { new ShellRequest.Unrecognised("prefab://deploy?path=x"), new ShellRequest.Unrecognised("nothing-here") }, requests.Skip(7));
@@ -56,7 +51,7 @@ public sealed class PlatformTests : IDisposable
     {
         var results = new DeployResults();
         results.Report("req-1", new DeployOutcome.Success(@"D:\Sites\Acme", new Dictionary<string, string> { ["client"] = "Acme" }, ["Slow disk"]));
-        var file = Path.Combine(_root, "deploy-results", "req-1.json");
+        var file = Path.Combine(Root, "deploy-results", "req-1.json");
         var written = JsonNode.Parse(File.ReadAllText(file))!;
         Assert.Equal((true, @"D:\Sites\Acme", "Acme", "Slow disk"),
             ((bool)written["success"]!, (string)written["createdPath"]!, (string)written["values"]!["client"]!, (string)written["problems"]![0]!));
@@ -67,7 +62,7 @@ public sealed class PlatformTests : IDisposable
         written = JsonNode.Parse(File.ReadAllText(file))!;
         Assert.Equal((false, "No room"), ((bool)written["success"]!, (string)written["error"]!));
         Assert.Equal([file], Directory.GetFiles(results.Directory));
-        Assert.Equal(["deploy-results"], Directory.GetFileSystemEntries(_root).Select(Path.GetFileName));
+        Assert.Equal(["deploy-results"], Directory.GetFileSystemEntries(Root).Select(Path.GetFileName));
     }
 
     [Fact]
@@ -89,7 +84,7 @@ public sealed class PlatformTests : IDisposable
         }
 
         Assert.Contains("Prefab: hello", seen);
-        var lines = File.ReadAllLines(Path.Combine(_root, "prefab.log"));
+        var lines = File.ReadAllLines(Path.Combine(Root, "prefab.log"));
         Assert.Equal(11_001, lines.Length);
         Assert.EndsWith(" Prefab: hello", lines[^1]);
     }
@@ -97,7 +92,7 @@ public sealed class PlatformTests : IDisposable
     [Fact]
     public void ShellTemplatesListsReadableTemplatesByName()
     {
-        var directory = Directory.CreateDirectory(Path.Combine(_root, "templates")).FullName;
+        var directory = Directory.CreateDirectory(Path.Combine(Root, "templates")).FullName;
         Guid a = Guid.NewGuid(), b = Guid.NewGuid();
         File.WriteAllText(Path.Combine(directory, "1.json"), $$"""{"id":"{{b}}","name":"Beta"}""");
         File.WriteAllText(Path.Combine(directory, "2.json"), $$"""{"id":"{{a}}","name":"Alpha","icon":"site"}""");
