@@ -177,4 +177,12 @@ public sealed class AppEditorTests
         var offered = FolderTagChoices.Offered([Make.Template("T", [tagged])]).Select(tag => tag.Name).ToList();
         Assert.Equal(["Client", "Home", "Important", "Work", "Red", "Orange", "Yellow", "Green", "Blue", "Purple", "Gray"], offered);
     }
+
+    [Fact]
+    public void Panel_KeepsTypedTextOnlyWhileTheFileHoldsWhatItWasFilledWith()
+    {
+        Assert.Equal("typed", FileText.Kept("typed", "old", "old"));
+        // Refreshed from its source, undone or given a file: the box shows the file's text.
+        Assert.Equal("refreshed", FileText.Kept("typed", "old", "refreshed"));
+    }
 }

@@ -21,6 +21,14 @@ public static class FileText
 			.Replace('\r', '\n')
 			.Replace("\n", newline, StringComparison.Ordinal);
 
+	/// <summary>
+	/// What a file's box shows when its sheet is built again: the text typed into the last box
+	/// while the node still holds what it held when that box was filled, and the node's own text
+	/// once something else has changed it.
+	/// </summary>
+	public static string Kept(string typed, string filled, string current) =>
+		current == filled ? typed : current;
+
 	public static string Lines(string text)
 	{
 		// Splitting on '\n' counts an empty string as 1 line and a trailing newline as an extra

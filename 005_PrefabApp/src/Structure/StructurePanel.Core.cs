@@ -139,11 +139,13 @@ public sealed partial class StructurePanel
     /// <summary>Leaving a file whose text was changed and not saved asks what to do with it.</summary>
     private void Leave(StructureModel model, IReadOnlyList<TemplateNode> selected)
     {
-        if (_editing is not (var id, var newline, var read)) return;
+        if (_editing is not (var id, var newline, var filled, var read)) return;
         if (model.SelectedAction is null && selected.Count == 1 && selected[0].Id == id) return;
         _editing = null;
         var text = FileText.Read(read(), newline);
-        if (TemplateTree.Find(id, model.Nodes) is not { } file || text == (file.FileContent ?? string.Empty)) return;
+        // Text typed before something else changed the file is not the author's to keep.
+        if (TemplateTree.Find(id, model.Nodes) is not { } file
+            || FileText.Kept(text, filled, file.FileContent ?? string.Empty) == (file.FileContent ?? string.Empty)) return;
         _unsaved = (id, text);
         if (!_asking) _ = AskUnsavedAsync(file, model, text);
     }

@@ -8,7 +8,7 @@ namespace Prefab.App.Structure;
 /// Every call writes here, and none of them rebuild it, so the boxes a person is in go on typing after the write lands.
 public sealed partial class StructurePanel : Microsoft.UI.Xaml.Controls.UserControl
 {
-	private (Guid, string, Func<string>)? _editing;
+	private (Guid, string, string, Func<string>)? _editing;
 	private (Guid, string)? _unsaved;
 	private bool _asking;
 	private (Guid NodeId, string Text)? _fileStatus;

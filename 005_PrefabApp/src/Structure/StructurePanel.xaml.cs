@@ -37,9 +37,10 @@ public sealed partial class StructurePanel : UserControl
             found is null ? "Placeholders" : referenced switch { 0 => "No placeholders", 1 => "1 placeholder", var n => $"{n} placeholders" },
             PrefabFont.BodyStrong, "PrefabTextPrimaryBrush"));
         TextBlock said = PanelParts.Text(string.Empty, PrefabFont.Caption, "PrefabTextSecondaryBrush", wraps: true);
-        // Stays collapsed until the open callback reports some text, so an empty message takes up
-        // no room under the chips.
-        said.Visibility = Visibility.Collapsed;
+        // Stays collapsed until the open callback reports some text, or a refresh of this entry has
+        // left its note, so an empty message takes up no room under the chips.
+        said.Text = _fileStatus is { } note && note.NodeId == node.Id ? note.Text : string.Empty;
+        said.Visibility = Show.When(said.Text.Length > 0);
         // The test document is read from the app's own copy of the template file. Editing it here
         // visibly does nothing to the document, which left the hint below insisting the file was
         // wrong. As elsewhere in this view, the editor opens the document itself.

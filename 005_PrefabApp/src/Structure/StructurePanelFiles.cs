@@ -46,8 +46,18 @@ public sealed partial class StructurePanel
             // enabled again and the outcome is reported only after the outcome is known.
             update.IsEnabled = true;
             say(FileWords.Refreshed(outcome, FileWords.SourceName(node)));
+            if (outcome == FileRefreshOutcome.Updated) source.ShowFileStatus(nodeId, FileWords.Refreshed(outcome, FileWords.SourceName(node)));
         };
         return update;
+    }
+
+    // An update draws a new sheet before its note is known, so the note is kept for the entry and
+    // the sheet drawn again to show it.
+    private void ShowFileStatus(Guid nodeId, string note)
+    {
+        _fileStatus = (nodeId, note);
+        _signature = string.Empty;
+        Draw();
     }
 
     // The document's text and its placeholder names are read on a background thread. A file that
@@ -282,6 +292,8 @@ public sealed partial class StructurePanel
             }
         }
 
+        // Typing filters the list and, for a name nobody uses, offers the Create row and swatches.
+        search.TextChanged += (_, _) => Render();
         search.KeyDown += (_, args) =>
         {
             if (args.Key != VirtualKey.Enter)
@@ -482,14 +494,17 @@ public sealed partial class StructurePanel
     }
 
     // A text file's content, typed here and saved on Save (Ctrl+S). The text being typed survives a
-    // redraw of its own file, and text left unsaved comes back when Cancel returns to the file.
+    // redraw of its own file while the file's content is unchanged, and text left unsaved comes back
+    // when Cancel returns to the file.
     private StackPanel TextSheet(StructureModel model, TemplateNode node)
     {
         Guid id = node.Id;
-        string newline = FileText.NewlineOf(node.FileContent ?? string.Empty);
-        string shown = _editing is (var editing, var was, var read) && editing == id ? FileText.Read(read(), was)
+        string current = node.FileContent ?? string.Empty;
+        string newline = FileText.NewlineOf(current);
+        string shown = _editing is (var editing, var was, var filled, var read) && editing == id
+            ? FileText.Kept(FileText.Read(read(), was), filled, current)
             : _unsaved is (var held, var text) && held == id ? text
-            : node.FileContent ?? string.Empty;
+            : current;
         TextBox box = PaneFields.With(new TextBox
         {
             AcceptsReturn = true,
@@ -499,7 +514,7 @@ public sealed partial class StructurePanel
             IsSpellCheckEnabled = false,
         }, PrefabFont.Mono);
         AutomationProperties.SetName(box, "Content");
-        _editing = (id, newline, () => box.Text);
+        _editing = (id, newline, current, () => box.Text);
 
         TextBlock counts = PanelParts.Text(string.Empty, PrefabFont.Caption, "PrefabTextTertiaryBrush");
         PrefabButton save = PanelParts.Button("Save", "\uE74E", PrefabButtonRole.Secondary, PrefabButtonSize.Small, "Save (Ctrl+S)");
@@ -516,6 +531,8 @@ public sealed partial class StructurePanel
         void Keep()
         {
             EndsTheEcho(() => SaveText(model, id, Typed()));
+            // The file now holds what the box holds.
+            _editing = (id, newline, Typed(), () => box.Text);
             if (_unsaved is (var held, _) && held == id) _unsaved = null;
             Count();
         }
@@ -671,6 +688,7 @@ public sealed partial class StructurePanel
                     status.Text = message;
                     Themed.Bind(status, TextBlock.ForegroundProperty, colour);
                     status.Visibility = Show.When(message.Length > 0);
+                    if (outcome == FileRefreshOutcome.Updated) ShowFileStatus(nodeId, message);
                 }
                 finally { pull.IsEnabled = true; }
             };
