@@ -176,7 +176,9 @@ public sealed partial class MainWindow : Window, IShellActions
         // The resolver is passed here without being called, so the runner asks for one itself each
         // time it needs it.
         _agents = new AgentHost(new AgentCommandRunner(_templates, _assets, _watching.Store, _watching.Engine, _globals, _values, _deploy.DeployForAgentAsync, _deploy.Resolver),
-            () => _settings.Current.AgentControlEnabled, OnWindowThreadAsync, () => Reload());
+            // As after a change from the list, the editor is rebuilt from the store, so it shows the
+            // agent's change and does not save its old copy over it.
+            () => _settings.Current.AgentControlEnabled, OnWindowThreadAsync, () => { _editing = null; Reload(); });
         _agents.Start();
     }
 

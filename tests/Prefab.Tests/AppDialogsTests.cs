@@ -87,13 +87,16 @@ public sealed class AppDialogsTests : PrefabRootTest
     }
 
     [Fact]
-    public void RevealIsLeftToARevealActionAndImportSaysWhatWasSkipped()
+    public async Task RevealIsLeftToARevealActionAndImportSaysWhatWasSkipped()
     {
-        Assert.Equal("C:/made", CreateReveal.After(_template, "C:/made", prompted: false, null));
+        // A create through the dialog ends in the same build, so it reveals as the test above does;
+        // a template whose action reveals the folder is not revealed a second time.
         var reveal = Make.Action("Show");
         _template.ActionDefinitions = [reveal];
         _template.NodeActions = [Make.Attach(_template.RootNodes[0].Id, reveal)];
-        Assert.Null(CreateReveal.After(_template, "C:/made", prompted: false, null));
+        _templates.Save(_template);
+        var done = await _service.DeployAsync(_template.Id, _target, null, false, new Dictionary<string, string> { ["client"] = "Acme" });
+        Assert.Null(Assert.IsType<DeployAttempt.Deployed>(done).Reveal);
 
         var message = ImportSummary.FolderMessage("Site", new ImportStatistics(2, 3, 2, 0));
         Assert.Equal("Created template “Site”\n\nImported: 2 folders, 3 files\nSkipped: 0 folders, 2 files", message);

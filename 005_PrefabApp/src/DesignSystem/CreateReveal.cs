@@ -6,13 +6,13 @@ namespace Prefab.App.DesignSystem;
 /// What the app does when a template finishes, once the template has said something of its own.
 public static class CreateReveal
 {
-    /// The created root whose Finder window should open, or null when the template already reveals it
-    /// through an action - doing both opens the same folder twice - or did not ask to be revealed.
-    public static string? After(Template template, string? created, bool prompted,
-        IReadOnlyList<ActionDefinition>? globals)
+    /// The created root whose Finder window should open, whether or not the Create dialog was shown,
+    /// or null when the template already reveals it through an action - doing both opens the same
+    /// folder twice - or did not ask to be revealed.
+    public static string? After(Template template, string? created, IReadOnlyList<ActionDefinition>? globals)
     {
-        // After a prompt nothing is revealed here; with no created root there is nothing to open.
-        if (prompted || created is null)
+        // With no created root there is nothing to open.
+        if (created is null)
         {
             return null;
         }

@@ -389,10 +389,13 @@ public sealed class PromptSheet : UserControl
         Open("Add starter templates", async root =>
         {
             // A library of its own under the temp folder, like the values above, so what is added
-            // here never reaches the user's templates.
+            // here never reaches the user's templates. It starts empty each time, so there is
+            // always something to offer.
             var folder = Path.Combine(Path.GetTempPath(), "prefab-design-sheet");
             var settings = new AppSettings(Path.Combine(folder, "settings.json"));
-            var library = new TemplateStore(Path.Combine(folder, "templates"), settings: settings);
+            var templates = Path.Combine(folder, "templates");
+            if (Directory.Exists(templates)) Directory.Delete(templates, recursive: true);
+            var library = new TemplateStore(templates, settings: settings);
             return await Welcome.OfferStartersAsync(root, settings, library, new StarterTemplates()) ? "added" : "cancelled or nothing to offer";
         });
 

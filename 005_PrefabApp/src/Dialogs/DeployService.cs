@@ -99,7 +99,7 @@ public sealed class DeployService
                 var chosen = await DeployPrompt.AskAsync(root, model, resolver, targetPath);
                 return chosen is null
                     ? new DeployAttempt.Cancelled()
-                    : await BuildAsync(template, targetPath, chosen, resolver, prompted: true, cancellationToken);
+                    : await BuildAsync(template, targetPath, chosen, resolver, cancellationToken);
             }
         }
         else if (shouldPrompt)
@@ -123,7 +123,7 @@ public sealed class DeployService
             return new DeployAttempt.Failure(refusal);
         }
 
-        return await BuildAsync(template, targetPath, start.Values, resolver, prompted: false, cancellationToken);
+        return await BuildAsync(template, targetPath, start.Values, resolver, cancellationToken);
     }
 
     /// <summary>The empty set of values used when the caller sent none.</summary>
@@ -305,7 +305,6 @@ public sealed class DeployService
         string targetPath,
         IReadOnlyDictionary<string, string> chosen,
         VariableResolver resolver,
-        bool prompted,
         CancellationToken cancellationToken)
     {
         var result = await Deployer(resolver).DeployAsync(template, targetPath, chosen, _templates.Find, cancellationToken);
@@ -323,7 +322,7 @@ public sealed class DeployService
                 Values = chosen,
                 Into = targetPath,
                 Reveal = CreateReveal.After(
-                    template, result.CreatedPath, prompted, GlobalActions.Actions),
+                    template, result.CreatedPath, GlobalActions.Actions),
             }
             : new DeployAttempt.Failure(
                 result.Reports is null or { Count: 0 }

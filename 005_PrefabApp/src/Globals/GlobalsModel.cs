@@ -20,6 +20,7 @@ public sealed class GlobalsModel
 
     private IReadOnlyList<Template>? _library;
     private Dictionary<Guid, ISet<string>>? _written;
+    private string _search = string.Empty;
 
     public GlobalsModel(
         TemplateStore templates,
@@ -44,6 +45,28 @@ public sealed class GlobalsModel
     public Guid? SelectedPlaceholderId { get; private set; }
 
     public Guid? SelectedActionId { get; private set; }
+
+    /// <summary>
+    /// What is in the search box: the three lists hold only what matches it.
+    /// </summary>
+    public string Search
+    {
+        get => _search;
+        set
+        {
+            if (_search == value)
+            {
+                return;
+            }
+
+            _search = value;
+            Changed?.Invoke(this, EventArgs.Empty);
+        }
+    }
+
+    // A blank search, or one of spaces only, matches everything; case is ignored.
+    private bool Matches(string text) =>
+        _search.Trim() is var query && (query.Length == 0 || text.Contains(query, StringComparison.CurrentCultureIgnoreCase));
 
     /// <summary>
     /// The chosen preset, placeholder or Command — whichever tab is showing. One
@@ -139,7 +162,7 @@ public sealed class GlobalsModel
     /// </summary>
     public int ActionCount => _actions.Actions.Count;
 
-    public IReadOnlyList<ValuePreset> Presets => _values.Presets;
+    public IReadOnlyList<ValuePreset> Presets => [.. _values.Presets.Where(preset => Matches(preset.Name))];
 
     public ValuePreset? SelectedPreset
     {
@@ -339,6 +362,7 @@ public sealed class GlobalsModel
     /// </summary>
     public IReadOnlyList<GlobalPlaceholderRow> Placeholders =>
         _placeholders.Placeholders
+            .Where(placeholder => Matches(placeholder.Label) || Matches(placeholder.Key))
             .Select(placeholder => new GlobalPlaceholderRow(placeholder, TemplatesWriting(placeholder.Key).Count))
             .ToList();
 
@@ -474,6 +498,7 @@ public sealed class GlobalsModel
     /// </summary>
     public IReadOnlyList<GlobalActionRow> Actions =>
         _actions.Actions
+            .Where(action => Matches(action.Name))
             .Select(action => new GlobalActionRow(action, TemplatesAttaching(action.Id).Count))
             .ToList();
 

@@ -43,6 +43,7 @@ public sealed partial class GlobalsView : UserControl
         Panes.PanelWidth = new AppSettings().PanelWidth(PanelWidthKey, Panes.PanelWidth);
         Panes.PanelWidthChanged += (_, width) => new AppSettings().SetPanelWidth(PanelWidthKey, width);
         Panes.SelectionChanged += OnSelection;
+        Panes.SearchChanged += (_, text) => { if (_model is { } model) model.Search = text; };
 
         PresetsSection.Placeholder = EmptyList(GlobalsTab.Values);
         PlaceholdersSection.Placeholder = EmptyList(GlobalsTab.Placeholders);
@@ -74,6 +75,7 @@ public sealed partial class GlobalsView : UserControl
     {
         if (_model is { } previous) previous.Changed -= OnChanged;
         _model = model;
+        model.Search = Panes.SearchText;
         _model.Changed += OnChanged;
         // A new model means any editor built for the old one no longer matches, so _editorFor and
         // _emptyShown are cleared to force the next draw to build afresh.

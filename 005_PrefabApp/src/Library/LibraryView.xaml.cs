@@ -385,8 +385,8 @@ public sealed partial class LibraryView : UserControl
         Tile(FoldersTile, folders, LibraryWords.Folders(folders));
         Tile(FilesTile, files, LibraryWords.Files(files));
         Tile(PlaceholdersTile, template.Variables.Count, LibraryWords.Placeholders(template.Variables.Count));
-        Tile(ActionsTile, template.PostCreationActions.Count,
-            LibraryWords.Actions(template.PostCreationActions.Count));
+        Tile(ActionsTile, template.ActionDefinitions.Count,
+            LibraryWords.Actions(template.ActionDefinitions.Count));
 
         InfoTags.Visibility = Shown(template.Tags.Count > 0);
         _infoTags.Children.Clear();
