@@ -16,8 +16,9 @@ public sealed class RuleRunUndo
         (_store, _assets) = (store, assets);
 
     /// <summary>
-    /// A file that has since been moved or deleted, or whose original is no longer stored,
-    /// is reported as a warning and left alone; the rest of the run is still undone.
+    /// A file that has since been moved or deleted, whose original is no longer stored, or that
+    /// the run could not make reversible, is reported as a warning and left alone; the rest of
+    /// the run is still undone.
     /// </summary>
     public async Task<UndoOutcome> UndoAsync(RuleRun run, CancellationToken cancellationToken = default)
     {
@@ -51,6 +52,13 @@ public sealed class RuleRunUndo
     {
         var from = entry.FromPath;
         var to = entry.ToPath;
+
+        // What the run could not make reversible (a command ran on the file, or its original was
+        // not kept) is left as it is, and why is reported.
+        if (entry.IsReversible == false)
+        {
+            throw new UndoException(entry.IrreversibleReason ?? "it cannot be undone");
+        }
 
         // A tag change is undone in place: the file is its own original.
         if (entry.TagsBefore is not null)

@@ -194,6 +194,13 @@ public sealed class AutomationTests : IDisposable
         Assert.Equal(1, await _service.SweepAsync(folder));
         Assert.Equal("a.txt", File.ReadAllText(seen).Trim());
         Assert.False(_store.LastRun(folder.Id)!.Entries.Single().IsReversible);
+
+        // A command cannot be taken back: Undo leaves the file as it is and says why.
+        var problem = Assert.Single(await _service.UndoAsync(_store.LastRun(folder.Id)!.Id));
+        Assert.Equal(ReportKind.Warning, problem.Kind);
+        Assert.EndsWith("it ran a command", problem.Message);
+        Assert.Equal(["a.txt"], Files(folder));
+        Assert.Equal("some text", File.ReadAllText(Path.Combine(folder.LastKnownPath, "a.txt")));
     }
 
     [Fact]

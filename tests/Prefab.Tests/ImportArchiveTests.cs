@@ -1,3 +1,4 @@
+using System.IO.Compression;
 using Prefab.Core;
 using Prefab.Core.Archive;
 using Prefab.Core.Assets;
@@ -24,6 +25,9 @@ public sealed class ImportArchiveTests : PrefabRootTest
         File.WriteAllText(Path.Combine(folder, "Docs", "notes.txt"), "Hello {{client}}");
         File.WriteAllBytes(Path.Combine(folder, "logo.png"), [0x89, 0x50, 0x4E, 0x47, 0, 1, 2]);
         File.WriteAllText(Path.Combine(folder, ".env"), "KEY=1");
+        // Skipped whatever the options, as the import dialog says.
+        Directory.CreateDirectory(Path.Combine(folder, "node_modules", "pkg"));
+        Directory.CreateDirectory(Path.Combine(folder, ".git"));
         var assets = new FileAssetStore(Path.Combine(Root, "assets"));
 
         var result = await new FolderImporter(assets).ImportAsync(folder, new FolderImportOptions { ContentMode = mode, IncludeHiddenFiles = hidden });
@@ -36,17 +40,17 @@ public sealed class ImportArchiveTests : PrefabRootTest
         switch (mode)
         {
             case ImportContentMode.FoldersAndFiles:
-                Assert.Equal(new ImportStatistics(2, 2, 1, 0), result.Statistics);
+                Assert.Equal(new ImportStatistics(2, 2, 1, 2), result.Statistics);
                 Assert.Equal("Hello {{client}}", files["notes.txt"].FileContent);
                 Assert.True(assets.Exists(files["logo.png"].FileAssetId!));
                 Assert.False(files.ContainsKey(".env"));
                 break;
             case ImportContentMode.FoldersOnly:
-                Assert.Equal(new ImportStatistics(2, 0, 3, 0), result.Statistics);
+                Assert.Equal(new ImportStatistics(2, 0, 3, 2), result.Statistics);
                 Assert.Empty(files);
                 break;
             default:
-                Assert.Equal(new ImportStatistics(2, 3, 0, 0), result.Statistics);
+                Assert.Equal(new ImportStatistics(2, 3, 0, 2), result.Statistics);
                 Assert.All(files.Values, file => Assert.True(file.WillDeployEmpty));
                 break;
         }
@@ -111,6 +115,26 @@ public sealed class ImportArchiveTests : PrefabRootTest
         File.WriteAllText(path, "just some text");
         var archive = new TemplateArchive(new FileAssetStore(Path.Combine(Root, "assets")), new GlobalPlaceholderLibrary(Path.Combine(Root, "g.json")), _ => null);
         await Assert.ThrowsAsync<ArchiveException>(() => archive.ReadAsync(path));
+    }
+
+    [Fact]
+    public async Task AnArchiveEntryWhoseNameIsNoAssetIdIsNotExtracted()
+    {
+        string store = Path.Combine(Root, "assets");
+        var archive = new TemplateArchive(new FileAssetStore(store), new GlobalPlaceholderLibrary(Path.Combine(Root, "g.json")), _ => null);
+        string path = Path.Combine(Root, "T.prefab");
+        await archive.WriteAsync(NewTemplate("T", Node("Docs", NodeType.Folder)), path);
+        string name = "outside-" + Guid.NewGuid().ToString("N");
+        using (ZipArchive zip = ZipFile.Open(path, ZipArchiveMode.Update))
+        using (var writer = new StreamWriter(zip.CreateEntry("assets/..\\" + name).Open()))
+            writer.Write("not an asset");
+
+        var read = await archive.ReadAsync(path);
+
+        Assert.Equal("T", Assert.Single(read.Templates).Name);
+        Assert.Empty(read.Reports);
+        Assert.False(File.Exists(Path.Combine(Path.GetTempPath(), name)));
+        Assert.False(Directory.Exists(store) && Directory.EnumerateFileSystemEntries(store).Any());
     }
 
     private async Task<string> DeployAsync(Template template, IAssetStore assets, Func<Guid, Template?> provider)

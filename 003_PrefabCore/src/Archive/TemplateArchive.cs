@@ -1,5 +1,6 @@
 using System.IO.Compression;
 using System.Text.Json;
+using Prefab.Core.Assets;
 using Prefab.Core.Diagnostics;
 using Prefab.Core.Json;
 using Prefab.Core.Models;
@@ -117,7 +118,8 @@ public sealed class TemplateArchive(IAssetStore assets, GlobalPlaceholderLibrary
                 foreach (ZipArchiveEntry entry in zip.Entries.Where(entry => entry.FullName.StartsWith(AssetsFolder, StringComparison.Ordinal)))
                 {
                     string id = entry.FullName[AssetsFolder.Length..];
-                    if (id.Length == 0 || id.Contains('/') || assets.Exists(id)) continue;
+                    // Only an asset id is taken, so no entry's name can lead out of the scratch folder.
+                    if (!FileAssetStore.IsWellFormedId(id) || assets.Exists(id)) continue;
                     // Named by its id, so the store names it the same again.
                     string copy = Path.Combine(scratch, id);
                     await entry.ExtractToFileAsync(copy, overwrite: true, cancellationToken);

@@ -69,8 +69,9 @@ public sealed class FolderImporter(IAssetStore assets)
             bool hidden = entry.Name.StartsWith('.') || entry.Attributes.HasFlag(FileAttributes.Hidden);
             if (entry is DirectoryInfo child)
             {
-                // A link to a folder could lead back up the tree, so it is not followed.
-                if ((hidden && !options.IncludeHiddenFiles) || child.LinkTarget is not null)
+                // A link to a folder could lead back up the tree, so it is not followed; node_modules
+                // and .git are skipped, as the import dialog tells the user.
+                if ((hidden && !options.IncludeHiddenFiles) || child.LinkTarget is not null || child.Name is "node_modules" or ".git")
                 {
                     counts.FoldersSkipped++;
                     continue;
