@@ -40,24 +40,14 @@ public sealed partial class StructurePanel
             update.IsEnabled = false;
 
             FileRefreshOutcome outcome = await source
-                .RefreshFromSource(model, nodeId);
+                .RefreshFromSource(model, nodeId, FileWords.Refreshed(FileRefreshOutcome.Updated, FileWords.SourceName(node)));
 
             // This runs back on the UI thread once the refresh has finished, so the item is
             // enabled again and the outcome is reported only after the outcome is known.
             update.IsEnabled = true;
             say(FileWords.Refreshed(outcome, FileWords.SourceName(node)));
-            if (outcome == FileRefreshOutcome.Updated) source.ShowFileStatus(nodeId, FileWords.Refreshed(outcome, FileWords.SourceName(node)));
         };
         return update;
-    }
-
-    // An update draws a new sheet before its note is known, so the note is kept for the entry and
-    // the sheet drawn again to show it.
-    private void ShowFileStatus(Guid nodeId, string note)
-    {
-        _fileStatus = (nodeId, note);
-        _signature = string.Empty;
-        Draw();
     }
 
     // The document's text and its placeholder names are read on a background thread. A file that
@@ -672,11 +662,12 @@ public sealed partial class StructurePanel
                 pull.IsEnabled = false;
                 try
                 {
-                    var outcome = await RefreshFromSource(model, nodeId);
+                    var updated = $"Updated from {FileWords.SourceName(node)}.";
+                    var outcome = await RefreshFromSource(model, nodeId, updated);
                     // Only say what actually happened.
                     var (message, colour) = outcome switch
                     {
-                        FileRefreshOutcome.Updated => ($"Updated from {FileWords.SourceName(node)}.", "PrefabTextSecondaryBrush"),
+                        FileRefreshOutcome.Updated => (updated, "PrefabTextSecondaryBrush"),
                         FileRefreshOutcome.Unchanged => ($"The source or template file is unchanged.", "PrefabTextSecondaryBrush"),
                         FileRefreshOutcome.NoSource => ("Nothing to update from.", "PrefabTextSecondaryBrush"),
                         _ => ("The source or template file can no longer be reached. Attach a new file or " +
@@ -688,7 +679,6 @@ public sealed partial class StructurePanel
                     status.Text = message;
                     Themed.Bind(status, TextBlock.ForegroundProperty, colour);
                     status.Visibility = Show.When(message.Length > 0);
-                    if (outcome == FileRefreshOutcome.Updated) ShowFileStatus(nodeId, message);
                 }
                 finally { pull.IsEnabled = true; }
             };
@@ -795,8 +785,10 @@ public sealed partial class StructurePanel
     }
 
     // Brings a File entry up to date from where it was imported: the bundled copy through the asset
-    // store when there is one, otherwise the text content read straight from the source file.
-    private async Task<FileRefreshOutcome> RefreshFromSource(StructureModel model, Guid nodeId)
+    // store when there is one, otherwise the text content read straight from the source file. The
+    // updated note is kept for the entry before the model is replaced, so the sheet that replacement
+    // draws shows it.
+    private async Task<FileRefreshOutcome> RefreshFromSource(StructureModel model, Guid nodeId, string updated)
     {
         var node = TemplateTree.Find(nodeId, model.Nodes);
         // A node that has gone from the model, can't be refreshed, or has no source path all
@@ -819,6 +811,7 @@ public sealed partial class StructurePanel
                 // The size is clamped to int.MaxValue, so a source larger than about 2 GB shows as
                 // int.MaxValue rather than wrapping to a negative number.
                 copy.FileAssetSize = (int)Math.Min(fresh.Size, int.MaxValue);
+                _fileStatus = (nodeId, updated);
                 model.Replace(copy);
                 return FileRefreshOutcome.Updated;
             }
@@ -834,6 +827,7 @@ public sealed partial class StructurePanel
             // Cleared before the model is replaced, so an unsaved edit held by the panel can't be
             // written back over the text that was just refreshed.
             _unsaved = null;
+            _fileStatus = (nodeId, updated);
             model.Replace(refreshed);
             return FileRefreshOutcome.Updated;
         }
