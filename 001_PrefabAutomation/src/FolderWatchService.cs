@@ -435,11 +435,11 @@ public sealed class FolderWatchService : IFolderWatchService, IDisposable
                 }
                 catch (OperationCanceledException)
                 {
-                    // Cancellation ends the loop at once; other I/O and access errors skip only
-                    // that folder for this pass.
+                    // Cancellation ends the loop at once; any other error skips only that
+                    // folder for this pass.
                     return;
                 }
-                catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
+                catch (Exception ex)
                 {
                     PrefabLog.Write($"Sweep of {folder.LastKnownPath} failed: {ex.Message}");
                 }
