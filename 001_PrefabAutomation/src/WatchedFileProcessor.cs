@@ -619,7 +619,9 @@ public sealed class WatchedFileProcessor
             if (originalAssetID is null)
             {
                 // The converted file stays next to the original, and the entry records both so the
-                // user sees that the original is still there.
+                // user sees that the original is still there. The original is marked as settled
+                // too, so a later pass does not convert it again.
+                MarkProcessed(file);
                 return Entry(file, destination, rule, irreversibleReason: "the original could not be kept, and is still in the folder");
             }
         }
