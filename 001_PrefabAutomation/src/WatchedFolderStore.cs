@@ -176,15 +176,22 @@ public sealed class WatchedFolderStore
         catch (Exception exception) when (exception is IOException or JsonException)
         {
             PrefabLog.Write("Could not read the watched folders: " + exception.Message);
-            // An unreadable file is treated as empty; the next save then overwrites it, losing
-            // whatever it held.
-            _cached = new WatchedFoldersFile { Folders = [], Runs = [] };
+            // An unreadable file is treated as empty for this call only and is not cached, so the
+            // next call reads it again; nothing is saved over it meanwhile.
+            return new WatchedFoldersFile { Folders = [], Runs = [] };
         }
         return _cached;
     }
 
     private void Save(WatchedFoldersFile file)
     {
+        // Every save follows a load under the lock; no cache there means the file could not be
+        // read, and writing now would replace what it holds.
+        if (_cached is null)
+        {
+            PrefabLog.Write("Not saving the watched folders: the file could not be read");
+            return;
+        }
         // The cache takes the new state even when the write below fails, so memory and disk can
         // differ until the next successful save.
         _cached = file;
