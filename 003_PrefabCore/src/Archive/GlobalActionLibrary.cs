@@ -30,11 +30,14 @@ public sealed class GlobalActionLibrary
 
     public ActionDefinition? ById(Guid id) => Load().FirstOrDefault(action => action.Id == id);
 
-    /// <returns>False when that id is already taken.</returns>
+    /// <returns>False when that id is already taken, or the file cannot be read.</returns>
     public bool Add(ActionDefinition action)
     {
-        // Copied before adding, so the list Load returned is not the one changed.
-        var all = Load().ToList();
+        if (LoadForChange() is not { } all)
+        {
+            return false;
+        }
+
         if (all.Any(existing => existing.Id == action.Id))
         {
             return false;
@@ -48,10 +51,14 @@ public sealed class GlobalActionLibrary
     /// <summary>
     /// Replaces the action with the same id.
     /// </summary>
-    /// <returns>False when there is no such action.</returns>
+    /// <returns>False when there is no such action, or the file cannot be read.</returns>
     public bool Update(ActionDefinition action)
     {
-        var all = Load();
+        if (LoadForChange() is not { } all)
+        {
+            return false;
+        }
+
         var index = all.FindIndex(existing => existing.Id == action.Id);
         if (index < 0)
         {
@@ -65,7 +72,11 @@ public sealed class GlobalActionLibrary
 
     public bool Remove(Guid id)
     {
-        var all = Load();
+        if (LoadForChange() is not { } all)
+        {
+            return false;
+        }
+
         if (all.RemoveAll(existing => existing.Id == id) == 0)
         {
             return false;
@@ -130,10 +141,27 @@ public sealed class GlobalActionLibrary
         }
         catch (Exception exception) when (exception is IOException or System.Text.Json.JsonException)
         {
-            // An unreadable or malformed file is logged and treated as empty, so a later Save
-            // replaces it with only the new entries.
+            // An unreadable or malformed file is logged and treated as empty for reading; changes
+            // read through LoadForChange instead.
             PrefabLog.Write($"Could not read the global actions: {exception.Message}");
             return [];
+        }
+    }
+
+    /// <summary>
+    /// The actions as a fresh list to change, or null when the file is there but cannot be read, so
+    /// a change never overwrites what it could not read.
+    /// </summary>
+    private List<ActionDefinition>? LoadForChange()
+    {
+        try
+        {
+            return File.Exists(_path) ? PrefabJson.Read<List<ActionDefinition>>(File.ReadAllBytes(_path), PrefabJson.AppGroup) : [];
+        }
+        catch (Exception exception) when (exception is IOException or System.Text.Json.JsonException)
+        {
+            PrefabLog.Write($"Not changing the global actions, because the file could not be read: {exception.Message}");
+            return null;
         }
     }
 
