@@ -30,11 +30,14 @@ public sealed class GlobalPlaceholderLibrary
     /// </summary>
     public TemplateVariable? ForKey(string key) => Load().FirstOrDefault(placeholder => string.Equals(placeholder.Key, key, StringComparison.Ordinal));
 
-    /// <returns>False when that key is already taken.</returns>
+    /// <returns>False when that key is already taken, or the file cannot be read.</returns>
     public bool Add(TemplateVariable placeholder)
     {
-        // Copied before adding, so the list Load returned is not the one changed.
-        var all = Load().ToList();
+        if (LoadForChange() is not { } all)
+        {
+            return false;
+        }
+
         if (all.Any(existing => string.Equals(existing.Key, placeholder.Key, StringComparison.Ordinal)))
         {
             return false;
@@ -48,12 +51,16 @@ public sealed class GlobalPlaceholderLibrary
     /// <summary>
     /// Replaces the placeholder with the same key.
     /// </summary>
-    /// <returns>False when there is no such placeholder.</returns>
+    /// <returns>False when there is no such placeholder, or the file cannot be read.</returns>
     public bool Update(TemplateVariable placeholder)
     {
-        // Load returns a fresh list from disk each call, so changing it in place touches nothing
-        // until Save.
-        var all = Load();
+        // LoadForChange returns a fresh list from disk each call, so changing it in place touches
+        // nothing until Save.
+        if (LoadForChange() is not { } all)
+        {
+            return false;
+        }
+
         var index = all.FindIndex(existing => string.Equals(existing.Key, placeholder.Key, StringComparison.Ordinal));
         if (index < 0)
         {
@@ -70,11 +77,15 @@ public sealed class GlobalPlaceholderLibrary
     /// key is to be told.
     /// </summary>
     /// <returns>
-    /// False when there is no such placeholder or the new key is taken.
+    /// False when there is no such placeholder, the new key is taken, or the file cannot be read.
     /// </returns>
     public bool UpdateById(TemplateVariable placeholder)
     {
-        var all = Load();
+        if (LoadForChange() is not { } all)
+        {
+            return false;
+        }
+
         var index = all.FindIndex(existing => existing.Id == placeholder.Id);
         // The placeholder's own id is excluded, so keeping the same key while changing other
         // fields is allowed.
@@ -130,7 +141,11 @@ public sealed class GlobalPlaceholderLibrary
 
     public bool Remove(string key)
     {
-        var all = Load();
+        if (LoadForChange() is not { } all)
+        {
+            return false;
+        }
+
         // RemoveAll drops every entry with that key, and the file is only rewritten when at least
         // one went.
         if (all.RemoveAll(existing => string.Equals(existing.Key, key, StringComparison.Ordinal)) == 0)
@@ -156,10 +171,27 @@ public sealed class GlobalPlaceholderLibrary
         }
         catch (Exception exception) when (exception is IOException or System.Text.Json.JsonException)
         {
-            // An unreadable or malformed file is logged and treated as empty, so a later Save
-            // replaces what was there with only the new entries.
+            // An unreadable or malformed file is logged and treated as empty for reading; changes
+            // read through LoadForChange instead.
             PrefabLog.Write($"Could not read the global placeholders: {exception.Message}");
             return [];
+        }
+    }
+
+    /// <summary>
+    /// The placeholders as a fresh list to change, or null when the file is there but cannot be
+    /// read, so a change never overwrites what it could not read.
+    /// </summary>
+    private List<TemplateVariable>? LoadForChange()
+    {
+        try
+        {
+            return File.Exists(_path) ? PrefabJson.Read<List<TemplateVariable>>(File.ReadAllBytes(_path), PrefabJson.AppGroup) : [];
+        }
+        catch (Exception exception) when (exception is IOException or System.Text.Json.JsonException)
+        {
+            PrefabLog.Write($"Not changing the global placeholders, because the file could not be read: {exception.Message}");
+            return null;
         }
     }
 
