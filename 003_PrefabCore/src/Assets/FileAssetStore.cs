@@ -88,6 +88,8 @@ public sealed class FileAssetStore : IAssetStore
         // Lower-cased so that "Photo.PNG" and "photo.png" with the same bytes give one id.
         // GetExtension takes only the part after the last dot, so "a.tar.gz" gives "gz".
         var extension = System.IO.Path.GetExtension(path).TrimStart('.').ToLowerInvariant();
+        // An extension IsWellFormedId would not accept is left off, so the id stays reachable.
+        if (!extension.All(Char.IsAsciiLetterOrDigit)) extension = string.Empty;
         var id = Convert.ToHexString(digest).ToLowerInvariant();
         // For example, a file "Logo.SVG" gives 64 lowercase hex digits, then ".svg"; a file with
         // no extension gives only the 64 digits.
