@@ -182,7 +182,8 @@ public sealed class TemplateDeployer : ITemplateDeployer
         if (node.NodeType == NodeType.Alias) safeName = ShortcutName(safeName, reports);
         // With existing folders in use, an item already there under its name is claimed rather
         // than given a numbered name of its own.
-        var reuse = useExisting && IsAlreadyThere(safeName, directory, node.NodeType == NodeType.Folder);
+        var reuse = useExisting && !Taken(directory, usedNames).Contains(safeName)
+            && IsAlreadyThere(safeName, directory, node.NodeType == NodeType.Folder);
         // Claim keeps the exact name. Unique may return a numbered one.
         string name = reuse ? Claim(safeName, directory, usedNames) : Unique(safeName, directory, usedNames);
         string path = Path.Combine(directory, name);
