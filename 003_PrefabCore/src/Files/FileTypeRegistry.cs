@@ -31,9 +31,10 @@ public static class FileTypeRegistry {
                 if (ByExtension.TryGetValue(compound, out var compoundType)) return compoundType;
             }
         }
-        // Path.GetExtension returns an empty string for names without an extension, which trims to
-        // an empty key and yields Unknown.
-        return ForExtension(Path.GetExtension(name));
+        // Path.GetExtension returns an empty string for names without an extension, so those names
+        // are looked up whole, letting entries such as "makefile" and "readme" match.
+        var extension = Path.GetExtension(name);
+        return ForExtension(extension.Length == 0 ? name : extension);
     }
 
     /// <summary>
