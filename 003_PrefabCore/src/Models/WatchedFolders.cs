@@ -16,7 +16,7 @@ public sealed class WatchedFolder
     [JsonPropertyName("templateID")]
     public Guid? TemplateId { get; set; }
     [JsonPropertyName("templateName")]
-    public required string TemplateName { get; set; }
+    public string TemplateName { get; set; } = "";
     [JsonPropertyName("nodeID")]
     public Guid? NodeId { get; set; }
     [JsonPropertyName("rules")]
