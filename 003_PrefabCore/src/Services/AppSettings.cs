@@ -123,7 +123,12 @@ public sealed class AppSettings
     {
         lock (_gate)
         {
-            var settings = Load();
+            var settings = Load(out var failed);
+            if (failed)
+            {
+                return;
+            }
+
             change(settings);
             Save(settings);
         }
@@ -150,8 +155,11 @@ public sealed class AppSettings
     public void SetPanelWidth(string key, double width) => Update(settings =>
         settings.PanelWidths[key] = width);
 
-    private SettingsFile Load()
+    private SettingsFile Load() => Load(out _);
+
+    private SettingsFile Load(out bool failed)
     {
+        failed = false;
         try
         {
             // A missing file is not an error: it reads as all defaults and is not logged.
@@ -163,6 +171,7 @@ public sealed class AppSettings
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException or JsonException)
         {
             PrefabLog.Write($"Could not read the settings: {ex.Message}");
+            failed = true;
         }
 
         return new SettingsFile();
