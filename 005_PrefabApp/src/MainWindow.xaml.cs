@@ -1043,7 +1043,7 @@ public sealed partial class MainWindow : Window, IShellActions
     {
         var copy = _templates.Duplicate(row.Template);
         Reload();
-        _model.Select(copy.Id);
+        if (copy is not null) _model.Select(copy.Id);
     }
 
     void CopyDeployLink(TemplateRow row)

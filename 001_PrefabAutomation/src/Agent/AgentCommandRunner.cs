@@ -80,7 +80,7 @@ public sealed class AgentCommandRunner(
         if (payload.Name is not { Length: > 0 } name) return Needs("name");
         if (Tree(payload.Nodes) is not { } nodes) return UnreadableNodes;
         Template template = NewTemplate(name, payload.Description ?? string.Empty, nodes);
-        templates.Save(template);
+        if (!templates.Save(template)) return AgentResult.Failure($"'{name}' could not be saved");
         return AgentResult.Ok(("id", Text(template.Id)));
     }
 
@@ -91,16 +91,17 @@ public sealed class AgentCommandRunner(
             case AgentVerb.DeleteTemplate:
                 return templates.Delete(template) ? AgentResult.Ok() : AgentResult.Failure($"'{template.Name}' could not be deleted");
             case AgentVerb.DuplicateTemplate:
-                return AgentResult.Ok(("id", Text(templates.Duplicate(template).Id)));
+                return templates.Duplicate(template) is { } copy ? AgentResult.Ok(("id", Text(copy.Id))) : AgentResult.Failure($"'{template.Name}' could not be copied");
         }
         if (Tree(payload.Nodes) is not { } nodes) return UnreadableNodes;
-        templates.Update(template.Id, edited =>
+        bool saved = templates.Update(template.Id, edited =>
         {
             if (payload.Name is { Length: > 0 } name) edited.Name = name;
             if (payload.Description is { } description) edited.Description = description;
             // Left out, the tree stays as it is; given, it replaces the whole tree.
             if (payload.Nodes is not null) edited.RootNodes = nodes;
         });
+        if (!saved) return AgentResult.Failure($"'{template.Name}' could not be saved");
         return AgentResult.Ok(("id", Text(template.Id)));
     }
 
@@ -109,7 +110,7 @@ public sealed class AgentCommandRunner(
         if (payload.Path is not { } path) return Needs("path");
         FolderImportResult imported = await new FolderImporter(assets).ImportAsync(path, new FolderImportOptions(), cancellationToken);
         Template template = NewTemplate(payload.Name ?? new DirectoryInfo(path).Name, "Imported from " + path, [.. imported.Nodes]);
-        templates.Save(template);
+        if (!templates.Save(template)) return AgentResult.Failure($"'{template.Name}' could not be saved");
         return Answer(imported.Reports, ("id", Text(template.Id)));
     }
 

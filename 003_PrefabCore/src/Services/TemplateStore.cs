@@ -151,7 +151,8 @@ public sealed class TemplateStore
     /// the file already on disk, and only an edit that changes what the template makes is
     /// kept apart.
     /// </summary>
-    public void Save(Template template)
+    /// <returns>False when the file could not be written.</returns>
+    public bool Save(Template template)
     {
         // Deciding by what the file says as well as by the template in hand, so a template
         // whose file is no longer a starter is simply saved.
@@ -163,15 +164,14 @@ public sealed class TemplateStore
             {
                 // The copy is named after the name on disk, not the edited name, so renaming a
                 // starter yields "Original Copy".
-                Fork(edited: template, origin: original.Name);
-                return;
+                return Fork(edited: template, origin: original.Name);
             }
         }
 
-        this.Write(template);
+        return this.Write(template);
     }
 
-    private void Write(Template template)
+    private bool Write(Template template)
     {
         // The time is stamped on every write, including a fork's. updatedAt is not among the
         // compared properties, so this alone never makes a later save count as a change.
@@ -192,12 +192,14 @@ public sealed class TemplateStore
             // overwrite replaces the existing file in a single move, so a reader sees either the
             // old file or the new one.
             File.Move(scratch, final, overwrite: true);
+            return true;
         }
         catch (Exception error) when (error is IOException or UnauthorizedAccessException)
         {
-            // A failed save is only logged; the caller is not told and the template keeps its new
+            // A failed save is logged and the caller is answered false; the template keeps its new
             // UpdatedAt in memory.
             PrefabLog.Write($"Could not save '{template.Name}': {error.Message}");
+            return false;
         }
     }
 
@@ -257,24 +259,28 @@ public sealed class TemplateStore
         }
 
         change(template);
-        this.Save(template);
-        return true;
+        return this.Save(template);
     }
 
     /// <summary>
     /// Saves an edited starter as a new template under a name of its own, with the shipped
     /// file left exactly as it was.
     /// </summary>
-    private void Fork(Template edited, string origin)
+    private bool Fork(Template edited, string origin)
     {
         // The fork takes the edited content under a fresh identity and a unique name; the
         // favourite flag is carried over separately.
         var copy = edited.AsNewTemplate(name: UniqueName(origin + " Copy"));
         copy.IsFavorite = edited.IsFavorite;
-        Save(copy); // A genuine copy now - fresh identity, so this cannot recurse.
+        // A genuine copy now - fresh identity, so this cannot recurse.
+        if (!Save(copy))
+        {
+            return false;
+        }
 
         PrefabLog.Write($"Editing the starter '{origin}' made a copy of it: '{copy.Name}'");
         this.Forked?.Invoke(this, copy);
+        return true;
     }
 
     private string UniqueName(string wanted)
@@ -368,8 +374,9 @@ public sealed class TemplateStore
 
     /// <summary>
     /// A copy of a template with a new identity, named after the original with " Copy" added.
+    /// Null when the copy could not be saved.
     /// </summary>
-    public Template Duplicate(Template template)
+    public Template? Duplicate(Template template)
     {
         // Unlike a fork, the name is not made unique, so duplicating twice gives two templates
         // with the same name.
@@ -377,8 +384,7 @@ public sealed class TemplateStore
 
         // Saved here rather than left to the caller, so the new file exists before anyone
         // reacts to its change - reacting by loading a template that is not on disk yet.
-        this.Save(copy);
-        return copy;
+        return this.Save(copy) ? copy : null;
     }
 
     /// <summary>
