@@ -23,6 +23,9 @@ public sealed class VariableValueStore
     private readonly AppSettings _settings;
     private readonly Lock _gate = new();
 
+    /// <summary>Whether the last Load could not read an existing file, so a save would overwrite it with an empty store.</summary>
+    private bool _loadFailed;
+
     public VariableValueStore(string? path = null, AppSettings? settings = null)
     {
         _path = path ?? PrefabPaths.VariableValuesFile;
@@ -354,6 +357,7 @@ public sealed class VariableValueStore
     /// </summary>
     private VariableValuesFile Load()
     {
+        _loadFailed = false;
         try
         {
             if (File.Exists(_path))
@@ -363,6 +367,7 @@ public sealed class VariableValueStore
         }
         catch (Exception error) when (error is IOException or UnauthorizedAccessException or JsonException)
         {
+            _loadFailed = true;
             PrefabLog.Write($"Could not read the remembered values: {error.Message}");
         }
 
@@ -373,6 +378,12 @@ public sealed class VariableValueStore
 
     private void Save(VariableValuesFile file)
     {
+        if (_loadFailed)
+        {
+            PrefabLog.Write("Not saving the remembered values, because the existing file could not be read.");
+            return;
+        }
+
         try
         {
             Directory.CreateDirectory(Path.GetDirectoryName(_path)!);
