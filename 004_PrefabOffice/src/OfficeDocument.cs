@@ -89,6 +89,7 @@ public sealed class OfficeDocument : IOfficeDocuments
             return false;
         }
 
+        var existed = File.Exists(destinationPath);
         try
         {
             await WriteAsync(sourcePath, destinationPath, rewritten, cancellationToken);
@@ -97,11 +98,11 @@ public sealed class OfficeDocument : IOfficeDocuments
         catch (Exception exception) when (exception is IOException or UnauthorizedAccessException)
         {
             PrefabLog.Write("Could not write " + Path.GetFileName(destinationPath) + " with values filled in: " + exception.Message);
-            // A partial destination is removed so a failed write never leaves a file that looks
-            // complete; a failure to delete it is ignored since the write already failed.
+            // A destination created by the failed write is removed so it never leaves a file that
+            // looks complete; a failure to delete it is ignored since the write already failed.
             try
             {
-                if (File.Exists(destinationPath))
+                if (!existed && File.Exists(destinationPath))
                 {
                     File.Delete(destinationPath);
                 }
@@ -223,16 +224,19 @@ public sealed class OfficeDocument : IOfficeDocuments
                 var (content, count) = SubstituteAttribute(values, rule, ReadText(entry), Dates);
                 if (count > 0)
                 {
-                    // A part matched by both an attribute rule and the text pass is overwritten by
-                    // the text pass result, which is computed from the original part text rather
-                    // than the attribute result.
+                    // A part matched by both an attribute rule and the text pass is handed on to
+                    // the text pass, which starts from the attribute result.
                     rewritten[entry.FullName] = content;
                 }
             }
 
             if (format.CarriesText(entry.FullName))
             {
-                var (content, count) = Substitute(values, ReadText(entry), format, Dates);
+                var (content, count) = Substitute(
+                    values,
+                    rewritten.TryGetValue(entry.FullName, out var current) ? current : ReadText(entry),
+                    format,
+                    Dates);
                 if (count > 0)
                 {
                     rewritten[entry.FullName] = content;
