@@ -30,7 +30,7 @@ internal static class OfficeXml
     internal static Regex Container(string element)
     {
         return ContainerPatterns.GetOrAdd(element, static name => new Regex(
-            $@"<{Regex.Escape(name)}[ >].*?</{Regex.Escape(name)}>",
+            $@"<{Regex.Escape(name)}(?:\s[^>]*)?(?<!/)>.*?</{Regex.Escape(name)}>",
             RegexOptions.Compiled | RegexOptions.Singleline));
     }
 
