@@ -117,8 +117,9 @@ public sealed class SidebarSectionHeader : Button
         AutomationProperties.SetHeadingLevel(this, IsFoldable ? AutomationHeadingLevel.None : AutomationHeadingLevel.Level2);
         AutomationProperties.SetHelpText(this, IsFoldable ? (IsExpanded ? "Collapses the section" : "Expands the section") : string.Empty);
         ToolTipService.SetToolTip(this, IsFoldable ? (IsExpanded ? "Collapse " + Title : "Expand " + Title) : null);
-        // A non-foldable header takes no pointer input at all.
+        // A non-foldable header takes no pointer or keyboard input at all.
         IsHitTestVisible = IsFoldable;
+        IsTabStop = IsFoldable;
 
         if (_count is not null)
         {
