@@ -106,7 +106,7 @@ public sealed class DeployService
         {
             // No window to put up: refuse by name rather than deploy with
             // values still missing.
-            var starting = TemplateTree.StartingValues(template, NothingSent, _templates.Find, _globals.Placeholders, resolver);
+            var starting = TemplateTree.StartingValues(template, sent, _templates.Find, _globals.Placeholders, resolver);
             if (starting.Unanswered.Count > 0)
                 return new DeployAttempt.Failure(
                     $"'{template.Name}' needs values before it can be created, and there was nowhere to ask. {Needed(starting.Unanswered)}");
