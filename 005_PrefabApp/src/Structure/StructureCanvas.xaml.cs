@@ -141,6 +141,7 @@ public sealed partial class StructureCanvas : UserControl
 
         _canEmbed = Embeddable().Count > 0;
         Draw();
+        ShowZoom();
         PlaceIfOpening();
     }
 
