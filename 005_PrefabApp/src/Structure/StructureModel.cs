@@ -1110,9 +1110,20 @@ public sealed class StructureModel
         var copies = new List<TemplateNode>();
         // Ids no longer in the tree are skipped, and the clipboard follows the selection set's
         // order, not tree order.
-        copies.AddRange(_selected.Select(id => TemplateTree.Find(id, Nodes)).OfType<TemplateNode>().Select(TemplateTree.Copy));
+        copies.AddRange(_selected.Where(id => !HasSelectedAncestor(id)).Select(id => TemplateTree.Find(id, Nodes)).OfType<TemplateNode>().Select(TemplateTree.Copy));
         Clipboard = copies;
         Changed?.Invoke(this, EventArgs.Empty);
+    }
+
+    /// <summary>Whether a row sits under another selected row, whose copy already carries it.</summary>
+    private bool HasSelectedAncestor(Guid nodeId)
+    {
+        for (var parent = TemplateTree.ParentId(nodeId, Nodes); parent is { } id; parent = TemplateTree.ParentId(id, Nodes))
+        {
+            if (_selected.Contains(id)) return true;
+        }
+
+        return false;
     }
 
     /// <summary>Copies the selection and removes it from under where it was.</summary>
