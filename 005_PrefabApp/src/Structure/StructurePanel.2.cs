@@ -512,6 +512,8 @@ public sealed partial class StructurePanel : UserControl
                 var toolbar = new Grid { ColumnSpacing = 6, Margin = new Thickness(0, 0, 0, -12) };
                 toolbar.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
                 toolbar.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+                toolbar.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+                toolbar.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
 
                 // Fills the toolbar with the placeholders the file holds as it stands now.
                 void Refresh()
@@ -558,7 +560,7 @@ public sealed partial class StructurePanel : UserControl
                                 VerticalScrollBarVisibility = ScrollBarVisibility.Disabled,
                             });
                             // The key chips go on a second row spanning both columns under the
-                            // caption, although the grid defines no rows.
+                            // caption.
                             Grid.SetRow(toolbar.Children[1], 1);
                             Grid.SetColumnSpan(toolbar.Children[1], 2);
                         }
@@ -584,22 +586,29 @@ public sealed partial class StructurePanel : UserControl
                 Refresh();
                 action.Click += async (_, _) =>
                 {
+                    var before = File.ReadAllBytes(path);
                     var outcome = await OpenInOffice(node);
                     switch (outcome)
                     {
-                        // Compares the bundled file with the preview file once the editor returns;
+                        // Compares the bundled file with its bytes from before the editor opened;
                         // a difference means the editor wrote to the bundle, so the user is told
                         // their edits are kept and the preview is rebuilt.
                         case FileOpenOutcome.Returned when File.ReadAllBytes(path) is { } returned &&
-                            !returned.SequenceEqual(File.ReadAllBytes(preview)):
+                            !returned.SequenceEqual(before):
                             ((App)Application.Current).Toasts.Show(new ToastRequest("Keeping your edits",
                                 $"{office.Name} changed {node.Name}. The template may have changed on disk - anything changed there is not in the file, and nothing was overwritten.",
                                 Severity: ToastSeverity.Warning));
-                            // Calling ShowDocument again adds a fresh toolbar row and view; no old
-                            // row is removed first here.
+                            // The old toolbar row and view are removed before ShowDocument adds
+                            // fresh ones.
+                            pane.Children.Remove(view);
+                            view.Close();
+                            pane.Children.Remove(toolRow);
                             ShowDocument();
                             break;
                         case FileOpenOutcome.Returned:
+                            pane.Children.Remove(view);
+                            view.Close();
+                            pane.Children.Remove(toolRow);
                             ShowDocument();
                             break;
                         case FileOpenOutcome.Open:
