@@ -362,10 +362,17 @@ public sealed partial class StructurePanel : Microsoft.UI.Xaml.Controls.UserCont
 		void Tile(string name, string glyph, string detail, bool selected, Func<Prefab.Core.Models.ActionType> make)
 		{
 			var tile = Feature(name, glyph, detail, selected);
-			// A tile always installs a freshly made type, even when it is the selected one.
-			// Clicking any tile therefore drops the previous settings: the command text, label and
-			// app.
-			tile.Click += (_, _) => { attachment.ActionType = make(); model.Touch(); };
+			// A tile installs a freshly made type only when the attachment holds a different one.
+			// Clicking the tile of the type already held keeps its settings: the command text, label
+			// and app.
+			tile.Click += (_, _) =>
+			{
+				var made = make();
+				if (attachment.ActionType?.GetType() == made.GetType())
+					return;
+				attachment.ActionType = made;
+				model.Touch();
+			};
 			tiles.Add(tile);
 		}
 	}
