@@ -144,13 +144,13 @@ public sealed class TourOverlay : Grid
             target.X - step.Padding, target.Y - step.Padding,
             target.Width + step.Padding * 2, target.Height + step.Padding * 2);
         // The cutout is kept inside the window. The origin is moved to 0 when it is negative, and
-        // the size is capped at the space left to the right or bottom edge. For example, a target
-        // at X = 900 and 100 wide, with padding 8 in a 960-wide window, gives x = 892 and w =
-        // min(116, 68) = 68.
+        // the far edge is capped at the right or bottom edge, never giving a negative size. For
+        // example, a target at X = 900 and 100 wide, with padding 8 in a 960-wide window, gives
+        // x = 892 and w = min(1008, 960) − 892 = 68.
         var x = Math.Max(0, padded.X);
         var y = Math.Max(0, padded.Y);
-        var w = Math.Min(padded.Width, ActualWidth - x);
-        var h = Math.Min(padded.Height, ActualHeight - y);
+        var w = Math.Max(0, Math.Min(padded.X + padded.Width, ActualWidth) - x);
+        var h = Math.Max(0, Math.Min(padded.Y + padded.Height, ActualHeight) - y);
         return new global::Windows.Foundation.Rect(x, y, w, h);
     }
 
