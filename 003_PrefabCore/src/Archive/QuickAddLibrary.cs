@@ -34,14 +34,22 @@ public sealed class QuickAddLibrary
     {
         // Each edit starts from the list as saved, so an edit made on top of the defaults writes
         // the whole default list plus the change.
-        var list = Items.ToList();
+        if (Editable() is not { } list)
+        {
+            return;
+        }
+
         list.Add(item);
         Save(list, edited: true);
     }
 
     public bool Update(QuickAddItem item)
     {
-        var list = Items.ToList();
+        if (Editable() is not { } list)
+        {
+            return false;
+        }
+
         // Only the first item with a matching Id is replaced.
         var index = list.FindIndex(existing => existing.Id == item.Id);
         if (index < 0)
@@ -56,7 +64,11 @@ public sealed class QuickAddLibrary
 
     public bool Remove(Guid itemId)
     {
-        var list = Items.ToList();
+        if (Editable() is not { } list)
+        {
+            return false;
+        }
+
         // Every item with the Id is removed, and nothing is saved when none matched.
         if (list.RemoveAll(existing => existing.Id == itemId) == 0)
         {
@@ -70,7 +82,11 @@ public sealed class QuickAddLibrary
     /// <summary>The destination index is clamped to the list.</summary>
     public bool Move(Guid itemId, int destination)
     {
-        var list = Items.ToList();
+        if (Editable() is not { } list)
+        {
+            return false;
+        }
+
         var index = list.FindIndex(existing => existing.Id == itemId);
         if (index < 0)
         {
@@ -122,11 +138,14 @@ public sealed class QuickAddLibrary
         catch (Exception ex) when (ex is IOException or System.Text.Json.JsonException)
         {
             PrefabLog.Write($"Could not read the Quick Add shortcuts: {ex.Message}");
-            // Returning null makes Items show the defaults, but the unreadable file stays on disk
-            // until the next save overwrites it.
+            // Returning null makes Items show the defaults; an edit leaves the unreadable file as
+            // it is.
             return null;
         }
     }
+
+    /// <summary>The list to edit, or null when the saved file is there but cannot be read, so an edit never overwrites it.</summary>
+    private List<QuickAddItem>? Editable() => File.Exists(_path) ? Load() : Items.ToList();
 
     private void Save(IReadOnlyList<QuickAddItem> items, bool edited)
     {
