@@ -59,6 +59,8 @@ public sealed class AppDialogsTests : PrefabRootTest
         var refused = Assert.IsType<DeployAttempt.Failure>(await _service.DeployAsync(_template.Id, _target, null, shouldPrompt: true));
         Assert.Contains("client is needed", refused.Message);
         Assert.Empty(Directory.GetDirectories(_target));
+        // A value sent with the request needs no asking.
+        Assert.IsType<DeployAttempt.Deployed>(await _service.DeployAsync(_template.Id, _target, null, shouldPrompt: true, new Dictionary<string, string> { ["client"] = "Acme" }));
         // No folder chosen: cancelled, and the waiting request hears so.
         Assert.IsType<DeployAttempt.Cancelled>(await _service.DeployAsync(new DeployAsk(_template.Id, null, false, null, "r2"), null, NoFolder));
         Assert.Contains("Cancelled", _results.Read("r2")?.ToJsonString());

@@ -81,6 +81,11 @@ public sealed class AppEditorTests
         Assert.True(model.Drop(other.Id, inner));
         Assert.Equal(docs.Id, TemplateTree.ParentId(other.Id, model.Nodes));
         Assert.False(model.Move(docs.Id, other.Id));
+
+        // A row copied with its folder is carried inside the folder's copy, not copied again.
+        model.SelectAll();
+        model.Copy();
+        Assert.Equal(model.Nodes.Count, model.Clipboard.Count);
     }
 
     [Fact]

@@ -1,4 +1,5 @@
 using System.IO.Compression;
+using System.Text.Json.Nodes;
 using Prefab.Automation;
 using Prefab.Core.Assets;
 using Prefab.Core.Deploy;
@@ -225,6 +226,34 @@ public sealed class AutomationTests : IDisposable
         var converted = await ImageFile.DescribeAsync(Path.Combine(folder.LastKnownPath, "drawing.jpg"));
         Assert.Equal((40u, 20u, new Guid("19e4a5aa-5662-4fc5-a0c0-1758028e1057")), (converted.PixelWidth, converted.PixelHeight, converted.ContainerFormat));
         Assert.Single(_store.LastRun(folder.Id)!.Entries, entry => entry.OriginalAssetId is { } id && _assets.Exists(id));
+    }
+
+    [Fact]
+    public async Task APictureWhoseOriginalCannotBeKeptIsConvertedOnce()
+    {
+        using var service = new FolderWatchService(_store, new FileAssetStore(Path.Combine(_root, "tiny"), maxAssetSize: 1), Runner(), TimeSpan.FromMilliseconds(100));
+        var folder = await Watch("inbox", Rule(new ActionType.ConvertImageAction { To = ImageFormat.Jpeg, Quality = 0.8, KeepOriginal = true }, "png"));
+        Drop(folder, "drawing.png", Picture(4, 4, SKEncodedImageFormat.Png));
+
+        await service.SweepAsync(folder);
+        await service.SweepAsync(folder);
+
+        Assert.Equal(["drawing.jpg", "drawing.png"], Files(folder));
+    }
+
+    [Fact]
+    public async Task AWatchedFoldersFileFromBeforeTemplateNamesReads_AndOneThatCannotBeReadIsNotWrittenOver()
+    {
+        var folder = await Watch("inbox");
+        var path = Path.Combine(_root, "watched-folders.json");
+        var saved = JsonNode.Parse(File.ReadAllText(path))!;
+        saved["folders"]![0]!.AsObject().Remove("templateName");
+        File.WriteAllText(path, saved.ToJsonString());
+        Assert.Equal(folder.Id, Assert.Single(new WatchedFolderStore(path).Folders).Id);
+
+        File.WriteAllText(path, "{");
+        new WatchedFolderStore(path).Register(folder);
+        Assert.Equal("{", File.ReadAllText(path));
     }
 
     [Fact]

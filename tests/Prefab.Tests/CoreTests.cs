@@ -82,6 +82,16 @@ public sealed class CoreDataTests : PrefabRootTest
         // A second run into the same folder gets a numbered name rather than writing over the first.
         var again = await deployer.DeployAsync(template, target, new Dictionary<string, string> { ["client"] = "Acme Co" });
         Assert.Equal(Path.Combine(target, "ACME CO 2025 01"), again.CreatedPath);
+
+        // With existing folders in use, a sibling of the same name still gets a numbered name of its own.
+        var twins = Make.Template("Twins", [Make.Node("Notes.txt", "file", "one"), Make.Node("Notes.txt", "file", "two")]);
+        twins.UseExistingFolders = true;
+        await deployer.DeployAsync(twins, Target("twins"), new Dictionary<string, string>());
+        Assert.Equal("two", File.ReadAllText(Path.Combine(Root, "twins", "Notes 01.txt")));
+
+        // A file whose extension an id cannot carry is still stored where it can be found.
+        File.WriteAllBytes(Path.Combine(Root, "main.c++"), [4]);
+        Assert.True(assets.Exists((await assets.StoreAsync(Path.Combine(Root, "main.c++"))).Id));
     }
 
     [Fact]
@@ -133,6 +143,12 @@ public sealed class CoreDataTests : PrefabRootTest
         Assert.Contains(store.All(), saved => saved.Name == "Starter Copy" && saved.RootNodes.Count == 2);
         store.Delete(starter);
         Assert.Contains("starter.one", store.DeletedStarterIds);
+
+        // A save that cannot be written says so, and hands back no copy.
+        File.WriteAllText(Path.Combine(Root, "not-a-folder"), "");
+        var blocked = new TemplateStore(Path.Combine(Root, "not-a-folder"), settings: new AppSettings());
+        Assert.False(blocked.Save(template));
+        Assert.Null(blocked.Duplicate(template));
     }
 
     [Fact]
@@ -172,6 +188,11 @@ public sealed class CoreDataTests : PrefabRootTest
         Assert.Equal("Acme", start.Values["firm"]);
         Assert.True(library.Remove("firm"));
         Assert.Empty(library.Placeholders);
+
+        // A file that cannot be read is left as it is rather than written over.
+        File.WriteAllText(PrefabPaths.GlobalPlaceholdersFile, "{");
+        Assert.False(library.Add(Make.Var("lost")));
+        Assert.Equal("{", File.ReadAllText(PrefabPaths.GlobalPlaceholdersFile));
     }
 
     [Fact]
@@ -192,6 +213,10 @@ public sealed class CoreDataTests : PrefabRootTest
         Assert.Same(own, GlobalActionLibrary.Merged(library.Actions, [own])[open.Id]);
         Assert.True(library.Remove(open.Id));
         Assert.False(library.Remove(open.Id));
+
+        File.WriteAllText(PrefabPaths.GlobalActionsFile, "{");
+        Assert.False(library.Add(Make.Action("Lost")));
+        Assert.Equal("{", File.ReadAllText(PrefabPaths.GlobalActionsFile));
     }
 
     [Fact]
@@ -221,6 +246,10 @@ public sealed class CoreDataTests : PrefabRootTest
         store.IsRemembering = false;
         Assert.False(store.HasRememberedValues);
         Assert.Equal("", store.SuggestedValue(client, template));
+
+        File.WriteAllText(PrefabPaths.VariableValuesFile, "{");
+        store.AddPreset("Lost", new Dictionary<string, string> { ["client"] = "x" });
+        Assert.Equal("{", File.ReadAllText(PrefabPaths.VariableValuesFile));
     }
 
     [Fact]
@@ -242,6 +271,10 @@ public sealed class CoreDataTests : PrefabRootTest
         library.ResetToDefaults(Persona.Professional);
         Assert.False(library.HasBeenEdited);
         Assert.Equal("Matter Info.md", library.Items[^1].Title);
+
+        File.WriteAllText(PrefabPaths.QuickAddFile, "{");
+        Assert.False(library.Remove(library.Items[0].Id));
+        Assert.Equal("{", File.ReadAllText(PrefabPaths.QuickAddFile));
     }
 
     [Fact]
@@ -259,6 +292,8 @@ public sealed class CoreDataTests : PrefabRootTest
         Assert.True(TerminalCommandCaution.IsShown(settings));
         File.WriteAllText(PrefabPaths.SettingsFile, "{");
         Assert.Equal("", settings.Current.SelectedPersona);
+        settings.SetPanelWidth("side", 1);
+        Assert.Equal("{", File.ReadAllText(PrefabPaths.SettingsFile));
     }
 
     [Fact]
