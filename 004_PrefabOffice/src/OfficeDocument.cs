@@ -412,7 +412,7 @@ public sealed class OfficeDocument : IOfficeDocuments
 
         // Run texts are edited in place by position; the joined string itself is never changed, so
         // span indexes stay valid.
-        var values2 = runs.Matches.Select(match => match.Groups[2].Value).ToList();
+        var runTexts = runs.Matches.Select(match => match.Groups[2].Value).ToList();
         var count = 0;
         foreach (var (index, length) in spans)
         {
@@ -452,8 +452,8 @@ public sealed class OfficeDocument : IOfficeDocuments
                 // The replacement goes into the run where the span begins; later runs it crosses
                 // only have their share removed.
                 var replacement = index >= start ? escaped : string.Empty;
-                var existing = values2[i];
-                values2[i] = existing[..(from - start)] + replacement + existing[(to - start)..];
+                var existing = runTexts[i];
+                runTexts[i] = existing[..(from - start)] + replacement + existing[(to - start)..];
             }
         }
 
@@ -470,8 +470,8 @@ public sealed class OfficeDocument : IOfficeDocuments
             output.Append(container, written, match.Index - written);
             // Added spaces at either end would be dropped by Word unless the opening tag preserves
             // them.
-            output.Append(PreservingSpace(match.Groups[1].Value, values2[i]));
-            output.Append(values2[i]);
+            output.Append(PreservingSpace(match.Groups[1].Value, runTexts[i]));
+            output.Append(runTexts[i]);
             output.Append(match.Groups[3].Value);
             written = match.Index + match.Length;
         }

@@ -252,7 +252,7 @@ public static class DateFormatTranslator
         foreach (LdmlToken token in tokens)
         {
             // Literal text stays in the run so it is quoted within the pattern asked.
-            if (!token.IsField || IsIcus(token.Letter, token.Count, isNamed))
+            if (!token.IsField || IcuCanWrite(token.Letter, token.Count, isNamed))
             {
                 run.Add(token);
                 continue;
@@ -274,7 +274,7 @@ public static class DateFormatTranslator
         return Flush(asked, run, zone, builder) ? builder.ToString() : null;
     }
 
-    private static bool IsIcus(char letter, int count, bool isNamed)
+    private static bool IcuCanWrite(char letter, int count, bool isNamed)
     {
         if (!IcuLetters.Contains(letter))
         {

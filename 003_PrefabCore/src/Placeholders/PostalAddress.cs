@@ -178,9 +178,9 @@ public sealed class PostalAddress
         {
             // Blank values are skipped so they never wipe a part the text gave; unknown keys are
             // ignored.
-            if (!MacText.IsBlank(part.Value) && Aliases.TryGetValue(MacText.Lower(part.Key), out var part2))
+            if (!MacText.IsBlank(part.Value) && Aliases.TryGetValue(MacText.Lower(part.Key), out var canonicalPart))
             {
-                Set(part2, part.Value);
+                Set(canonicalPart, part.Value);
             }
         }
 

@@ -153,14 +153,14 @@ public sealed class VariableValueStore
         Template template,
         IEnumerable<TemplateVariable> variables)
     {
-        var library = this.IsRemembering;
+        var isRemembering = this.IsRemembering;
         // The machine-wide switch is read once, so the whole run is filtered against one value.
-        var remembering = variables.Where((variable) => library && Allows(variable, template)).Select((variable) => variable.Key).ToHashSet(StringComparer.Ordinal);
+        var rememberableKeys = variables.Where((variable) => isRemembering && Allows(variable, template)).Select((variable) => variable.Key).ToHashSet(StringComparer.Ordinal);
 
         // Keys that are not this template's rememberable variables are dropped, and so are empty
         // answers.
         var sanitized = values
-            .Where((pair) => remembering.Contains(pair.Key) && pair.Value.Length > 0)
+            .Where((pair) => rememberableKeys.Contains(pair.Key) && pair.Value.Length > 0)
             .ToDictionary((pair) => pair.Key, (pair) => pair.Value, StringComparer.Ordinal);
 
         lock (_gate)

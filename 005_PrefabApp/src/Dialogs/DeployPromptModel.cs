@@ -37,8 +37,8 @@ public sealed class DeployPromptModel
         // address variable claims them, because Question folds them into that address's own
         // answer; leaving them in would carry a stale part alongside the folded whole.
         _starting = WithoutFoldedParts(starting ?? Started(asking, sent), Variables);
-        var wasSent = sent.Keys.Select(PlaceholderPattern.NormalisedKey).ToHashSet(StringComparer.Ordinal);
-        Questions = [.. Variables.Select(variable => Question(variable, sent, wasSent))];
+        var sentKeys = sent.Keys.Select(PlaceholderPattern.NormalisedKey).ToHashSet(StringComparer.Ordinal);
+        Questions = [.. Variables.Select(variable => Question(variable, sent, sentKeys))];
         // A preset is offered only if it gives a non-empty value to at least one asked variable,
         // so presets for other templates stay hidden.
         Presets = [.. (presets ?? values.Presets).Where(preset =>
@@ -188,7 +188,7 @@ public sealed class DeployPromptModel
         return deploying;
     }
 
-    private PromptQuestion Question(TemplateVariable variable, IReadOnlyDictionary<string, string> sent, HashSet<string> wasSent)
+    private PromptQuestion Question(TemplateVariable variable, IReadOnlyDictionary<string, string> sent, HashSet<string> sentKeys)
     {
         var resolved = _resolver.ResolvedDefault(variable);
 
@@ -207,7 +207,7 @@ public sealed class DeployPromptModel
 
         // A question whose key was sent starts from the sent value and is not marked remembered;
         // the store's suggestion is only consulted when nothing was sent.
-        if (wasSent.Contains(PlaceholderPattern.NormalisedKey(variable.Key)))
+        if (sentKeys.Contains(PlaceholderPattern.NormalisedKey(variable.Key)))
         {
             return new PromptQuestion(variable, _starting.GetValueOrDefault(variable.Key, resolved), resolved, false);
         }

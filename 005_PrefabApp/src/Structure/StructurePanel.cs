@@ -87,8 +87,8 @@ public sealed partial class StructurePanel : Microsoft.UI.Xaml.Controls.UserCont
 			Microsoft.UI.Xaml.Automation.AutomationProperties.SetHelpText(row, "Opens this action");
 			// Capture only the id so the click selects this attachment by id rather than holding
 			// on to the row's resolved object.
-			var archived = linked.Action.Id;
-			row.Click += (_, _) => model.SelectAction(archived);
+			var actionId = linked.Action.Id;
+			row.Click += (_, _) => model.SelectAction(actionId);
 			rows.Children.Add(row);
 		}
 		sections.Children.Add(rows);
@@ -98,8 +98,8 @@ public sealed partial class StructurePanel : Microsoft.UI.Xaml.Controls.UserCont
 		// No gap above the button when there are no rows, and 8 when rows sit above it.
 		add.Margin = new Microsoft.UI.Xaml.Thickness(0, attached.Count == 0 ? 0 : 8, 0, 0);
 		// The click captures the node id rather than the node object.
-		var node_id = node.Id;
-		add.Click += (_, _) => AddAction(node_id);
+		var nodeId = node.Id;
+		add.Click += (_, _) => AddAction(nodeId);
 		sections.Children.Add(add);
 	}
 
@@ -140,7 +140,7 @@ public sealed partial class StructurePanel : Microsoft.UI.Xaml.Controls.UserCont
 			model.SelectAction(added.Id);
 	}
 
-	/// The inline action. Its type is the first thing said, and turning on Terminal Escape Hatch writes the one shape
+	/// The inline action. Its type is the first thing said, and with Run terminal commands on it writes the one shape
 	/// that carries a command, which is how the gate is lifted without a window of its own to lift it in.
 	private void AttachInline(StructureModel model, Guid nodeId)
 	{
@@ -262,14 +262,14 @@ public sealed partial class StructurePanel : Microsoft.UI.Xaml.Controls.UserCont
 			facts.Children.Add(Detail("Application", open.AppName.Length > 0 ? open.AppName : "(not set)"));
 		sections.Children.Add(facts);
 
-		var give = PanelParts.Button(
+		var convert = PanelParts.Button(
 			"Convert to Inline Action", "\uE70F", DesignSystem.PrefabButtonRole.Secondary,
 			DesignSystem.PrefabButtonSize.Regular,
 			"Convert to an inline action that can be edited independently");
-		give.Margin = new Microsoft.UI.Xaml.Thickness(0, 20, 0, 0);
+		convert.Margin = new Microsoft.UI.Xaml.Thickness(0, 20, 0, 0);
 		// GlobalActions goes along so a global definition can be resolved when the copy is made.
-		give.Click += (_, _) => model.Unlink(attachment.Id, GlobalActions);
-		sections.Children.Add(give);
+		convert.Click += (_, _) => model.Unlink(attachment.Id, GlobalActions);
+		sections.Children.Add(convert);
 	}
 
 	/// An attachment whose definition was deleted: it has a name and nothing else to show, which is what Actions will
@@ -282,13 +282,13 @@ public sealed partial class StructurePanel : Microsoft.UI.Xaml.Controls.UserCont
 		notice.Margin = new Microsoft.UI.Xaml.Thickness(0, 20, 0, 0);
 		sections.Children.Add(notice);
 
-		var give = PanelParts.Button(
+		var convert = PanelParts.Button(
 			"Convert to Inline Action", "\uE70F", DesignSystem.PrefabButtonRole.Secondary, DesignSystem.PrefabButtonSize.Regular);
-		give.Margin = new Microsoft.UI.Xaml.Thickness(0, 12, 0, 0);
+		convert.Margin = new Microsoft.UI.Xaml.Thickness(0, 12, 0, 0);
 		// Clearing the definition id is all it takes to make the attachment inline. Its own name
 		// and type stay as stored, and Touch records the change.
-		give.Click += (_, _) => { attachment.ActionDefinitionId = null; model.Touch(); };
-		sections.Children.Add(give);
+		convert.Click += (_, _) => { attachment.ActionDefinitionId = null; model.Touch(); };
+		sections.Children.Add(convert);
 	}
 
 	private static Microsoft.UI.Xaml.Controls.Grid Detail(string label, string value)

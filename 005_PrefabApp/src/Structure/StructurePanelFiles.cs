@@ -23,7 +23,7 @@ public sealed partial class StructurePanel
     // "Refresh from source" replaces this file with a newer copy from its source. The item stays
     // disabled while the refresh runs, and the outcome is reported when it is done.
     private MenuFlyoutItem RefreshSourceItem(
-        StructurePanel source,
+        StructurePanel panel,
         StructureModel model,
         Guid nodeId,
         TemplateNode node,
@@ -39,7 +39,7 @@ public sealed partial class StructurePanel
             // same file while the first is still running.
             update.IsEnabled = false;
 
-            FileRefreshOutcome outcome = await source
+            FileRefreshOutcome outcome = await panel
                 .RefreshFromSource(model, nodeId, FileWords.Refreshed(FileRefreshOutcome.Updated, FileWords.SourceName(node)));
 
             // This runs back on the UI thread once the refresh has finished, so the item is
