@@ -76,7 +76,7 @@ public static class ImportOptionsDialog {
 
         // Any result other than the Import button counts as a cancel, including closing the
         // dialog.
-        if ((string?) await dialog.ShowAsync() != "Import") {
+        if (await dialog.ShowAsync() != "Import") {
             return null;
         }
         // Folder tags and icons are always kept. This dialog offers no choice for them.

@@ -466,8 +466,7 @@ public sealed partial class LibraryView : UserControl
         foreach (var option in LibraryModel.Sorts)
         {
             var item = new RadioMenuFlyoutItem { Text = LibraryWords.Name(option), GroupName = "LibrarySort" };
-            var chosen = option;
-            WhenChosen(item, SortMenu, () => { var model = _model; if (model != null) model.Sort = chosen; });
+            WhenChosen(item, SortMenu, () => { var model = _model; if (model != null) model.Sort = option; });
             SortMenu.Items.Add(item);
             _sorts.Add((item, option));
         }
@@ -590,11 +589,9 @@ public sealed partial class LibraryView : UserControl
                 GroupName = "LibrarySection",
                 IsChecked = option == model.Section,
             };
-            // A fresh copy for each item, so every lambda keeps the option it was built for.
-            var chosen = option;
             // The model is captured at the time the menu opens, so a later Show does not change
             // what these items act on.
-            WhenChosen(item, SectionMenu, () => model.Choose(chosen));
+            WhenChosen(item, SectionMenu, () => model.Choose(option));
             SectionMenu.Items.Add(item);
         }
     }
@@ -617,8 +614,7 @@ public sealed partial class LibraryView : UserControl
                 GroupName = "LibraryTag",
                 IsChecked = tag == model.Tag,
             };
-            var chosen = tag;
-            WhenChosen(item, TagsMenu, () => model.Tag = chosen);
+            WhenChosen(item, TagsMenu, () => model.Tag = tag);
             TagsMenu.Items.Add(item);
         }
     }

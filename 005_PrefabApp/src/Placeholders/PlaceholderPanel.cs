@@ -72,13 +72,11 @@ public static partial class PlaceholderPanel
         IReadOnlyList<TemplateVariable> siblings,
         IVariableResolver resolver)
     {
-        var panel = new StackPanel
+        return new StackPanel
         {
             Spacing = 24d,
             Children = { UsedIn(variable, usages), AtThePrompt(variable, siblings, resolver) },
         };
-
-        return panel;
     }
 
     /// <summary>
@@ -290,7 +288,7 @@ public static partial class PlaceholderPanel
         // field.
         field.IsHitTestVisible = false;
 
-        var panel2 = new StackPanel
+        var cardContent = new StackPanel
         {
             Children = { label, field },
         };
@@ -300,12 +298,12 @@ public static partial class PlaceholderPanel
         {
             var helpText = PaneFields.Line(help, PrefabFont.Caption, "PrefabTextSecondaryBrush");
             helpText.Margin = new Microsoft.UI.Xaml.Thickness(0d, 3d, 0d, 0d);
-            panel2.Children.Add(helpText);
+            cardContent.Children.Add(helpText);
         }
 
         var card = new Border
         {
-            Child = panel2,
+            Child = cardContent,
             Padding = new Microsoft.UI.Xaml.Thickness(12d),
             BorderThickness = new Microsoft.UI.Xaml.Thickness(1d),
             CornerRadius = new Microsoft.UI.Xaml.CornerRadius(8d),

@@ -1,5 +1,4 @@
 using System.Reflection;
-using Microsoft.Win32;
 using Prefab.Core.Diagnostics;
 using Prefab.Platform;
 
@@ -23,7 +22,7 @@ public static class ShellIntegration
     /// Classes and Run paths are relative to it.
     /// </summary>
     private static ShellRegistration Registration => new ShellRegistration(
-        ExecutablePath, (RegistryKey?)null, @"Software\Classes", @"Software\Microsoft\Windows\CurrentVersion\Run");
+        ExecutablePath, null, @"Software\Classes", @"Software\Microsoft\Windows\CurrentVersion\Run");
 
     /// <summary>Handles self-install and removal arguments, returning true when the process should
     /// exit (no WinUI window). Other arguments fall through to normal shell dispatch.</summary>

@@ -36,12 +36,10 @@ public static class EmbeddedTemplatePicker
 				candidate.Name.Contains(term, StringComparison.CurrentCultureIgnoreCase) ||
 				candidate.Description!.Contains(term, StringComparison.CurrentCultureIgnoreCase)))
 			{
-				// Captured per row so each click records its own template.
-				var picked = candidate;
-				var button = Row(picked);
+				var button = Row(candidate);
 				RoutedEventHandler click = (_, _) =>
 				{
-					chosen = picked;
+					chosen = candidate;
 					// Hiding the dialog ends the ShowAsync wait below, and chosen is then
 					// returned; the dialog is null only until it is built further down.
 					dialog?.Hide();

@@ -261,7 +261,7 @@ internal static class PanelParts
     // Folds a solid brush's opacity into its colour's alpha.
     private static Brush Wash(Brush brush) => brush is SolidColorBrush solid
         ? new SolidColorBrush(Windows.UI.Color.FromArgb(
-            (byte)Math.Round(solid.Color.A * ((Brush)solid).Opacity),
+            (byte)Math.Round(solid.Color.A * solid.Opacity),
             solid.Color.R, solid.Color.G, solid.Color.B))
         : brush;
 

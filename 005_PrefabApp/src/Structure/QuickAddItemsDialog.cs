@@ -58,11 +58,9 @@ internal static class QuickAddItemsDialog
 
 					var edit = PanelParts.Button("Edit…", "", PrefabButtonRole.Secondary, PrefabButtonSize.Small);
 					AutomationProperties.SetName(edit, "Edit " + item.Title);
-					// The row's item is captured in a local so each handler acts on its own row.
-					var picked = item;
 					edit.Click += (_, _) =>
 					{
-						editing = picked;
+						editing = item;
 						next = Next.Edit;
 						// Edit closes the list first and records what comes next; the editor opens
 						// only once ShowAsync has returned.
@@ -74,7 +72,7 @@ internal static class QuickAddItemsDialog
 					var remove = PanelParts.IconButton("Remove " + item.Title, "\uE74D", PrefabButtonSize.Small, true);
 					remove.Click += (_, _) =>
 					{
-						library.Remove(picked.Id);
+						library.Remove(item.Id);
 						// Removing acts at once and rebuilds the rows in place, without closing
 						// the dialog.
 						refresh();

@@ -364,7 +364,7 @@ public sealed class StructureModel
 
         // Every order ends on a name comparison, so rows that tie on kind or extension still come
         // out in a stable order.
-        IOrderedEnumerable<TemplateNode> ordered = _order switch
+        return _order switch
         {
             // Files before everything else, and each half still sorted by name.
             TreeOrder.FilesFirst => nodes.OrderBy(node => node.NodeType == NodeType.File ? 0 : 1)
@@ -379,8 +379,6 @@ public sealed class StructureModel
             _ => nodes.OrderBy(node => node.NodeType != NodeType.Folder ? 1 : 0)
                 .ThenBy(node => node.Name, culture)
         };
-
-        return ordered;
     }
 
     private bool Matches(TemplateNode node)

@@ -213,7 +213,7 @@ namespace Prefab.App.Structure
             content.Children.Add(add);
 
             var row = PanelParts.Row(content, "Create " + name, null, false, 30);
-            ((Microsoft.UI.Xaml.Controls.Control)row).Padding = new Thickness(8, 0, 8, 0);
+            row.Padding = new Thickness(8, 0, 8, 0);
             row.Click += (_, _) => create();
             return row;
         }
@@ -247,8 +247,7 @@ namespace Prefab.App.Structure
                 // only visual.
                 AutomationProperties.SetItemStatus(swatch, colour == chosen ? "Selected" : "");
                 ToolTipService.SetToolTip(swatch, named);
-                var picked = colour;
-                swatch.Click += (_, _) => choose(picked);
+                swatch.Click += (_, _) => choose(colour);
                 line.Children.Add(swatch);
             }
 

@@ -375,9 +375,7 @@ public sealed partial class StructurePanel : UserControl
         foreach (FolderColor colour in new[] { FolderColor.None }.Concat(FolderTagChoices.ColourOrder))
         {
             MenuFlyoutItem item = new() { Text = FolderTagChoices.ColourName(colour) };
-            // Each item keeps its own colour for its click handler.
-            FolderColor picked = colour;
-            item.Click += (_, _) => chosen(picked);
+            item.Click += (_, _) => chosen(colour);
             menu.Items.Add(item);
         }
         return menu;
