@@ -7,7 +7,7 @@ namespace Prefab.Core.Archive;
 
 /// <summary>
 /// The actions that every template can use, kept in one file for the whole
-/// app (§10.9, §10.10).
+/// app.
 /// </summary>
 /// <remarks>
 /// <para>

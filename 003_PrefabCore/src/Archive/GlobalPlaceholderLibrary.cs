@@ -7,7 +7,7 @@ namespace Prefab.Core.Archive;
 
 /// <summary>
 /// The placeholders that every template can use, kept in one file for the
-/// whole app (§6.3).
+/// whole app.
 /// </summary>
 /// <remarks>
 /// Only their definitions live here. What she typed for one in a particular
@@ -102,7 +102,7 @@ public sealed class GlobalPlaceholderLibrary
     /// <summary>
     /// Whether `key` is free to use: not built in, not blank, and with no
     /// other placeholder of the same exact spelling. Keys are
-    /// case-sensitive, so `Year` and `year` can both exist (§6.5).
+    /// case-sensitive, so `Year` and `year` can both exist.
     /// </summary>
     public bool IsKeyAvailable(string key, Guid? excluding = null) => IsKeyAvailable(Load(), key, excluding);
 

@@ -1,10 +1,10 @@
 namespace Prefab.Core.Placeholders;
 
-// One number group (SPECIFICATION.md s17.8): the leading digits it applies to
+// One number group: the leading digits it applies to
 // and the sizes of its digit groups.
 public sealed record PhoneGrouping(string Prefix, IReadOnlyList<int> Sizes);
 
-// One country's phone numbering (SPECIFICATION.md s17.8): its region, calling
+// One country's phone numbering: its region, calling
 // code, trunk prefix, allowed number lengths, number groupings and an example
 // number.
 public sealed record PhoneCountry(string Region, string Code, string? Trunk, int MinLength,

@@ -28,7 +28,7 @@ internal static class MacText
 	private static bool IsSpace(char character) =>
 		character == '\t' || CharUnicodeInfo.GetUnicodeCategory(character) == UnicodeCategory.SpaceSeparator;
 
-	// SPECIFICATION.md s5, Flattening: the Unicode line terminators.
+	// The Unicode line terminators.
 	internal static bool IsNewline(char character) => character switch
 	{
 		'\n' or '\u000B' or '\u000C' or '\r' or '\u0085' or '\u2028' or '\u2029' => true,
@@ -56,7 +56,7 @@ internal static class MacText
 		return lines;
 	}
 
-	// Flattening as SPECIFICATION.md s17.18 Format: lines trimmed of spaces and
+	// Flattening: lines trimmed of spaces and
 	// tabs, empty lines dropped, joined with ", ".
 	internal static string OnOneLine(string text)
 	{
@@ -99,7 +99,7 @@ internal static class MacText
 		}
 	}
 
-	// SPECIFICATION.md s17.6 truncation counts grapheme clusters (C#'s default).
+	// Truncation counts grapheme clusters (C#'s default).
 	internal static int CharacterCount(string text) => new StringInfo(text).LengthInTextElements;
 
 	// Splits a placeholder key, after any leading colons, at its next colon into
@@ -124,15 +124,15 @@ internal static class MacText
 		return (key.Substring(variantStart, colon - variantStart), variant.Length == 0 ? null : variant);
 	}
 
-	// Unicode-aware lower-casing for the {T:key} operator (s22.4).
+	// Unicode-aware lower-casing for the {T:key} operator.
 	internal static string Lower(string text) => text.ToLowerInvariant();
 
 	// The printable ASCII digits 0-9, the only ones a placeholder counts: a digit
-	// of any other script is an ordinary letter to it (s17.8).
+	// of any other script is an ordinary letter to it.
 	internal static bool IsAsciiDigit(char character) =>
 		character is >= '0' and <= '9';
 
-	// Only the ASCII digits of a value, s17.8, as the phone and colour
+	// Only the ASCII digits of a value, as the phone and colour
 	// placeholders count digits.
 	internal static string Digits(string text)
 	{

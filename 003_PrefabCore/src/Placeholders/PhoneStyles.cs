@@ -1,8 +1,8 @@
 namespace Prefab.Core.Placeholders;
 
 // The bare word every spelling of a phone_ key accepts, in the order
-// PhoneStyle declares them (SPECIFICATION.md s11.11). A word outside this
-// list is an error (s12.4).
+// PhoneStyle declares them. A word outside this
+// list is an error.
 public static class PhoneStyles
 {
 	// Every recognised word.
@@ -18,7 +18,7 @@ public static class PhoneStyles
 		_ => null,
 	};
 
-	// The bare word, lower case with no underscores (s12.3 and s12.4).
+	// The bare word, lower case with no underscores.
 	public static string Word(PhoneStyle style) => style switch
 	{
 		PhoneStyle.International => "international",

@@ -2,7 +2,7 @@ using Prefab.Core.Models;
 
 namespace Prefab.Core.Placeholders;
 
-/// <summary>One use of a placeholder: the node it belongs to, and where the name sits there (04 Task 13.7).</summary>
+/// <summary>One use of a placeholder: the node it belongs to, and where the name sits there.</summary>
 public sealed record PlaceholderUsage(Guid NodeId, string Name, string Path, NodeType NodeType, IReadOnlyList<PlaceholderPlace> Places)
 {
     /// <summary>The places as words, in the order they are listed (the popover shows this).</summary>
@@ -39,7 +39,7 @@ public sealed record PlaceholderUsage(Guid NodeId, string Name, string Path, Nod
             {
                 // The path joins names with "/" from the top down, so a child of "Docs" named
                 // "Letter" gets "Docs/Letter"; a top-level node's path is its own name.
-                var id = path.Length == 0 ? node.Name : path + "/" + node.Name;
+                var nodePath = path.Length == 0 ? node.Name : path + "/" + node.Name;
                 // Each place gets its own set, so a key written twice in a name still counts as
                 // one use there.
                 var inTheName = new HashSet<string>(PlaceholderPattern.KeysIn(node.Name), StringComparer.Ordinal);
@@ -54,7 +54,7 @@ public sealed record PlaceholderUsage(Guid NodeId, string Name, string Path, Nod
                 // here as well as the node's own.
                 var onTags = new HashSet<string>(node.EffectiveTags.SelectMany(tag => PlaceholderPattern.KeysIn(tag.Name)), StringComparer.Ordinal);
 
-                // One entry per variable, carrying every place its name is found, so the UI counts places and not matches (04 Task 13.7).
+                // One entry per variable, carrying every place its name is found, so the UI counts places and not matches.
                 foreach (var key in inTheName.Concat(inTheFile).Concat(onTags).Distinct(StringComparer.Ordinal).ToList())
                 {
                     // Places are added in the order Name, Inside, Tag, and PlacesText keeps that
@@ -67,12 +67,12 @@ public sealed record PlaceholderUsage(Guid NodeId, string Name, string Path, Nod
                     // The first node that uses a key creates its list, so a key that no node uses
                     // is never in the result and For returns an empty list for it.
                     if (!found.TryGetValue(key, out var usages)) found[key] = usages = new();
-                    usages.Add(new PlaceholderUsage(node.Id, node.Name, id, node.NodeType, places));
+                    usages.Add(new PlaceholderUsage(node.Id, node.Name, nodePath, node.NodeType, places));
                 }
 
                 // Children are walked after their parent's entries are added, so each list is in
                 // depth-first order.
-                Walk(node.Children, id);
+                Walk(node.Children, nodePath);
             }
         }
     }

@@ -1,7 +1,7 @@
 namespace Prefab.Core.Placeholders;
 
 /// <summary>
-/// How a country's postal code relates to its town and region (05 Task M3): the order things come in, whether the postcode
+/// How a country's postal code relates to its town and region: the order things come in, whether the postcode
 /// stands on its own, and what they are called.
 /// </summary>
 /// <param name="Region">The two-letter region, the same one the place picker offers.</param>
@@ -24,7 +24,7 @@ public sealed record PostalCountry(
     string TownName,
     PostalLayout Layout)
 {
-    /// <summary>Its place's display name, the same one the place picker shows (02 N5).</summary>
+    /// <summary>Its place's display name, the same one the place picker shows.</summary>
     public string Name => DeviceRegion.Name(Region);
 
     /// <summary>The country's own flag.</summary>

@@ -7,19 +7,19 @@ namespace Prefab.Core.Placeholders;
 
 /// <summary>
 /// The one implementation of <see cref="IVariableResolver"/>, and the one thing that decides which variables have a value
-/// and what that value is (04 §13): <c>Resolve</c> replaces every placeholder in a name or a file, <c>AddBuiltInVariables</c>
+/// and what that value is: <c>Resolve</c> replaces every placeholder in a name or a file, <c>AddBuiltInVariables</c>
 /// fills in the ones Prefab computes itself, and <c>SanitiseForWindows</c> makes a created name safe to save. The UI never
 /// duplicates any of this.
 /// </summary>
 public sealed class VariableResolver : IVariableResolver
 {
-    /// <summary>The word that, as a date variable's default, means today's date (01 D5).</summary>
+    /// <summary>The word that, as a date variable's default, means today's date.</summary>
     public const string TodaySentinel = "today";
 
     /// <summary>The culture a date is read and written in.</summary>
     public CultureInfo? Culture { get; init; }
 
-    /// <summary>The device's time zone, so "today" is the day the writer is in rather than an hour earlier in UTC (01 D5); none by default.</summary>
+    /// <summary>The device's time zone, so "today" is the day the writer is in rather than an hour earlier in UTC; none by default.</summary>
     public TimeZoneInfo? TimeZone { get; init; }
 
     private readonly string _format;
@@ -35,14 +35,14 @@ public sealed class VariableResolver : IVariableResolver
     /// </summary>
     private readonly List<PrefabReport> _dateReports = new();
 
-    // The user's name, for the {author} built-in (H2.2). Empty, not null, when the writer has not given one (D1, D5).
+    // The user's name, for the {author} built-in. Empty, not null, when the writer has not given one.
     private readonly string _authorName;
     private readonly IAssetStore? _assets;
     private readonly IOfficeDocuments? _office;
 
     /// <summary>
-    /// The placeholder usages per key within the nodes (04 Task 13.2). A placeholder in a linked document is found by
-    /// reading the document, with the same assets and Office documents that write values into it (P3), so a count can never
+    /// The placeholder usages per key within the nodes. A placeholder in a linked document is found by
+    /// reading the document, with the same assets and Office documents that write values into it, so a count can never
     /// disagree with a generate.
     /// </summary>
     public IReadOnlyDictionary<string, IReadOnlyList<PlaceholderUsage>> PlaceholderUsages(
@@ -95,7 +95,7 @@ public sealed class VariableResolver : IVariableResolver
         // block the built-in one.
         var result = new Dictionary<string, string>(values, StringComparer.Ordinal);
 
-        // The moment the word is read at: the date given for this generate when there is one, else the clock (04 Task H3, E3.1).
+        // The moment the word is read at: the date given for this generate when there is one, else the clock.
         var moment = Moment(values);
 
         // TryAdd leaves any value already given, so a user's own "date" or "year" is kept as is.
@@ -111,7 +111,7 @@ public sealed class VariableResolver : IVariableResolver
     /// <summary>Replaces every placeholder in the text with its value; a name with no value stays exactly as written.</summary>
     public string Resolve(string text, IReadOnlyDictionary<string, string> values)
     {
-        // Text without a double brace is returned as it is, so the common case - a plain word - never reads the clock (04 Task F8, W9).
+        // Text without a double brace is returned as it is, so the common case - a plain word - never reads the clock.
         if (!text.Contains("{{", StringComparison.Ordinal)) return text;
 
         var fromTokens = new List<PrefabReport>();
@@ -125,7 +125,7 @@ public sealed class VariableResolver : IVariableResolver
         return PlaceholderPattern.ApplyValues(applied, values);
     }
 
-    /// <summary>The placeholder keys used anywhere within the template, including in children (04 Task 13.7).</summary>
+    /// <summary>The placeholder keys used anywhere within the template, including in children.</summary>
     public ISet<string> UsedPlaceholderKeys(Template template, Func<Guid, Template> provider) =>
         TemplateTree.UsedPlaceholderKeys(template, provider, KeysInAsset);
 
@@ -134,7 +134,7 @@ public sealed class VariableResolver : IVariableResolver
         Template template, Func<Guid, Template> provider, IReadOnlyList<TemplateVariable> globals) =>
         TemplateTree.PromptVariables(template, provider, globals, KeysInAsset);
 
-    /// <summary>The name made safe to create in Windows (01 §13.3, 04 Task F4, W7), with a report for each change.</summary>
+    /// <summary>The name made safe to create in Windows, with a report for each change.</summary>
     public string SanitiseForWindows(string name, out IReadOnlyList<PrefabReport> reports) => WindowsName.Sanitise(name, out reports);
 
     /// <summary>The reports collected while reading and writing dates, each held once.</summary>
@@ -149,18 +149,18 @@ public sealed class VariableResolver : IVariableResolver
     public static bool IsToday(string? value) => string.Equals(value, TodaySentinel, StringComparison.OrdinalIgnoreCase);
 
     /// <summary>
-    /// The format a date is read and written in: the variable's own, else the app's, else ISO (01 D1, 04 Task H3).
+    /// The format a date is read and written in: the variable's own, else the app's, else ISO.
     /// </summary>
     public string DateFormatFor(TemplateVariable? variable = null) =>
         string.IsNullOrEmpty(variable?.DateFormat) ? (_format is { Length: > 0 } format ? format : "yyyy-MM-dd") : variable.DateFormat!;
 
-    /// <summary>The value a date variable takes when nobody says otherwise: today's date, in the variable's format (01 D5), or the stored default unchanged.</summary>
+    /// <summary>The value a date variable takes when nobody says otherwise: today's date, in the variable's format, or the stored default unchanged.</summary>
     public string? ResolvedDefault(TemplateVariable variable) =>
         variable.Type == VariableType.Date && IsToday(variable.DefaultValue)
             ? FormatDate(_clock(), DateFormatFor(variable))
             : variable.DefaultValue;
 
-    /// <summary>A copy of the values with every date variable left as "today" filled in with that day, in the format it will meet again (01 D1, D5, 04 Task H3).</summary>
+    /// <summary>A copy of the values with every date variable left as "today" filled in with that day, in the format it will meet again.</summary>
     public IReadOnlyDictionary<string, string> ResolvingDateDefaults(
         IReadOnlyDictionary<string, string> values, IEnumerable<TemplateVariable> variables)
     {
@@ -176,10 +176,10 @@ public sealed class VariableResolver : IVariableResolver
         return result;
     }
 
-    /// <summary>One date, read in the format it will meet again (01 D1, H2.4), or "today" as the clock's current date (01 D5).</summary>
+    /// <summary>One date, read in the format it will meet again, or "today" as the clock's current date.</summary>
     public DateTime? ReadDate(string text, TemplateVariable? variable = null)
     {
-        // The one reading of the word that the stored default, the variables screen and the calendar all share (04 Task G6.1).
+        // The one reading of the word that the stored default, the variables screen and the calendar all share.
         if (IsToday(text)) return _clock().DateTime;
 
         // The variable's own format is tried first, then the app's; for a variable with no format
@@ -187,7 +187,7 @@ public sealed class VariableResolver : IVariableResolver
         return DateReader.Read(text, new[] { DateFormatFor(variable), DateFormatFor() }, Culture);
     }
 
-    /// <summary>The day a picker chose, in the format it will meet again (01 D1, D5, H2.3): midnight read as the zone the writer is in.</summary>
+    /// <summary>The day a picker chose, in the format it will meet again: midnight read as the zone the writer is in.</summary>
     public string WriteDate(DateTime day, TemplateVariable? variable = null)
     {
         // Unspecified kind keeps the picked day's wall-clock time, so the offset below is that
@@ -199,7 +199,7 @@ public sealed class VariableResolver : IVariableResolver
     }
 
     /// <summary>
-    /// The moment a date variable is read at (04 Task H3): the date given for this generate, so a contract
+    /// The moment a date variable is read at: the date given for this generate, so a contract
     /// is dated by the day it was made rather than by the day it will first be read; the clock without one.
     /// </summary>
     private DateTimeOffset Moment(IReadOnlyDictionary<string, string> values) =>

@@ -15,9 +15,9 @@ using Windows.System;
 namespace Prefab.App.DesignSystem;
 
 /// <summary>A shared pane section: a flat SidebarHeader above its rows, or a
-/// disclosure fold above anything (SidebarSection, md/Pane.md). The rows are a
+/// disclosure fold above anything (SidebarSection). The rows are a
 /// keyboard-rich list of PaneListRows; <see cref="Placeholder"/> shows when the
-/// section is empty and its fold is open (md/SidebarSection.md §4).</summary>
+/// section is empty and its fold is open.</summary>
 [ContentProperty(Name = nameof(Rows))]
 public sealed class PaneListSection : Control
 {
@@ -127,7 +127,7 @@ public sealed class PaneListSection : Control
         set => SetValue(PlaceholderProperty, value);
     }
 
-    /// <summary>The rows, in order — the ContentProperty (md/Pane.md §4.2).</summary>
+    /// <summary>The rows, in order — the ContentProperty.</summary>
     public IList<PaneListRow> Rows => _rows;
 
 
@@ -137,7 +137,7 @@ public sealed class PaneListSection : Control
     public event TypedEventHandler<PaneListSection, bool> ExpandedChanged;
 
     /// <summary>Selection moved through a row; the state's section adapter moves
-    /// the pane's single selection (md/Pane.md §4.4).</summary>
+    /// the pane's single selection.</summary>
     internal event Action<PaneListSection, PaneListRow> SelectionMoved;
 
     /// <summary>Rows were rebuilt rather than reloaded in place.</summary>
@@ -148,8 +148,8 @@ public sealed class PaneListSection : Control
     internal event Func<PaneListSection, int, bool> EdgeReached;
 
     /// <summary>Swaps the rows' contents. When the same rows arrive in the same
-    /// order, each existing row takes the new row's content in place
-    /// (md/StateBinding.md §4); otherwise the rows are replaced.</summary>
+    /// order, each existing row takes the new row's content in place;
+    /// otherwise the rows are replaced.</summary>
     public void SetRows(IReadOnlyList<PaneListRow> rows)
     {
         // Reuse needs the same count and equal, non-null Ids at every position. A null Id always
@@ -172,7 +172,7 @@ public sealed class PaneListSection : Control
             return;
         }
 
-        // A focused row hands focus to its namesake afterwards (md/Pane.md §4.4),
+        // A focused row hands focus to its namesake afterwards,
         // and observers can follow the replacement.
         var focused = FocusedRow()?.Id;
         // Clearing drops the list's selection; _applying keeps that from reaching SelectionMoved
@@ -235,8 +235,8 @@ public sealed class PaneListSection : Control
         }
     }
 
-    /// <summary>The inactive-window look across rows (md/NavigationRailButton.md
-    /// EL9; the rail sets the same across its items).</summary>
+    /// <summary>The inactive-window look across rows (the rail sets the same
+    /// across its items).</summary>
     internal void SetWindowActive(bool active)
     {
         foreach (var row in _rows)
@@ -331,7 +331,7 @@ public sealed class PaneListSection : Control
         // Presses away from the edges are left unhandled, so the ListView moves between rows
         // itself.
         var index = _rows.IndexOf(row);
-        // At an edge, the key is handled only if focus actually moved on (md/Pane.md §4.6).
+        // At an edge, the key is handled only if focus actually moved on.
         if (args.Key == VirtualKey.Down && index == _rows.Count - 1)
         {
             args.Handled = EdgeReached?.Invoke(this, 1) ?? false;
@@ -363,12 +363,12 @@ public sealed class PaneListSection : Control
     /// </summary>
     private bool RowsShowing => (!CanFold || IsExpanded) && _rows.Count > 0;
 
-    /// <summary>Focus entering from above: the fold, else the first row (md/Pane.md §4.6).</summary>
+    /// <summary>Focus entering from above: the fold, else the first row.</summary>
     internal bool FocusFromAbove(
     ) =>
         CanFold && _fold is not null ? _fold.Focus(FocusState.Programmatic) : RowsShowing && FocusRow(_rows[0]);
 
-    /// <summary>Focus entering from below: the last row, else the fold (md/Pane.md §4.6).</summary>
+    /// <summary>Focus entering from below: the last row, else the fold.</summary>
     internal bool FocusFromBelow(
     ) =>
         RowsShowing ? FocusRow(_rows[^1]) : CanFold && _fold is not null && _fold.Focus(FocusState.Programmatic);

@@ -10,7 +10,7 @@ using Microsoft.UI.Xaml.Media;
 namespace Prefab.App.DesignSystem;
 
 /// <summary>A section's row list that can also report presses of its rows
-/// while the section is not selectable (md/Pane.md §4.3).</summary>
+/// while the section is not selectable.</summary>
 public sealed class PaneRowsList : ListView
 {
     /// <summary>
@@ -65,8 +65,7 @@ public sealed class PaneRowsList : ListView
     }
 
     /// <summary>A row wears Invoke while the section presses its rows, mirroring
-    /// the tap path above; a selectable section's rows stay selectable items
-    /// (md/Pane.md §4.3).</summary>
+    /// the tap path above; a selectable section's rows stay selectable items.</summary>
     private sealed class RowPeer(object item, ListViewAutomationPeer parent, PaneRowsList owner)
         : ListViewItemDataAutomationPeer(item, parent), IInvokeProvider
     {

@@ -7,10 +7,10 @@ using Microsoft.UI.Xaml.Controls;
 
 namespace Prefab.App.DesignSystem;
 
-/// <summary>A foldable pane section's header — spec/md/SidebarSection.md §4.4:
+/// <summary>A foldable pane section's header:
 /// uppercase title, item-count Accessory, a leading chevron whose glyph is the
 /// disclosure state. A real Button, so it takes Tab and Enter/Space and clicks
-/// as themselves (md/Sidebar.md §4.5).</summary>
+/// as themselves.</summary>
 public sealed class PaneSectionFold : Button
 {
     private string _title = string.Empty;

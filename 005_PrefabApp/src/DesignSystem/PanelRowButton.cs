@@ -8,11 +8,11 @@ using Microsoft.UI.Xaml.Controls.Primitives;
 namespace Prefab.App.DesignSystem;
 
 /// <summary>A control that answers hover and press like an activatable row or
-/// button (md/PanelAttribute.md): a resting look, a hover look, a pressed look,
+/// button: a resting look, a hover look, a pressed look,
 /// and a chosen look that the cursor, resting on it, overrides with its own
 /// hover look. One template, one set of states, shared by every row and rail
 /// item that composes it. IsFilled swaps in the filled look at rest, for the
-/// rail's item (md/NavigationRailButton.md EL10).</summary>
+/// rail's item.</summary>
 public sealed class PanelRowButton : Button
 {
     public static readonly DependencyProperty IsFilledProperty = DependencyProperty.Register(
@@ -55,7 +55,7 @@ public sealed class PanelRowButton : Button
         set => SetValue(IsOnProperty, value);
     }
 
-    /// <summary>The row's visual state name for the given conditions (md/PanelAttribute.md AT2).</summary>
+    /// <summary>The row's visual state name for the given conditions.</summary>
     public static string LookState(bool enabled, bool chosen, bool hovering, bool pressed) =>
         !enabled
             ? "PanelRowDisabled"

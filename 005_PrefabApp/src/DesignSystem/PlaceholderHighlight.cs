@@ -12,8 +12,7 @@ namespace Prefab.App.DesignSystem;
 /// Paints placeholders inside a run of plain text: the {…} mark over the pill
 /// fill, the braces dimmed so the name carries, and the spec's own bold so a
 /// notice weighted for being read aloud mirrors faithfully. Braces cost nothing
-/// to type, and a dim brace draws the eye to the one thing that must be supplied
-/// (DESIGN-SYSTEM.md placeholders).
+/// to type, and a dim brace draws the eye to the one thing that must be supplied.
 /// </summary>
 public static class PlaceholderHighlight
 {

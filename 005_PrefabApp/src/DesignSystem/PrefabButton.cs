@@ -12,8 +12,8 @@ namespace Prefab.App.DesignSystem;
 /// <summary>
 /// A Prefab button: the design-system shape, height, and padding, with its whole
 /// paint (rest, hover, pressed, focus-ring, disabled) on shared resources so the
-/// app's buttons read as one family without every site retesting every state
-/// (DESIGN-SYSTEM.md controls). The state lives in code-owned properties, and a
+/// app's buttons read as one family without every site retesting every state.
+/// The state lives in code-owned properties, and a
 /// forced state pins hover, pressed, or focus for the state gallery.
 /// </summary>
 public sealed class PrefabButton : Button
@@ -186,7 +186,7 @@ public sealed class PrefabButton : Button
         FontWeight weight = new(metrics.FontWeight);
         // A link gets no padding. An icon-only button gets none either, except 6px on each side
         // when it shows a chevron; other buttons use the size's padding.
-        double pad = link ? 0 : IconOnly ? (ShowsChevron ? 6 : 0) : metrics.HorizontalPadding;
+        double pad = link ? 0 : IconOnly ? (ShowsChevron ? ButtonMetrics.IconOnlyMenuPadding : 0) : metrics.HorizontalPadding;
         // NaN lets a link size to its text instead of taking the fixed button height.
         _root.Height = link ? double.NaN : metrics.Height;
         // An icon-only button is at least as wide as it is tall, so it never renders narrower than
@@ -209,7 +209,7 @@ public sealed class PrefabButton : Button
         _presenter.FontSize = metrics.FontSize;
         _presenter.FontWeight = weight;
         _presenter.Visibility = label is not null || IconOnly || Content is null ? Visibility.Collapsed : Visibility.Visible;
-        _chevron.FontSize = 9;
+        _chevron.FontSize = ButtonMetrics.ChevronSize;
         _chevron.Visibility = ShowsChevron ? Visibility.Visible : Visibility.Collapsed;
         // The ForcedFocus part is optional; without it, a forced focus state shows no ring.
         if (_forcedFocus is not null)

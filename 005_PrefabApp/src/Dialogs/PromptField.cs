@@ -144,7 +144,7 @@ public sealed class SelectionPromptField : PromptField {
             _list.SelectedIndex = index;
     }
 
-    /// <summary>Where <paramref name="value"/> sits in <paramref name="options"/>, compared the same way the validator compares (rules.md §4.2).</summary>
+    /// <summary>Where <paramref name="value"/> sits in <paramref name="options"/>, compared the same way the validator compares.</summary>
     public static int Index(IReadOnlyList<string> options, string value) {
         // An empty value never matches, even when an option is empty, so the fallback list of one
         // empty item keeps index 0 through the initial selection and not through a match.

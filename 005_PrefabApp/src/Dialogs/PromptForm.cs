@@ -10,7 +10,7 @@ using Prefab.Core.Placeholders;
 
 namespace Prefab.App.Dialogs;
 
-/// <summary>One template's questions, laid out and ready to ask and answer them (MVVM.md §3.4).</summary>
+/// <summary>One template's questions, laid out and ready to ask and answer them.</summary>
 public sealed class PromptForm {
     private const double RowGap = 14;
 
@@ -86,7 +86,7 @@ public sealed class PromptForm {
             PromptField field = Rows[i].Field;
             string value = _model.Questions[i].Default;
             if (field is SelectionPromptField) {
-                // A list is written from its own options or it reads as not having an answer (rules.md §4.2).
+                // A list is written from its own options or it reads as not having an answer.
                 if (SelectionPromptField.Index(field.Variable.Options ?? [], value) < 0)
                     value = field.Variable.Options is { Count: > 0 } ? field.Variable.Options[0] : string.Empty;
             }

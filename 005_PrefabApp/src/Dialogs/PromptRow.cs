@@ -12,7 +12,7 @@ using Prefab.Core.Placeholders;
 
 namespace Prefab.App.Dialogs;
 
-/// <summary>A field with its label, the hint that says what is wrong, and the marks that show it (accessibility.md §3.4).</summary>
+/// <summary>A field with its label, the hint that says what is wrong, and the marks that show it.</summary>
 public sealed class PromptRow {
     private const double HelpGap = 3;
 
@@ -97,7 +97,7 @@ public sealed class PromptRow {
         set => View.Visibility = value ? Visibility.Collapsed : Visibility.Visible;
     }
 
-    /// <summary>Show why the last attempt was refused next to the field, in the wording the rules produce (accessibility.md §3.2).</summary>
+    /// <summary>Show why the last attempt was refused next to the field, in the wording the rules produce.</summary>
     public void SetProblem(string? message) {
         // An empty message counts as no problem, so "" and null behave the same.
         message = message is { Length: > 0 } ? message : null;

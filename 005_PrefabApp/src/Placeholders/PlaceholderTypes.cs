@@ -27,7 +27,7 @@ public static class PlaceholderTypes
     };
 
     /// <summary>
-    /// The same menu, beside the icon: what kind of answer each type asks for. (#165)
+    /// The same menu, beside the icon: what kind of answer each type asks for.
     /// A list somebody scans has to say the difference in words, not rest it on
     /// silhouettes they may never have seen in a list like this.
     /// </summary>
@@ -48,7 +48,7 @@ public static class PlaceholderTypes
     };
 
     /// <summary>
-    /// The Segoe MDL2 glyph for each type. (#213)
+    /// The Segoe MDL2 glyph for each type.
     /// What tells one type from another at a glance is the shape, and the words beside it.
     /// </summary>
     public static string Glyph(VariableType type) => type switch

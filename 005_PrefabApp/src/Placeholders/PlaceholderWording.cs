@@ -21,7 +21,7 @@ public static class PlaceholderWording
     public const string AllowSeveralHelp =
         "A checkbox for each option at the prompt, so more than one can be ticked.";
 
-    /// <summary>The help line under Phone number's way of writing it. (#263)</summary>
+    /// <summary>The help line under Phone number's way of writing it.</summary>
     public const string PhoneStyleHelp =
         "However it is typed - with or without the country code, spaces or dashes - it is written this way. Digits only suits links and other systems.";
 
@@ -30,15 +30,15 @@ public static class PlaceholderWording
     /// </summary>
     public const string ChosenAtThePrompt = "Chosen at the prompt";
 
-    /// <summary>The help line under which of Address's pieces get asked for. (#270)</summary>
+    /// <summary>The help line under which of Address's pieces get asked for.</summary>
     public const string AddressPartsHelp =
         "Only Postcode ticked asks for just a postcode or ZIP code. State, province or prefecture comes with Town where the country has one.";
 
-    /// <summary>The help line under Address's country, what it decides. (#270)</summary>
+    /// <summary>The help line under Address's country, what it decides.</summary>
     public const string AddressCountryHelp =
         "The country decides the labels at the prompt - ZIP code, Eircode, State - how the postcode is checked and written, and the order of the lines.";
 
-    /// <summary>What Remember does, and what turning it off is for. (#168)</summary>
+    /// <summary>What Remember does, and what turning it off is for.</summary>
     public const string RememberHelp =
         "Starts with what was typed last time. Turn off for anything private or different every time - it then starts from the default and nothing typed is kept.";
 
@@ -192,7 +192,7 @@ public static class PlaceholderWording
         $"{format}  -  {DateFormatTranslator.Format(now, format, culture, out _)}";
 
     /// <summary>One entry in the way-of-writing-it pop-up, beside an example of its own so
-    /// "International" does not have to say what it means. (#263)</summary>
+    /// "International" does not have to say what it means.</summary>
     public static string PhoneStyleItem(PhoneStyle style, string? region) =>
         PhoneNumber.Example(style, region) is { } example
             ? $"{PhoneStyles.Name(style)}  -  {example}"
@@ -200,7 +200,7 @@ public static class PlaceholderWording
 
     /// <summary>
     /// The choice of country's help line - and what changes once one is chosen, which is
-    /// the decision that needs to be said somewhere rather than discovered. (#98)
+    /// the decision that needs to be said somewhere rather than discovered.
     /// </summary>
     public static string PhoneCountryHelp(TemplateVariable variable) => variable.PhoneCountry is null
         ? "The prompt has a country pop-up beside the number, starting on this PC's country. " +
@@ -208,10 +208,10 @@ public static class PlaceholderWording
         : "Every number is read as this country's unless it is typed with + and another country code - " +
           "for an office where nearly every number is local.";
 
-    /// <summary>One country in the pop-up - code, not just name. (#98)</summary>
+    /// <summary>One country in the pop-up - code, not just name.</summary>
     public static string PhoneCountryItem(PhoneCountry country) => $"{country.Flag}  {country.Name}  +{country.Code}";
 
-    /// <summary>One country in the pop-up, flag first. (#270)</summary>
+    /// <summary>One country in the pop-up, flag first.</summary>
     public static string AddressCountryItem(PostalCountry country) => $"{country.Flag}  {country.Name}";
 
     /// <summary>One piece's name on the page itself, and in its preview tile.</summary>
@@ -226,7 +226,7 @@ public static class PlaceholderWording
 
     /// <summary>The worked shapes under Address's preview - whole, the postal block and
     /// a single part - because the one value is not always the whole of it, and a template
-    /// that only wants a postcode has to be able to see that placeholder named. (#270)
+    /// that only wants a postcode has to be able to see that placeholder named.
     /// </summary>
     public static IReadOnlyList<(string Shape, string Meaning)> AddressUsing(string key) => new[]
     {
@@ -259,7 +259,7 @@ public static class PlaceholderWording
     /// when" still names a placeholder which has gone.
     ///
     /// Second half of the tuple is broken, and sets a colour rather than being one more
-    /// sentence. (#348)
+    /// sentence.
     /// </summary>
     public static (string Text, bool Broken)? AdvancedSummary(
         TemplateVariable variable, IEnumerable<TemplateVariable> siblings)
@@ -380,7 +380,7 @@ public static class PlaceholderWording
     /// <summary>
     /// The links' help line, under the controller picker and the values.
     /// The second half is <see langword="true"/> when the line reports something gone
-    /// wrong (#121) - the caller sets its colour from it.
+    /// wrong - the caller sets its colour from it.
     /// </summary>
     public static (string Line, bool Broken) ConditionHelp(
         TemplateVariable variable, IEnumerable<TemplateVariable> siblings)
@@ -410,7 +410,7 @@ public static class PlaceholderWording
         type == VariableType.Toggle ? "Yes" : "e.g. Acme Ltd";
 
     /// <summary>Whether a type can have rules at all - offering Rules on the others would
-    /// only show a row of no switches. (#121)</summary>
+    /// only show a row of no switches.</summary>
     public static bool TakesRules(VariableType type) =>
         type == VariableType.Text
         || type == VariableType.MultilineText
@@ -420,12 +420,12 @@ public static class PlaceholderWording
 
     /// <summary>
     /// Whether the placeholder will be checked at all - a number, an email address and a
-    /// link are, whatever switches are set, so those count even without one. (#281)
+    /// link are, whatever switches are set, so those count even without one.
     /// </summary>
     public static bool HasRule(TemplateVariable variable) =>
         variable.Validation is not null || variable.Type is VariableType.Number or VariableType.Email or VariableType.Url;
 
-    /// <summary>A rules row's subtitle. (#121)</summary>
+    /// <summary>A rules row's subtitle.</summary>
     public static string RulesSummary(TemplateVariable variable)
     {
         if (variable.Validation is not null)
@@ -454,7 +454,7 @@ public static class PlaceholderWording
 
     /// <summary>
     /// What the Matching pattern row's second line says - always said, not only for a
-    /// broken pattern. (#198)
+    /// broken pattern.
     /// </summary>
     public static (string Text, bool Broken) PatternNote(string? pattern) =>
         pattern is { Length: > 0 } && PlaceholderRules.WholeValueRegex(pattern) is null

@@ -8,7 +8,7 @@ namespace Prefab.App.Placeholders;
 
 /// <summary>
 /// Two children side by side when there is room for them, otherwise stacked - so a window narrower than the
-/// minimum width wraps instead of being cut off by a fixed <c>MinWidth</c> (clause 12 of #127).
+/// minimum width wraps instead of being cut off by a fixed <c>MinWidth</c>.
 /// </summary>
 public sealed class SideBySidePanel : Panel
 {

@@ -9,7 +9,7 @@ using Prefab.Core.Models;
 
 namespace Prefab.App.Settings;
 
-/// <summary>The Experience pane (#241): the expert/everyday choice, the starter templates action, and the shortcuts editor.</summary>
+/// <summary>The Experience pane: the expert/everyday choice, the starter templates action, and the shortcuts editor.</summary>
 internal static class ExperiencePage
 {
     private const double RowGap = 10;
@@ -39,7 +39,7 @@ internal static class ExperiencePage
             SettingsParts.Card(new UIElement[] { stack }));
     }
 
-    /// <summary>One chooser row (#242): the persona glyph and two texts on the left, and a check on the right for the chosen one. The whole row is the button; clicking a row that is not chosen asks before switching.</summary>
+    /// <summary>One chooser row: the persona glyph and two texts on the left, and a check on the right for the chosen one. The whole row is the button; clicking a row that is not chosen asks before switching.</summary>
     private static PanelRowButton ExperienceRow(SettingsContext context, Persona option, bool chosen)
     {
         var glyphColor = chosen ? "PrefabAccentBrush" : "PrefabTextSecondaryBrush";
@@ -148,7 +148,7 @@ internal static class ExperiencePage
             };
             rows.Add(SettingsParts.Trailing("Deleted starters", SettingsWording.DeletedStartersHelp(deleted), restore));
         }
-        return SettingsParts.Section("Starter Templates", null, SettingsParts.Card(rows, 14));
+        return SettingsParts.Section("Starter Templates", null, SettingsParts.Card(rows, SettingsParts.RowInset));
     }
 
     private static StackPanel QuickAdd(SettingsContext context, Persona persona)
@@ -205,7 +205,7 @@ internal static class ExperiencePage
             footerRow);
     }
 
-    /// <summary>One shortcut (#265): a glyph for folder or text, the title and its worded subtitle, an Edit button, and a remove button that carries the shortcut's name.</summary>
+    /// <summary>One shortcut: a glyph for folder or text, the title and its worded subtitle, an Edit button, and a remove button that carries the shortcut's name.</summary>
     private static Grid ShortcutRow(SettingsContext context, QuickAddLibrary library, QuickAddItem item)
     {
         var row = new Grid { ColumnSpacing = RowGap, Padding = new Thickness(14, 8, 14, 8) };
