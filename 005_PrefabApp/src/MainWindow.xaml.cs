@@ -100,8 +100,8 @@ public sealed partial class MainWindow : Window, IShellActions
         Title = "Prefab";
         WindowChrome.Apply(this, TitleDrag, TitleStrip);
         SetWindowIcon();
-        WindowChrome.Size(this, 964, 600, 1280, 800);
-        _model.SidebarWidth = _settings.PanelWidth(SidebarWidthKey, 260);
+        WindowChrome.Size(this, ShellModel.MinimumWindowWidth, ShellModel.MinimumWindowHeight, ShellModel.DefaultWindowWidth, ShellModel.DefaultWindowHeight);
+        _model.SidebarWidth = _settings.PanelWidth(SidebarWidthKey, ShellModel.DefaultSidebarWidth);
         // Both are set together so that the first Draw sees no difference and RememberStarters
         // writes nothing.
         _model.StartersExpanded = _startersExpandedSaved = StartersExpandedSetting();
@@ -661,15 +661,15 @@ public sealed partial class MainWindow : Window, IShellActions
 
     void DrawSidebar()
     {
-        var hidden = _model.ShowsRail;             // the narrow strip with the panel switcher
+        var showsRail = _model.ShowsRail;          // the narrow strip with the panel switcher
         var floating = _model.IsSidebarFloating;   // a temporary panel over the template
 
         // The open panel takes the width you dragged it to. A shut one takes the switcher's own narrow column.
-        SidebarColumn.Width = new GridLength(hidden ? 44 : _model.SidebarWidth);
-        Rail.Visibility = Show.When(hidden);
+        SidebarColumn.Width = new GridLength(showsRail ? ShellModel.RailWidth : _model.SidebarWidth);
+        Rail.Visibility = Show.When(showsRail);
         // A floating panel shows even while the narrow strip is up.
-        Sidebar.Visibility = Show.When(!hidden || floating);
-        SidebarHandle.Visibility = Show.When(!hidden);
+        Sidebar.Visibility = Show.When(!showsRail || floating);
+        SidebarHandle.Visibility = Show.When(!showsRail);
 
         // A floating panel spans both columns and draws over the template, raised so that its shadow shows.
         Grid.SetColumnSpan(Sidebar, floating ? 2 : 1);

@@ -226,11 +226,11 @@ public sealed class CreateFromSpreadsheet
                 // Only the first eight row numbers are listed, and the rest are summed into "and N
                 // more". With 11 unread rows the line ends "and 3 more". The invariant culture
                 // keeps row numbers free of group separators.
-                var listed = string.Join(", ", Plan.UnreadDates.Take(8)
+                var listed = string.Join(", ", Plan.UnreadDates.Take(Shown)
                     .Select(row => row.ToString(System.Globalization.CultureInfo.InvariantCulture)));
 
-                var more = Plan.UnreadDates.Count > 8
-                    ? $" and {Plan.UnreadDates.Count - 8} more"
+                var more = Plan.UnreadDates.Count > Shown
+                    ? $" and {Plan.UnreadDates.Count - Shown} more"
                     : string.Empty;
 
                 lines.Add(
@@ -246,8 +246,8 @@ public sealed class CreateFromSpreadsheet
                 // cannot make the confirmation unreadable.
                 lines.Add("Skipped:\n" + string.Join(
                     "\n",
-                    Plan.Skipped.Take(8).Select(reason => reason)) +
-                    (Plan.Skipped.Count > 8 ? $"\nand {Plan.Skipped.Count - 8} more" : string.Empty));
+                    Plan.Skipped.Take(Shown)) +
+                    (Plan.Skipped.Count > Shown ? $"\nand {Plan.Skipped.Count - Shown} more" : string.Empty));
             }
 
             return lines;
@@ -382,13 +382,13 @@ public sealed class CreateFromSpreadsheet
                 // Like the confirmation, the report lists at most eight skipped rows and eight
                 // failures.
                 message.Add($"{Plan.Skipped.Count} skipped, each with its reason:\n" +
-                    string.Join("\n", Plan.Skipped.Take(8)));
+                    string.Join("\n", Plan.Skipped.Take(Shown)));
             }
 
             if (failed.Count > 0)
             {
                 message.Add($"{failed.Count} failed:\n" +
-                    string.Join("\n", failed.Take(8)));
+                    string.Join("\n", failed.Take(Shown)));
             }
 
             reportMessage = string.Join("\n\n", message);

@@ -159,7 +159,7 @@ public abstract class ChoiceButton : RadioButton
         VisualStateManager.GoToState(this, LookState(IsChecked is true, hovering, pressed), animate);
         // The disabled look is plain opacity, so the templates need no disabled state of their
         // own.
-        Opacity = IsEnabled ? 1 : 0.4;
+        Opacity = IsEnabled ? 1 : ButtonMetrics.DisabledOpacity;
     }
 
     /// <summary>

@@ -107,7 +107,7 @@ public sealed class PrefabSplitButton : SplitButton
             ToolTipService.SetToolTip(dropdown, string.IsNullOrEmpty(MenuTitle) ? null : MenuTitle);
             // Dimming the root grid leaves the accessible tree untouched; a disabled button keeps
             // its name and help text.
-            root.Opacity = IsEnabled ? 1.0 : 0.4;
+            root.Opacity = IsEnabled ? 1.0 : ButtonMetrics.DisabledOpacity;
         }
     }
 }

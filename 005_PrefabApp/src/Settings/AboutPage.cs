@@ -60,8 +60,8 @@ public static class AboutPage
         page.Children.Add(Masthead());
         page.Children.Add(PaneFields.Line("Prefab builds the folders and files you set up again and again, with the details filled in.", PrefabFont.Body, "PrefabTextSecondaryBrush"));
 
-        page.Children.Add(SettingsParts.Section("Links", null, SettingsParts.Card(SettingsWording.Links.Select(LinkRow), dividerInset: 14)));
-        page.Children.Add(SettingsParts.Section("Credits", "Testers whose feedback shaped what Prefab does:", SettingsParts.Card(SettingsWording.Credits.Select(CreditRow), dividerInset: 14)));
+        page.Children.Add(SettingsParts.Section("Links", null, SettingsParts.Card(SettingsWording.Links.Select(LinkRow), dividerInset: SettingsParts.RowInset)));
+        page.Children.Add(SettingsParts.Section("Credits", "Testers whose feedback shaped what Prefab does:", SettingsParts.Card(SettingsWording.Credits.Select(CreditRow), dividerInset: SettingsParts.RowInset)));
         page.Children.Add(SettingsParts.Section("Legal", null, PaneFields.Line("© 2026 Robin Marsh. All rights reserved.", PrefabFont.Callout, "PrefabTextTertiaryBrush")));
         page.Children.Add(SettingsParts.Section("On This PC", null, SettingsParts.Card(
             PathRow("Library", PrefabPaths.Root),

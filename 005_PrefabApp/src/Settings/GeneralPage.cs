@@ -172,7 +172,7 @@ internal static class GeneralPage
 
         void Refresh()
         {
-            var format = ChoosedFormat();
+            var format = ChosenFormat();
             row.Help = SettingsWording.DateFormatHelp(format, now);
             AutomationProperties.SetHelpText(list, row.Help);
             AutomationProperties.SetHelpText(custom, row.Help);
@@ -181,13 +181,13 @@ internal static class GeneralPage
         // The custom entry sits after the presets: with 4 presets, index 4 is custom.
         bool IsCustom() => list.SelectedIndex >= presets.Count;
 
-        string ChoosedFormat() =>
+        string ChosenFormat() =>
             IsCustom() ? custom.Text : presets[Math.Max(0, list.SelectedIndex)];
 
         row = new FormRow
         {
             Title = "Date format",
-            Help = SettingsWording.DateFormatHelp(ChoosedFormat(), now),
+            Help = SettingsWording.DateFormatHelp(ChosenFormat(), now),
             Content = new StackPanel
             {
                 Spacing = 6,
@@ -300,7 +300,7 @@ internal static class GeneralPage
         };
 
         return SettingsParts.Section("Remembered Values", null,
-            SettingsParts.Card(rows, 14),
+            SettingsParts.Card(rows, SettingsParts.RowInset),
             SettingsParts.Footnote(SettingsWording.RememberFootnote(SettingsJoin.GlobalsClearsRemembered)));
     }
 

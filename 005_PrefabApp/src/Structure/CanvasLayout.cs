@@ -9,7 +9,7 @@ namespace Prefab.App.Structure;
 public readonly record struct CanvasRowPlace(Guid Id, double Top, double SlotLeft, double CardLeft, double CardRight)
 {
     /// <summary>The row's vertical centre, where its connector lines run.</summary>
-    public double Middle(double scale) => Top + 36 * scale / 2;
+    public double Middle(double scale) => Top + CanvasMetrics.CardHeight * scale / 2;
 }
 
 /// <summary>How to centre the canvas, or leave it be.</summary>
@@ -54,7 +54,7 @@ public sealed class CanvasLayout
 
     /// <summary>Where a row's slot begins, for its <paramref name="depth"/> in the tree.</summary>
     public static double SlotStart(int depth, double scale)
-        => (16 + depth * 28) * scale;
+        => (16 + depth * CanvasMetrics.RowIndent) * scale;
 
     /// <summary>
     /// Where a row's parent connector ends: a little past the start of its slot, and less far
@@ -102,7 +102,7 @@ public sealed class CanvasLayout
 
         // Every card, not just the children, hangs right after the connector to its own parent:
         // that is what makes this a mind map of the tree rather than a list with lines on it.
-        var connectorGap = 20 * scale;
+        var connectorGap = CanvasMetrics.DisclosureSlot * scale;
 
         var maxRight = 0.0;
         for (var rowIndex = 0; rowIndex < rows.Count; rowIndex++)
@@ -117,8 +117,8 @@ public sealed class CanvasLayout
 
         // Half of a 20-unit disclosure control: at scale 1 the root spine starts 10 + 7 = 17 below
         // the canvas top, at x 5.5.
-        var centreX = 20 * scale / 2;
-        Connect(null, 5.5 * scale, centreX + 7 * scale);
+        var centreX = CanvasMetrics.DisclosureSlot * scale / 2;
+        Connect(null, CanvasMetrics.OriginLineX * scale, centreX + CanvasMetrics.LineDrop * scale);
 
         // An expanded row's children hang from a spine below its own disclosure control.
         for (var rowIndex = 0; rowIndex < rows.Count; rowIndex++)
@@ -129,13 +129,13 @@ public sealed class CanvasLayout
                 // A child spine runs down from 7 units below the parent's middle, at the
                 // horizontal centre of its disclosure control; with depth 1 at scale 1 that is x
                 // 44 + 10 = 54.
-                Connect(row.Id, places[rowIndex].SlotLeft + 20 * scale / 2,
-                    places[rowIndex].Middle(scale) + 7 * scale);
+                Connect(row.Id, places[rowIndex].SlotLeft + CanvasMetrics.DisclosureSlot * scale / 2,
+                    places[rowIndex].Middle(scale) + CanvasMetrics.LineDrop * scale);
             }
         }
 
         // An empty tree still reports 20 units of height rather than zero.
-        var height = rows.Count > 0 ? places[^1].Top + 36 * scale : 20 * scale;
+        var height = rows.Count > 0 ? places[^1].Top + CanvasMetrics.CardHeight * scale : 20 * scale;
 
         return new CanvasLayout(places, lines, maxRight, height);
     }
@@ -147,11 +147,11 @@ public sealed class CanvasLayout
     {
         // Leaves 48 on each side; the height also gives up 120 more. The floors of 1 keep the
         // division finite for a tiny viewport or an empty tree.
-        var widthFit = Math.Max(canvasWidth - 96, 1) / Math.Max(width, 1);
-        var heightFit = Math.Max(canvasHeight - 96 - 120, 1) / Math.Max(height, 1);
+        var widthFit = Math.Max(canvasWidth - 2 * CanvasMetrics.FitMargin, 1) / Math.Max(width, 1);
+        var heightFit = Math.Max(canvasHeight - 2 * CanvasMetrics.FitMargin - 120, 1) / Math.Max(height, 1);
         // Because width and height were measured at the current scale, multiplying gives the
         // absolute zoom; e.g. at scale 1 a 2000-wide tree in a 1096-wide canvas gives 0.5.
-        return Math.Min(Math.Max(scale * Math.Min(widthFit, heightFit), 0.5), 1);
+        return Math.Min(Math.Max(scale * Math.Min(widthFit, heightFit), CanvasMetrics.MinimumScale), 1);
     }
 
     /// <summary>
@@ -162,10 +162,10 @@ public sealed class CanvasLayout
     public static (double Left, double Top) CentreOffset(
         double width, double height, double scale, double canvasWidth, double canvasHeight)
     {
-        var verticalMargin = 40 * scale;
+        var padding = CanvasMetrics.Padding * scale;
         // The 60 taken from the height is the canvas bar's height, so centring happens in the area
         // above the bar. A tree wider than the viewport gets a negative offset.
-        return ((canvasWidth - width) / 2 - verticalMargin, (canvasHeight - 60 - height) / 2 - verticalMargin);
+        return ((canvasWidth - width) / 2 - padding, (canvasHeight - CanvasMetrics.ToolbarAllowance - height) / 2 - padding);
     }
 
     /// <summary>
@@ -201,11 +201,11 @@ public sealed class CanvasLayout
             return 0;
         }
 
-        var x = 24.0;
-        var y = 24.0;
-        var right = canvasWidth - 24;
+        var x = CanvasMetrics.ViewMargin;
+        var y = CanvasMetrics.ViewMargin;
+        var right = canvasWidth - CanvasMetrics.ViewMargin;
         // The 60 extra is the canvas bar covering the bottom of the area.
-        var bottom = canvasHeight - 24 - 60;
+        var bottom = canvasHeight - CanvasMetrics.ViewMargin - CanvasMetrics.ToolbarAllowance;
         // A viewport narrower or shorter than its own margins has no room, so nothing is asked
         // for.
         if (right <= x || bottom <= y)
@@ -248,5 +248,5 @@ public sealed class CanvasLayout
     }
 
     /// <summary>Clamps a zoom the user asked for into the allowed range.</summary>
-    public static double Clamp(double scale) => Math.Clamp(scale, 0.5, 3);
+    public static double Clamp(double scale) => Math.Clamp(scale, CanvasMetrics.MinimumScale, CanvasMetrics.MaximumScale);
 }

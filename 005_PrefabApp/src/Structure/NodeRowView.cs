@@ -15,8 +15,6 @@ using Prefab.App.DesignSystem;
 using System.Globalization;
 using Windows.System;
 using Colors = Microsoft.UI.Colors;
-using Inside = Microsoft.UI.Xaml.VerticalAlignment;
-using Tints = Microsoft.UI.Xaml.HorizontalAlignment;
 
 namespace Prefab.App.Structure;
 
@@ -26,8 +24,8 @@ namespace Prefab.App.Structure;
 internal sealed class NodeRowView : StackPanel
 {
     private readonly StructureCanvas _canvas;
-    private readonly Border _disclosureHost = new() { VerticalAlignment = Inside.Center };
-    private readonly Border _pillHost       = new() { VerticalAlignment = Inside.Center };
+    private readonly Border _disclosureHost = new() { VerticalAlignment = VerticalAlignment.Center };
+    private readonly Border _pillHost       = new() { VerticalAlignment = VerticalAlignment.Center };
 
     private readonly Dictionary<Guid, (PressableControl Chip, Microsoft.UI.Xaml.Shapes.Rectangle Border, Border Tint, Border Bar)>
         _pills = new();
@@ -155,13 +153,13 @@ internal sealed class NodeRowView : StackPanel
         _addAction = null;
         _nameBox   = null;
 
-        Height = S(36);
+        Height = S(CanvasMetrics.CardHeight);
 
         _disclosureHost.Child = Disclosure();
 
         Card.Width = S(_row.CardWidth);
-        Card.Height = S(36);
-        Card.CornerRadius = new CornerRadius(S(8));
+        Card.Height = S(CanvasMetrics.CardHeight);
+        Card.CornerRadius = new CornerRadius(S(CanvasMetrics.CardRadius));
         Card.Content = CardFace();
         Card.ContextFlyout = ContextMenu();
 
@@ -186,31 +184,31 @@ internal sealed class NodeRowView : StackPanel
 
     private FrameworkElement Disclosure()
     {
-        double size = S(20);
+        double size = S(CanvasMetrics.DisclosureSlot);
 
         // A file has no children, and a dot stops the eye asking.
         if (!_row.HasDisclosure)
         {
             var dot = new Microsoft.UI.Xaml.Shapes.Ellipse
             {
-                Width = S(5), Height = S(5),
-                HorizontalAlignment = Tints.Center, VerticalAlignment = Inside.Center,
+                Width = S(CanvasMetrics.DotSize), Height = S(CanvasMetrics.DotSize),
+                HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center,
             };
             Themed.Bind(dot, Microsoft.UI.Xaml.Shapes.Shape.FillProperty, "PrefabTextPlaceholderBrush");
-            var quite = new Grid { Width = size, Height = size, VerticalAlignment = Inside.Center, Children = { dot } };
+            var dotBox = new Grid { Width = size, Height = size, VerticalAlignment = VerticalAlignment.Center, Children = { dot } };
             // The dot is purely visual and is hidden from screen readers.
-            AutomationProperties.SetAccessibilityView(quite, AccessibilityView.Raw);
-            return quite;
+            AutomationProperties.SetAccessibilityView(dotBox, AccessibilityView.Raw);
+            return dotBox;
         }
 
         var glyph = new FontIcon
         {
             Glyph      = _row.IsExpanded ? "\uE70D" : "\uE76C",
-            FontSize   = S(11), FontWeight = FontWeights.SemiBold,
+            FontSize   = S(CanvasMetrics.ChevronSize), FontWeight = FontWeights.SemiBold,
         };
         Themed.Bind(glyph, IconElement.ForegroundProperty, "PrefabTextSecondaryBrush");
         var spoken = PlaceholderHighlight.Spoken(_row.Node.Name);
-        var button = QuietButton(glyph, size, S(5));
+        var button = QuietButton(glyph, size, S(CanvasMetrics.SmallRadius));
         AutomationProperties.SetName(button, _row.IsExpanded ? "Collapse " + spoken : "Expand " + spoken);
         ToolTipService.SetToolTip(button,
             _row.IsExpanded ? "Collapse (Alt+click closes everything inside)"
@@ -248,7 +246,7 @@ internal sealed class NodeRowView : StackPanel
     /// on colour.</summary>
     private Grid CardFace()
     {
-        var corner = new CornerRadius(S(8));
+        var corner = new CornerRadius(S(CanvasMetrics.CardRadius));
 
         var shadow = new Border { CornerRadius = corner, Margin = new Thickness(0, 1, 0, -1) };
         Themed.Bind(shadow, Border.BackgroundProperty, "PrefabCanvasCardShadowBrush");
@@ -259,7 +257,7 @@ internal sealed class NodeRowView : StackPanel
         _tint = new Border { CornerRadius = corner, Visibility = Microsoft.UI.Xaml.Visibility.Collapsed };
         Themed.Bind(_tint, Border.BackgroundProperty, "PrefabCanvasCardSelectedBrush");
 
-        _stroke = new Microsoft.UI.Xaml.Shapes.Rectangle { RadiusX = S(8), RadiusY = S(8), IsHitTestVisible = false };
+        _stroke = new Microsoft.UI.Xaml.Shapes.Rectangle { RadiusX = S(CanvasMetrics.CardRadius), RadiusY = S(CanvasMetrics.CardRadius), IsHitTestVisible = false };
 
         // A drop either fills the card (inside it) or rules a line under it (beside it).
         _dropFill = new Border { CornerRadius = corner, IsHitTestVisible = false, Visibility = Microsoft.UI.Xaml.Visibility.Collapsed };
@@ -267,7 +265,7 @@ internal sealed class NodeRowView : StackPanel
         {
             Height = Math.Max(1.5, S(1.5)), CornerRadius = new CornerRadius(S(1)),
             Margin = new Thickness(S(8), 0, S(8), -S(4)),
-            VerticalAlignment = Inside.Bottom, IsHitTestVisible = false,
+            VerticalAlignment = VerticalAlignment.Bottom, IsHitTestVisible = false,
             Visibility = Microsoft.UI.Xaml.Visibility.Collapsed,
         };
         Themed.Bind(_dropLine, Border.BackgroundProperty, "PrefabAccentBrush");
@@ -283,12 +281,12 @@ internal sealed class NodeRowView : StackPanel
     /// it counts.</summary>
     private Grid CardContent()
     {
-        double gap = S(8);
-        var content = new Grid { Padding = new Thickness(S(11), 0, S(10), 0) };
+        double gap = S(CanvasMetrics.CardGap);
+        var content = new Grid { Padding = new Thickness(S(CanvasMetrics.CardLeading), 0, S(CanvasMetrics.CardTrailing), 0) };
 
         var icon = new FontIcon
         {
-            Glyph = NodeKind.Glyph(_row.Node), FontSize = S(15), Width = S(18),
+            Glyph = NodeKind.Glyph(_row.Node), FontSize = S(CanvasMetrics.GlyphSize), Width = S(CanvasMetrics.GlyphFrame),
         };
         Themed.Bind(icon, IconElement.ForegroundProperty, NodeKind.TintKey(_row.Node));
         // The kind of node, as a shape, so it does not rest on colour alone.
@@ -304,7 +302,7 @@ internal sealed class NodeRowView : StackPanel
         {
             var name = new TextBlock
             {
-                FontSize = S(13), FontWeight = FontWeights.Medium,
+                FontSize = S(CanvasMetrics.NameSize), FontWeight = FontWeights.Medium,
                 TextTrimming = TextTrimming.CharacterEllipsis,
                 TextWrapping = TextWrapping.NoWrap,
             };
@@ -318,7 +316,7 @@ internal sealed class NodeRowView : StackPanel
 
         if (_row.Warning is { } locatorCue)
         {
-            var cue = new FontIcon { Glyph = "\uE7BA", FontSize = S(12) };
+            var cue = new FontIcon { Glyph = "\uE7BA", FontSize = S(CanvasMetrics.WarningSize) };
             Themed.Bind(cue, IconElement.ForegroundProperty, "PrefabWarningBrush");
             ToolTipService.SetToolTip(cue, locatorCue);
             Column(cue);
@@ -329,7 +327,7 @@ internal sealed class NodeRowView : StackPanel
         {
             var cap = new TextBlock
             {
-                Text = caption, FontSize = S(11),
+                Text = caption, FontSize = S(CanvasMetrics.CaptionSize),
                 TextWrapping = TextWrapping.NoWrap,
                 TextTrimming = TextTrimming.CharacterEllipsis,
             };
@@ -362,7 +360,7 @@ internal sealed class NodeRowView : StackPanel
             // Every column but the first gets the gap on its left, so there is spacing only
             // between items.
             if (!first) element.Margin = new Thickness(gap, 0, 0, 0);
-            element.VerticalAlignment = Inside.Center;
+            element.VerticalAlignment = VerticalAlignment.Center;
             Grid.SetColumn(element, content.ColumnDefinitions.Count - 1);
             content.Children.Add(element);
         }
@@ -376,7 +374,7 @@ internal sealed class NodeRowView : StackPanel
         // At most three dots are drawn, but the tooltip below names every tag.
         foreach (var tag in _row.Tags.Take(3))
         {
-            var dot = new Microsoft.UI.Xaml.Shapes.Ellipse { Width = S(7), Height = S(7) };
+            var dot = new Microsoft.UI.Xaml.Shapes.Ellipse { Width = S(CanvasMetrics.TagDotSize), Height = S(CanvasMetrics.TagDotSize) };
             // No colour has nothing to fill with, so it is drawn as an outline instead.
             if (tag.Color == FolderColor.None)
             {
@@ -413,7 +411,7 @@ internal sealed class NodeRowView : StackPanel
         {
             Style = PaneFields.BareTextBoxStyle,
             Text = _row.Node.Name,
-            FontSize = S(13), FontWeight = FontWeights.Medium,
+            FontSize = S(CanvasMetrics.NameSize), FontWeight = FontWeights.Medium,
             Padding = new Thickness(S(4), S(2), S(4), S(2)),
         };
         AutomationProperties.SetName(box, "Name");
@@ -473,7 +471,7 @@ internal sealed class NodeRowView : StackPanel
             FontWeight = FontWeights.SemiBold,
         };
         Themed.Bind(glyph, IconElement.ForegroundProperty, "PrefabTextPrimaryBrush");
-        var button = QuietButton(glyph, S(20), S(5), restKey: "PrefabFillControlBrush");
+        var button = QuietButton(glyph, S(CanvasMetrics.AddSize), S(CanvasMetrics.SmallRadius), restKey: "PrefabFillControlBrush");
         var spoken = "Add Inside “" + _row.Node.Name + "”";
         AutomationProperties.SetName(button, spoken);
         ToolTipService.SetToolTip(button, spoken);
@@ -537,26 +535,26 @@ internal sealed class NodeRowView : StackPanel
         var bolt = new FontIcon
         {
             Glyph = "\uE945",
-            FontSize = S(9),
+            FontSize = S(CanvasMetrics.BadgeBoltSize),
         };
         Themed.Bind(bolt, IconElement.ForegroundProperty, "PrefabCanvasActionTextBrush");
         var label = new TextBlock
         {
             Text = count.ToString(CultureInfo.CurrentCulture),
             FontSize = S(11), FontWeight = FontWeights.SemiBold,
-            VerticalAlignment = Inside.Center,
+            VerticalAlignment = VerticalAlignment.Center,
         };
         Themed.Bind(label, TextBlock.ForegroundProperty, "PrefabCanvasActionTextBrush");
         Border capsule = new()
         {
-            Height = S(18),
-            CornerRadius = new CornerRadius(S(18) / 2),
-            Padding = new Thickness(S(6), 0, S(6), 0),
+            Height = S(CanvasMetrics.BadgeHeight),
+            CornerRadius = new CornerRadius(S(CanvasMetrics.BadgeHeight) / 2),
+            Padding = new Thickness(S(CanvasMetrics.BadgePadding), 0, S(CanvasMetrics.BadgePadding), 0),
             Child = new StackPanel
             {
                 Orientation = Orientation.Horizontal,
-                Spacing = S(3),
-                VerticalAlignment = Inside.Center,
+                Spacing = S(CanvasMetrics.BadgeGap),
+                VerticalAlignment = VerticalAlignment.Center,
                 Children = { bolt, label },
             },
         };
@@ -591,15 +589,15 @@ internal sealed class NodeRowView : StackPanel
     {
         var spine = new Microsoft.UI.Xaml.Shapes.Rectangle
         {
-            Width = S(16), Height = 1, VerticalAlignment = Inside.Center,
+            Width = S(16), Height = 1, VerticalAlignment = VerticalAlignment.Center,
         };
         Themed.Bind(spine, Microsoft.UI.Xaml.Shapes.Shape.FillProperty, "PrefabCanvasLineBrush");
 
         var strip = new StackPanel
         {
             Orientation = Orientation.Horizontal,
-            Spacing = S(6),
-            VerticalAlignment = Inside.Center,
+            Spacing = S(CanvasMetrics.PillGap),
+            VerticalAlignment = VerticalAlignment.Center,
         };
         var watchMarked = false;
         foreach (var pill in _row.Pills)
@@ -612,7 +610,7 @@ internal sealed class NodeRowView : StackPanel
                 {
                     Glyph = "\uE7B3", FontSize = S(11),
                     Margin = new Thickness(S(2), 0, S(2), 0),
-                    VerticalAlignment = Inside.Center,
+                    VerticalAlignment = VerticalAlignment.Center,
                 };
                 Themed.Bind(mark, IconElement.ForegroundProperty, "PrefabTextTertiaryBrush");
                 ToolTipService.SetToolTip(mark, "Watching rules, applied in this order to each file that arrives");
@@ -625,27 +623,27 @@ internal sealed class NodeRowView : StackPanel
         return new StackPanel
         {
             Orientation = Orientation.Horizontal,
-            VerticalAlignment = Inside.Center,
+            VerticalAlignment = VerticalAlignment.Center,
             Children = { spine, strip },
         };
     }
 
     private PressableControl Pill(ActionPill pill)
     {
-        var corner = new CornerRadius(S(7));
+        var corner = new CornerRadius(S(CanvasMetrics.PillRadius));
 
         TextBlock number = new()
         {
             Text = pill.Step.ToString(CultureInfo.CurrentCulture),
-            FontSize = S(10), FontWeight = FontWeights.SemiBold,
-            HorizontalAlignment = Tints.Center, VerticalAlignment = Inside.Center,
+            FontSize = S(CanvasMetrics.PillStepSize), FontWeight = FontWeights.SemiBold,
+            HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center,
         };
         Themed.Bind(number, TextBlock.ForegroundProperty, "PrefabTextSecondaryBrush");
         var beadBody = new Microsoft.UI.Xaml.Shapes.Ellipse { StrokeThickness = 1 };
         Themed.Bind(beadBody, Microsoft.UI.Xaml.Shapes.Shape.StrokeProperty, "PrefabStrokeHairlineBrush");
         var bead = new Grid
         {
-            MinWidth = S(16), Height = S(16), VerticalAlignment = Inside.Center,
+            MinWidth = S(CanvasMetrics.PillStepFrame), Height = S(CanvasMetrics.PillStepFrame), VerticalAlignment = VerticalAlignment.Center,
             Children = { beadBody, number },
         };
 
@@ -653,16 +651,16 @@ internal sealed class NodeRowView : StackPanel
         Themed.Bind(verb, IconElement.ForegroundProperty, "PrefabDomainActionBrush");
         var name = new TextBlock
         {
-            Text = pill.Name, FontSize = S(12), FontWeight = FontWeights.Medium,
-            TextWrapping = TextWrapping.NoWrap, VerticalAlignment = Inside.Center,
+            Text = pill.Name, FontSize = S(CanvasMetrics.PillNameSize), FontWeight = FontWeights.Medium,
+            TextWrapping = TextWrapping.NoWrap, VerticalAlignment = VerticalAlignment.Center,
         };
         Themed.Bind(name, TextBlock.ForegroundProperty, "PrefabTextPrimaryBrush");
 
         var content = new StackPanel
         {
             Orientation = Orientation.Horizontal,
-            Spacing = S(6), VerticalAlignment = Inside.Center,
-            Margin = new Thickness(S(10), 0, S(10), 0),
+            Spacing = S(6), VerticalAlignment = VerticalAlignment.Center,
+            Margin = new Thickness(S(CanvasMetrics.PillPadding), 0, S(CanvasMetrics.PillPadding), 0),
             Children = { bead, verb, name },
         };
 
@@ -670,8 +668,8 @@ internal sealed class NodeRowView : StackPanel
         {
             var link = new FontIcon
             {
-                Glyph = "\uE71B", FontSize = S(9),
-                VerticalAlignment = Inside.Center,
+                Glyph = "\uE71B", FontSize = S(CanvasMetrics.PillLinkSize),
+                VerticalAlignment = VerticalAlignment.Center,
             };
             Themed.Bind(link, IconElement.ForegroundProperty, "PrefabTextTertiaryBrush");
             content.Children.Add(link);
@@ -682,13 +680,13 @@ internal sealed class NodeRowView : StackPanel
             var off = new TextBlock
             {
                 Text = "Off", FontSize = S(10), FontWeight = FontWeights.SemiBold,
-                VerticalAlignment = Inside.Center,
+                VerticalAlignment = VerticalAlignment.Center,
             };
             Themed.Bind(off, TextBlock.ForegroundProperty, "PrefabTextSecondaryBrush");
             var offBox = new Border
             {
                 Height = S(16), CornerRadius = new CornerRadius(S(16) / 2),
-                Padding = new Thickness(S(5), 0, S(5), 0), VerticalAlignment = Inside.Center,
+                Padding = new Thickness(S(5), 0, S(5), 0), VerticalAlignment = VerticalAlignment.Center,
                 Child = off,
             };
             Themed.Bind(offBox, Border.BackgroundProperty, "PrefabFillControlBrush");
@@ -706,7 +704,7 @@ internal sealed class NodeRowView : StackPanel
         var fill = new Border { CornerRadius = corner, Visibility = Microsoft.UI.Xaml.Visibility.Collapsed };
         Themed.Bind(fill, Border.BackgroundProperty, "PrefabDomainActionFillBrush");
 
-        var border = new Microsoft.UI.Xaml.Shapes.Rectangle { RadiusX = S(7), RadiusY = S(7), IsHitTestVisible = false };
+        var border = new Microsoft.UI.Xaml.Shapes.Rectangle { RadiusX = S(CanvasMetrics.PillRadius), RadiusY = S(CanvasMetrics.PillRadius), IsHitTestVisible = false };
 
         var bar = new Border
         {
@@ -715,12 +713,12 @@ internal sealed class NodeRowView : StackPanel
         };
         Themed.Bind(bar, Border.BackgroundProperty, "PrefabAccentBrush");
 
-        var layers = new Grid { Height = S(28), Children = { shadow, body, fill, content, border, bar } };
+        var layers = new Grid { Height = S(CanvasMetrics.PillHeight), Children = { shadow, body, fill, content, border, bar } };
         var chip = new PressableControl
         {
             Content = layers,
             CornerRadius = corner,
-            VerticalAlignment = Inside.Center,
+            VerticalAlignment = VerticalAlignment.Center,
             Opacity = pill.IsEnabled ? 1 : 0.5,
             IsTabStop = _current,
         };
@@ -776,7 +774,7 @@ internal sealed class NodeRowView : StackPanel
             // on the right.
             bool beside = _row.Pills.ToList().FindIndex(other => other.Id == id)
                         > _row.Pills.ToList().FindIndex(other => other.Id == _canvas.DraggedPill);
-            bar.HorizontalAlignment = beside ? Tints.Right : Tints.Left;
+            bar.HorizontalAlignment = beside ? HorizontalAlignment.Right : HorizontalAlignment.Left;
             // The negative margin pushes the bar into the spacing between chips instead of over
             // the chip's own edge.
             bar.Margin = beside ? new Thickness(0, 0, -S(4.5), 0) : new Thickness(-S(4.5), 0, 0, 0);

@@ -98,10 +98,10 @@ public sealed partial class StructureCanvas
         if (at < 0 || Root.ActualWidth <= 0) return;
         var place = _layout.Rows[at];
         var top = _pan.Y + place.Top;
-        var bottom = top + S(36);
+        var bottom = top + S(CanvasMetrics.CardHeight);
         var left = _pan.X + place.SlotLeft;
-        const double margin = 24;
-        var floor = Root.ActualHeight - 60 - margin;
+        const double margin = CanvasMetrics.ViewMargin;
+        var floor = Root.ActualHeight - CanvasMetrics.ToolbarAllowance - margin;
 
         if (top < margin) _offsetY += margin - top;
         else if (bottom > floor) _offsetY -= bottom - floor;

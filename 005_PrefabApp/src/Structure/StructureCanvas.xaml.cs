@@ -67,19 +67,17 @@ public sealed partial class StructureCanvas : UserControl
         foreach (var scale in CanvasMetrics.ScaleLevels)
         {
             var item = new MenuFlyoutItem { Text = Percent(scale) };
-            var chosen = scale;
-            item.Click += (_, _) => SetZoom(chosen);
+            item.Click += (_, _) => SetZoom(scale);
             ZoomMenu.Items.Add(item);
         }
 
         foreach (var order in TreeOrders.All)
         {
             var item = new RadioMenuFlyoutItem { Text = TreeOrders.Title(order), GroupName = "CanvasOrder", IsChecked = order == _order };
-            var chosen = order;
             item.Click += (_, _) =>
             {
-                _order = chosen;
-                if (_model != null) _model.Order = chosen;
+                _order = order;
+                if (_model != null) _model.Order = order;
             };
             _orderItems.Add(item);
             ViewMenu.Items.Add(item);
@@ -217,7 +215,7 @@ public sealed partial class StructureCanvas : UserControl
 
     private void DrawOrigin()
     {
-        Origin.Height = S(20);
+        Origin.Height = S(CanvasMetrics.OriginHeight);
         Origin.Spacing = S(5);
         OriginPin.FontSize = S(11);
         OriginText.FontSize = S(11);
@@ -241,8 +239,8 @@ public sealed partial class StructureCanvas : UserControl
 
     private void Place()
     {
-        _pan.X = _offsetX + S(40);
-        _pan.Y = _offsetY + S(40);
+        _pan.X = _offsetX + S(CanvasMetrics.Padding);
+        _pan.Y = _offsetY + S(CanvasMetrics.Padding);
         Ruling.Show(_scale, _offsetX, _offsetY);
     }
 
@@ -259,11 +257,11 @@ public sealed partial class StructureCanvas : UserControl
 
     internal IEnumerable<NodeCard> SelectedCards() => _views.Values.Where(view => view.Card.IsSelected).Select(view => view.Card);
 
-    public bool CanZoomIn => _model != null && _scale < 3;
-    public bool CanZoomOut => _model != null && _scale > .5;
+    public bool CanZoomIn => _model != null && _scale < CanvasMetrics.MaximumScale;
+    public bool CanZoomOut => _model != null && _scale > CanvasMetrics.MinimumScale;
 
-    public void ZoomIn() => SetZoom(_scale + .25);
-    public void ZoomOut() => SetZoom(_scale - .25);
+    public void ZoomIn() => SetZoom(_scale + CanvasMetrics.ScaleStep);
+    public void ZoomOut() => SetZoom(_scale - CanvasMetrics.ScaleStep);
     public void ZoomToActualSize() => SetZoom(1);
 
     public void ZoomToFit()
@@ -289,8 +287,8 @@ public sealed partial class StructureCanvas : UserControl
         var label = Percent(_scale);
         ZoomLevelButton.Content = label;
         AutomationProperties.SetName(ZoomLevelButton, "Zoom level, " + label);
-        ZoomOutButton.IsEnabled = _scale > .5;
-        ZoomInButton.IsEnabled = _scale < 3;
+        ZoomOutButton.IsEnabled = _scale > CanvasMetrics.MinimumScale;
+        ZoomInButton.IsEnabled = _scale < CanvasMetrics.MaximumScale;
         ToolTipService.SetToolTip(ZoomOutButton, "Zoom Out (Ctrl+-)");
         ToolTipService.SetToolTip(ZoomInButton, "Zoom In (Ctrl++)");
         CommandsChanged?.Invoke(this, EventArgs.Empty);
@@ -324,7 +322,7 @@ public sealed partial class StructureCanvas : UserControl
     private void KeepInView(bool mayZoom = false)
     {
         if (_model is null || _rows.Count == 0 || Root.ActualWidth <= 0 || Root.ActualHeight <= 0) return;
-        var judged = CanvasLayout.KeepInView(_offsetX + S(40), _offsetY + S(40), _contentWidth, _contentHeight,
+        var judged = CanvasLayout.KeepInView(_offsetX + S(CanvasMetrics.Padding), _offsetY + S(CanvasMetrics.Padding), _contentWidth, _contentHeight,
             Root.ActualWidth, Root.ActualHeight, mayZoom);
         if (judged.Fit)
         {

@@ -91,11 +91,9 @@ public sealed partial class StructurePanel : UserControl
             // Only keyboard focus reveals the plus; a click leaves it as the pointer set it.
             add.GotFocus += (_, _) => plus.Opacity = add.FocusState == FocusState.Keyboard ? 1 : plus.Opacity;
             add.LostFocus += (_, _) => plus.Opacity = 0;
-            // Copies the loop item so each click handler keeps its own item.
-            var shortcut = item;
             // A folder is added with no content; only files carry the item's content.
-            add.Click += (_, _) => model.Add(shortcut.IsFolder ? NodeType.Folder : NodeType.File,
-                shortcut.NodeName, shortcut.IsFolder ? string.Empty : shortcut.Content);
+            add.Click += (_, _) => model.Add(item.IsFolder ? NodeType.Folder : NodeType.File,
+                item.NodeName, item.IsFolder ? string.Empty : item.Content);
             list.Children.Add(add);
         }
         sections.Children.Add(list);
@@ -178,7 +176,7 @@ public sealed partial class StructurePanel : UserControl
         // Dragging left widens the panel, so the pointer's travel is subtracted from the width the
         // drag started at. Starting at 300 and moving 40 pixels left gives 340; the result stays
         // between 250 and MaximumWidth.
-        _width = Math.Clamp(_dragFromWidth - (x - _dragFromX), 250, MaximumWidth);
+        _width = Math.Clamp(_dragFromWidth - (x - _dragFromX), PanelFit.Minimum, MaximumWidth);
         Fit();
         args.Handled = true;
     }
