@@ -77,10 +77,8 @@ internal static class MacText
 
 	private static int CompareScalars(string left, string right)
 	{
-		System.Text.StringRuneEnumerator leftRunes = PlaceholderPattern.NormalisedKey(left).EnumerateRunes();
-		System.Text.StringRuneEnumerator leftScalars = leftRunes.GetEnumerator();
-		System.Text.StringRuneEnumerator rightRunes = PlaceholderPattern.NormalisedKey(right).EnumerateRunes();
-		System.Text.StringRuneEnumerator rightScalars = rightRunes.GetEnumerator();
+		System.Text.StringRuneEnumerator leftScalars = PlaceholderPattern.NormalisedKey(left).EnumerateRunes().GetEnumerator();
+		System.Text.StringRuneEnumerator rightScalars = PlaceholderPattern.NormalisedKey(right).EnumerateRunes().GetEnumerator();
 		while (true)
 		{
 			bool leftHas = leftScalars.MoveNext();

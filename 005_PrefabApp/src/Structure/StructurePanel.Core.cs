@@ -153,7 +153,7 @@ public sealed partial class StructurePanel
     /// <summary>What is selected and everything its sheet shows of it, as one string.</summary>
     private string Signature(StructureModel model)
     {
-        var signature = new SignatureBuilder { text = new StringBuilder(), template = model.Template, globals = GlobalActions };
+        var signature = new SignatureBuilder { text = new StringBuilder(), template = model.Template, globalActions = GlobalActions };
         if (model.SelectedAttachment is { } attachment)
         {
             AddSignatureJson(attachment, ref signature);
@@ -174,7 +174,7 @@ public sealed partial class StructurePanel
     {
         public StringBuilder text;
         public Template template;
-        public IReadOnlyList<ActionDefinition> globals;
+        public IReadOnlyList<ActionDefinition> globalActions;
     }
 
     /// <summary>A write the sheet made itself: the control that made it already shows it, so the

@@ -249,7 +249,7 @@ public sealed partial class StructurePanel : UserControl
     {
         // The signature includes the fields of every action resolved for the node, so a change to
         // any of them shows up as a changed signature.
-        foreach (ResolvedAttachment action in NodeActions.For(nodeId, signature.template, signature.globals))
+        foreach (ResolvedAttachment action in NodeActions.For(nodeId, signature.template, signature.globalActions))
         {
             AddSignaturePart(action.Action.Id, ref signature);
             AddSignaturePart(action.Link, ref signature);
