@@ -126,7 +126,14 @@ public sealed class GlobalActionLibrary
         return merged;
     }
 
-    private List<ActionDefinition> Load()
+    /// <summary>The actions for reading; an unreadable or malformed file reads as empty.</summary>
+    private List<ActionDefinition> Load() => LoadForChange() ?? [];
+
+    /// <summary>
+    /// The actions as a fresh list to change, or null when the file is there but cannot be read, so
+    /// a change never overwrites what it could not read.
+    /// </summary>
+    private List<ActionDefinition>? LoadForChange()
     {
         if (!File.Exists(_path))
         {
@@ -141,26 +148,7 @@ public sealed class GlobalActionLibrary
         }
         catch (Exception exception) when (exception is IOException or System.Text.Json.JsonException)
         {
-            // An unreadable or malformed file is logged and treated as empty for reading; changes
-            // read through LoadForChange instead.
             PrefabLog.Write($"Could not read the global actions: {exception.Message}");
-            return [];
-        }
-    }
-
-    /// <summary>
-    /// The actions as a fresh list to change, or null when the file is there but cannot be read, so
-    /// a change never overwrites what it could not read.
-    /// </summary>
-    private List<ActionDefinition>? LoadForChange()
-    {
-        try
-        {
-            return File.Exists(_path) ? PrefabJson.Read<List<ActionDefinition>>(File.ReadAllBytes(_path), PrefabJson.AppGroup) : [];
-        }
-        catch (Exception exception) when (exception is IOException or System.Text.Json.JsonException)
-        {
-            PrefabLog.Write($"Not changing the global actions, because the file could not be read: {exception.Message}");
             return null;
         }
     }

@@ -157,7 +157,14 @@ public sealed class GlobalPlaceholderLibrary
         return true;
     }
 
-    private List<TemplateVariable> Load()
+    /// <summary>The placeholders for reading; an unreadable or malformed file reads as empty.</summary>
+    private List<TemplateVariable> Load() => LoadForChange() ?? [];
+
+    /// <summary>
+    /// The placeholders as a fresh list to change, or null when the file is there but cannot be
+    /// read, so a change never overwrites what it could not read.
+    /// </summary>
+    private List<TemplateVariable>? LoadForChange()
     {
         if (!File.Exists(_path))
         {
@@ -171,26 +178,7 @@ public sealed class GlobalPlaceholderLibrary
         }
         catch (Exception exception) when (exception is IOException or System.Text.Json.JsonException)
         {
-            // An unreadable or malformed file is logged and treated as empty for reading; changes
-            // read through LoadForChange instead.
             PrefabLog.Write($"Could not read the global placeholders: {exception.Message}");
-            return [];
-        }
-    }
-
-    /// <summary>
-    /// The placeholders as a fresh list to change, or null when the file is there but cannot be
-    /// read, so a change never overwrites what it could not read.
-    /// </summary>
-    private List<TemplateVariable>? LoadForChange()
-    {
-        try
-        {
-            return File.Exists(_path) ? PrefabJson.Read<List<TemplateVariable>>(File.ReadAllBytes(_path), PrefabJson.AppGroup) : [];
-        }
-        catch (Exception exception) when (exception is IOException or System.Text.Json.JsonException)
-        {
-            PrefabLog.Write($"Not changing the global placeholders, because the file could not be read: {exception.Message}");
             return null;
         }
     }
