@@ -1114,15 +1114,8 @@ public sealed class StructureModel
     }
 
     /// <summary>Whether a row sits under another selected row, whose copy already carries it.</summary>
-    private bool HasSelectedAncestor(Guid nodeId)
-    {
-        for (var parent = TemplateTree.ParentId(nodeId, Nodes); parent is { } id; parent = TemplateTree.ParentId(id, Nodes))
-        {
-            if (_selected.Contains(id)) return true;
-        }
-
-        return false;
-    }
+    private bool HasSelectedAncestor(Guid nodeId) =>
+        _selected.Any(id => TemplateTree.Find(id, Nodes) is { } node && TemplateTree.IsDescendant(nodeId, node));
 
     /// <summary>Copies the selection and removes it from under where it was.</summary>
     public void Cut()
