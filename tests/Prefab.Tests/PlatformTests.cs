@@ -85,8 +85,9 @@ public sealed class PlatformTests : PrefabRootTest
 
         Assert.Contains("Prefab: hello", seen);
         var lines = File.ReadAllLines(Path.Combine(Root, "prefab.log"));
-        Assert.Equal(11_001, lines.Length);
-        Assert.EndsWith(" Prefab: hello", lines[^1]);
+        // Another test's background work may log in between, so only the kept half and the line are counted.
+        Assert.Equal(11_000, lines.Count(line => line == new string('x', 99)));
+        Assert.Single(lines, line => line.EndsWith(" Prefab: hello"));
     }
 
     [Fact]
