@@ -31,7 +31,12 @@ public sealed class AutomationTests : IDisposable
     public void Dispose()
     {
         _service.Dispose();
-        Directory.Delete(_root, recursive: true);
+        // Stop does not wait for the sweep loop, which may still be writing until its next await.
+        for (var tries = 1; ; tries++)
+        {
+            try { Directory.Delete(_root, recursive: true); return; }
+            catch (IOException) when (tries < 20) { Thread.Sleep(50); }
+        }
     }
 
     private ActionRunner Runner() => new(new VariableResolver(), false, null!, terminalCommandsAllowed: () => _commands);
