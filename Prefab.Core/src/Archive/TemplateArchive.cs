@@ -134,8 +134,8 @@ public sealed class TemplateArchive(IAssetStore assets, GlobalPlaceholderLibrary
             }
             var missing = assets.ReferencedAssetIds(manifest.Templates).Where(id => !assets.Exists(id)).ToList();
 
-            int placeholders = (manifest.GlobalPlaceholders ?? []).Count(global => _globals.ForKey(global.Key) is null && _globals.Add(global));
-            int actions = (manifest.GlobalActions ?? []).Count(action => _actions.ById(action.Id) is null && _actions.Add(action));
+            int placeholders = (manifest.GlobalPlaceholders ?? []).Count(_globals.Add);
+            int actions = (manifest.GlobalActions ?? []).Count(_actions.Add);
 
             int roots = manifest.RootTemplateIds?.Count ?? manifest.Templates.Count;
             PrefabLog.Write($"Read {manifest.Templates.Count} template(s) from {path}");
