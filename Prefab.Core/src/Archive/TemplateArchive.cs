@@ -46,7 +46,7 @@ public sealed class TemplateArchive(IAssetStore assets, GlobalPlaceholderLibrary
         }
 
         var defined = included.SelectMany(each => each.Variables).Select(variable => variable.Key).ToHashSet(StringComparer.Ordinal);
-        var used = TemplateTree.UsedPlaceholderKeys(template, Provider);
+        var used = TemplateTree.UsedPlaceholderKeys(included.SelectMany(each => each.RootNodes));
         var ownActions = included.SelectMany(each => each.ActionDefinitions).Select(action => action.Id).ToHashSet();
         var linked = included.SelectMany(each => each.NodeActions).Select(action => action.ActionDefinitionId).OfType<Guid>().ToHashSet();
         var manifest = new ArchiveManifest
