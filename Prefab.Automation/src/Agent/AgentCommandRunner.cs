@@ -183,10 +183,9 @@ public sealed class AgentCommandRunner(
     }
 
     /// <summary>The watched folder with that id, or else at that path.</summary>
-    private WatchedFolder? Folder(string? reference) =>
-        watchedFolders.Folders.FirstOrDefault(folder => Guid.TryParse(reference, out Guid id)
-            ? folder.Id == id
-            : string.Equals(folder.LastKnownPath, reference, StringComparison.OrdinalIgnoreCase));
+    private WatchedFolder? Folder(string? reference) => Guid.TryParse(reference, out Guid id)
+        ? watchedFolders.Find(id)
+        : watchedFolders.Folders.FirstOrDefault(folder => string.Equals(folder.LastKnownPath, reference, StringComparison.OrdinalIgnoreCase));
 
     /// <summary>The tree a payload describes, or null when any node in it does not read.</summary>
     private List<TemplateNode>? Tree(JsonArray? specs) => Nodes([.. (specs ?? []).Select(NodeSpec.Read)]);
