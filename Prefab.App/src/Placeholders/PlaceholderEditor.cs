@@ -651,16 +651,7 @@ public sealed class PlaceholderEditor
 
     static PrefabButton IconButton(string name, string glyph, Action clicked, bool destructive = false)
     {
-        var button = new PrefabButton
-        {
-            Content = name,
-            Glyph = glyph,
-            Role = PrefabButtonRole.Quiet,
-            IconOnly = true,
-            Size = PrefabButtonSize.Small,
-            IsDestructive = destructive,
-        };
-        ToolTipService.SetToolTip(button, name);
+        var button = Structure.PanelParts.IconButton(name, glyph, PrefabButtonSize.Small, destructive, help: name);
         button.Click += (_, _) => clicked();
         return button;
     }
