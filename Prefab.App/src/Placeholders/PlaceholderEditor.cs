@@ -362,11 +362,12 @@ public sealed class PlaceholderEditor
 
         var countryRow = new FormRow { Title = "Country", Help = PlaceholderWording.PhoneCountryHelp(variable) };
         var country = new PrefabButton { Size = PrefabButtonSize.Small, ShowsChevron = true };
+        string Named(string? region) => region is null ? PlaceholderWording.ChosenAtThePrompt
+            : PhoneNumber.Countries.FirstOrDefault(one => one.Region == region) is { } found ? PlaceholderWording.PhoneCountryItem(found) : region;
         void Chosen(string? region)
         {
             Edit(edited => edited.PhoneCountry = region);
-            country.Content = region is null ? PlaceholderWording.ChosenAtThePrompt
-                : PhoneNumber.Countries.FirstOrDefault(one => one.Region == region) is { } found ? PlaceholderWording.PhoneCountryItem(found) : region;
+            country.Content = Named(region);
             if (_host.Variable() is { } current) countryRow.Help = PlaceholderWording.PhoneCountryHelp(current);
         }
         var countries = new MenuFlyout();
@@ -381,8 +382,7 @@ public sealed class PlaceholderEditor
             countries.Items.Add(item);
         }
         country.Flyout = countries;
-        country.Content = variable.PhoneCountry is not { } chosen ? PlaceholderWording.ChosenAtThePrompt
-            : PhoneNumber.Countries.FirstOrDefault(one => one.Region == chosen) is { } known ? PlaceholderWording.PhoneCountryItem(known) : chosen;
+        country.Content = Named(variable.PhoneCountry);
         countryRow.Content = country;
 
         return new StackPanel
