@@ -2,6 +2,7 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Input;
 using Prefab.App.DesignSystem;
+using Prefab.App.Placeholders;
 using Prefab.Core.Models;
 using Prefab.Core.Placeholders;
 
@@ -18,8 +19,7 @@ public sealed class PhonePromptField : PromptField
 
     public PhonePromptField(TemplateVariable variable, string value) : base(variable)
     {
-        var style = PhoneStyles.Parse(variable.PhoneStyle ?? string.Empty).GetValueOrDefault();
-        var example = PhoneNumber.Example(style, variable.PhoneCountry ?? PhoneNumber.HomeRegion);
+        var example = PhoneNumber.Example(PlaceholderEdits.PhoneStyleOf(variable), PlaceholderEdits.PhoneExampleRegion(variable));
         _box = Box(variable.Placeholder ?? example ?? string.Empty, variable.Label);
         _box.InputScope = new InputScope { Names = { new InputScopeName(InputScopeNameValue.TelephoneNumber) } };
         _box.Text = value;
