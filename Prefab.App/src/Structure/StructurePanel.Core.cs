@@ -102,7 +102,8 @@ public sealed partial class StructurePanel
             return;
         }
 
-        switch (NodeDetail.For(selected))
+        var kind = NodeDetail.For(selected);
+        switch (kind)
         {
             case NodeDetailKind.Several:
                 ShowSeveral(model, selected);
@@ -117,7 +118,7 @@ public sealed partial class StructurePanel
                 ShowReference(model, selected[0]);
                 break;
             case NodeDetailKind.EditableFile or NodeDetailKind.OfficeFile or NodeDetailKind.BinaryFile:
-                ShowFile(model, selected[0], NodeDetail.For(selected[0]));
+                ShowFile(model, selected[0], kind);
                 break;
             default:
                 _header = null;
