@@ -5,7 +5,7 @@ namespace Prefab.Automation;
 
 /// <summary>
 /// Reversing the files a rule run wrote, newest first so a tag change on a file
-/// this run also renamed is undone under its changed name.
+/// this run also renamed is found under its changed name.
 /// </summary>
 public sealed class RuleRunUndo
 {
@@ -17,8 +17,8 @@ public sealed class RuleRunUndo
 
     /// <summary>
     /// A file that has since been moved or deleted, whose original is no longer stored, or that
-    /// the run could not make reversible, is reported as a warning and left alone; the rest of
-    /// the run is still undone.
+    /// the run could not make reversible, or whose tags the run changed, is reported as a warning
+    /// and left alone; the rest of the run is still undone.
     /// </summary>
     public async Task<UndoOutcome> UndoAsync(RuleRun run, CancellationToken cancellationToken = default)
     {
@@ -60,7 +60,8 @@ public sealed class RuleRunUndo
             throw new UndoException(entry.IrreversibleReason ?? "it cannot be undone");
         }
 
-        // A tag change is undone in place: the file is its own original.
+        // A tag change is undone in place: the file is its own original. Windows has no file tags
+        // to write back, so the change stays and is reported.
         if (entry.TagsBefore is not null)
         {
             if (!File.Exists(to))
@@ -69,6 +70,7 @@ public sealed class RuleRunUndo
             }
 
             Settle(to, folder);
+            throw new UndoException("its tags were not put back: Windows has no file tags");
         }
 
         // A change rewrote the file in place, with the original parked in the store: put the

@@ -183,6 +183,11 @@ public sealed class AutomationTests : IDisposable
         Assert.Equal(ReportKind.Failure, Assert.Single(await _service.UndoAsync(run.Id)).Kind);
         Assert.Equal(0, await _service.SweepAsync(folder));
         Assert.Equal(["original.txt"], Files(folder));
+
+        // A recorded tag change can't be written back here, so Undo says so instead of succeeding.
+        var tagged = new RuleRunEntry { FromPath = Path.Combine(folder.LastKnownPath, "original.txt"), ToPath = Path.Combine(folder.LastKnownPath, "original.txt"), RuleName = "tag", TagsBefore = ["Red"] };
+        var outcome = await new RuleRunUndo(_store, _assets).UndoAsync(new RuleRun { Id = Guid.NewGuid(), FolderId = folder.Id, At = run.At, Entries = [tagged] });
+        Assert.EndsWith("its tags were not put back: Windows has no file tags", Assert.Single(outcome.Problems).Message);
     }
 
     [Fact]
