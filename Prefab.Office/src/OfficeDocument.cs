@@ -180,7 +180,7 @@ public sealed class OfficeDocument : IOfficeDocuments
                 }
             }
         }
-        catch (Exception exception) when (exception is InvalidDataException or IOException or NotSupportedException)
+        catch (Exception exception) when (exception is InvalidDataException or IOException or NotSupportedException or UnauthorizedAccessException)
         {
             PrefabLog.Write(Path.GetFileName(path) + " could not be read as an Office document: " + exception.Message);
         }

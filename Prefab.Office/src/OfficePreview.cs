@@ -46,7 +46,7 @@ public static class OfficePreview
                 : format == OfficeFormat.Spreadsheet ? Spreadsheet(zip, names, next)
                 : [];
         }
-        catch (Exception error) when (error is InvalidDataException or IOException or NotSupportedException)
+        catch (Exception error) when (error is InvalidDataException or IOException or NotSupportedException or UnauthorizedAccessException)
         {
             // Unreadable or damaged archives are logged, and no sections are returned instead of
             // the error.

@@ -180,6 +180,10 @@ public sealed class OfficeTests : IDisposable
         Assert.Empty(Directory.GetFiles(_dir, "?.docx"));
         Assert.Empty(office.PlaceholderKeys(broken));
         Assert.Empty(OfficePreview.Read(broken));
+        // One that can't be opened at all, here a folder under a document's name, reads as nothing too.
+        var locked = Directory.CreateDirectory(Path.Combine(_dir, "locked.docx")).FullName;
+        Assert.Empty(office.PlaceholderKeys(locked));
+        Assert.Empty(OfficePreview.Read(locked));
 
         // The deploy then copies the stored bytes unchanged.
         var created = await Deploy(Template(Node("Out", children: [Node("Broken.docx", NodeType.File, asset: (await _assets.StoreAsync(broken)).Id)])));
