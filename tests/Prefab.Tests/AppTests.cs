@@ -1,5 +1,6 @@
 using Prefab.App.Onboarding;
 using Prefab.App.Shell;
+using Prefab.App.Tour;
 using Prefab.Core;
 using Prefab.Core.Models;
 using Prefab.Core.Services;
@@ -60,5 +61,23 @@ public sealed class AppTests : PrefabRootTest
         starters.RestoreDeleted(store);
         Assert.Equal(0, starters.DeletedCount(store));
         Assert.Equal(writer.Count, store.All().Count);
+    }
+
+    [Fact]
+    public void TheTourGoingBackReturnsToThePageOfTheStepItShows()
+    {
+        var tour = new TourManager(new AppSettings());
+        var pages = new List<TourDestination>();
+        tour.Navigate += (_, page) => pages.Add(page);
+        tour.Start();
+        while (tour.HasNext) tour.Next();
+        Assert.Equal([TourDestination.Editor, TourDestination.Library, TourDestination.Editor], pages);
+
+        // Back from the closing step to a library step, and from the first library step to an editor one.
+        tour.Previous();
+        Assert.Equal(TourDestination.Library, pages[^1]);
+        while (tour.Current!.Id != "library_filters") tour.Previous();
+        tour.Previous();
+        Assert.Equal([TourDestination.Editor, TourDestination.Library, TourDestination.Editor, TourDestination.Library, TourDestination.Library, TourDestination.Editor], pages);
     }
 }

@@ -94,6 +94,14 @@ public sealed class TourManager
             return;
         }
 
+        // A step that does not navigate shows on the page the last navigating step up to it
+        // opened, so going back to a step on another page returns to that page first.
+        int PageOf(int step) => Enumerable.Range(0, step + 1).LastOrDefault(at => Steps[at].OnEnter is not null);
+        if (PageOf(_index - 1) != PageOf(_index))
+        {
+            Enter(PageOf(_index - 1));
+        }
+
         Move(_index - 1);
     }
 
