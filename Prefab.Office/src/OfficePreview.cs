@@ -99,11 +99,14 @@ public static class OfficePreview
                 case "tbl":
                     blocks.Add(new PreviewBlock.Table(WordTable(child, next())));
                     break;
-                // Content controls and inserted revisions are walked through, so the blocks they
-                // wrap keep their place in reading order.
+                // Content controls, inserted revisions and the notes and comments of their parts are
+                // walked through, so the blocks they wrap keep their place in reading order.
                 case "sdt":
                 case "sdtContent":
                 case "ins":
+                case "footnote":
+                case "endnote":
+                case "comment":
                     CollectWordBlocks(child, blocks, next);
                     break;
                 default:
@@ -277,6 +280,14 @@ public static class OfficePreview
                 // from the shared counter.
                 CollectWordBlocks(cell, blocks, () => 0);
                 cells.Add(TextOf(blocks));
+                // A cell merged across columns leaves the columns it covers empty, so the cells
+                // after it stay under their own columns.
+                var span = Child(cell, "tcPr") is { } cellProperties && Child(cellProperties, "gridSpan") is { } gridSpan
+                    && int.TryParse(Attribute(gridSpan, "val"), out var spanned) ? spanned : 1;
+                for (var covered = 1; covered < span; covered++)
+                {
+                    cells.Add(string.Empty);
+                }
             }
             // Cells are read before the limit check, but rows past RowLimit are only counted.
             if (rows.Count >= RowLimit)

@@ -113,21 +113,22 @@ public sealed class OfficeTests : IDisposable
     {
         var path = Package("preview.docx",
             ("word/header1.xml", $"<w:hdr {W}><w:p><w:r><w:t>Draft</w:t></w:r></w:p></w:hdr>"),
+            ("word/footnotes.xml", $"<w:footnotes {W}><w:footnote w:id=\"1\"><w:p><w:r><w:t>Source</w:t></w:r></w:p></w:footnote></w:footnotes>"),
             ("word/document.xml", Word(
                 "<w:p><w:pPr><w:pStyle w:val=\"Heading1\"/></w:pPr><w:r><w:t>Plan</w:t></w:r></w:p><w:p/>" +
                 "<w:p><w:r><w:t xml:space=\"preserve\">Hello </w:t></w:r><w:r><w:rPr><w:b/></w:rPr><w:t>world</w:t></w:r></w:p>" +
-                "<w:tbl><w:tr><w:tc><w:p><w:r><w:t>A</w:t></w:r></w:p></w:tc><w:tc><w:p><w:r><w:t>B</w:t></w:r></w:p></w:tc></w:tr>" +
-                "<w:tr><w:tc><w:p><w:r><w:t>1</w:t></w:r></w:p></w:tc><w:tc><w:p><w:r><w:t>2</w:t></w:r></w:p></w:tc></w:tr></w:tbl>")));
+                "<w:tbl><w:tr><w:tc><w:p><w:r><w:t>A</w:t></w:r></w:p></w:tc><w:tc><w:p><w:r><w:t>B</w:t></w:r></w:p></w:tc><w:tc><w:p><w:r><w:t>C</w:t></w:r></w:p></w:tc></w:tr>" +
+                "<w:tr><w:tc><w:tcPr><w:gridSpan w:val=\"2\"/></w:tcPr><w:p><w:r><w:t>1</w:t></w:r></w:p></w:tc><w:tc><w:p><w:r><w:t>3</w:t></w:r></w:p></w:tc></w:tr></w:tbl>")));
 
         var sections = OfficePreview.Read(path);
 
-        Assert.Equal(["Contents", "Header"], sections.Select(section => section.Title));
+        Assert.Equal(["Contents", "Footnotes", "Header"], sections.Select(section => section.Title));
         var blocks = sections[0].Blocks;
         Assert.Equal(3, blocks.Count);
         var heading = Assert.IsType<PreviewBlock.Paragraph>(blocks[0]).Value;
         Assert.Equal((new ParagraphStyle.Heading(1), "Plan"), (heading.Style, heading.Text));
         Assert.Equal([new PreviewRun("Hello "), new PreviewRun("world", IsBold: true)], Assert.IsType<PreviewBlock.Paragraph>(blocks[1]).Value.Runs);
-        Assert.Equal([["A", "B"], ["1", "2"]], Assert.IsType<PreviewBlock.Table>(blocks[2]).Value.Rows);
+        Assert.Equal([["A", "B", "C"], ["1", "", "3"]], Assert.IsType<PreviewBlock.Table>(blocks[2]).Value.Rows);
     }
 
     [Theory, InlineData(".csv"), InlineData(".xlsx")]
