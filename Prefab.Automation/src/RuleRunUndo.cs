@@ -60,8 +60,8 @@ public sealed class RuleRunUndo
             throw new UndoException(entry.IrreversibleReason ?? "it cannot be undone");
         }
 
-        // A tag change is undone in place: the file is its own original. Windows has no file tags
-        // to write back, so the change stays and is reported.
+        // A tag change was made in place, so the file is its own original. Windows has no file
+        // tags to write back, so the change stays and is reported.
         if (entry.TagsBefore is not null)
         {
             if (!File.Exists(to))
